@@ -1,0 +1,327 @@
+using System;
+using System.Xml;
+using System.IO;
+using System.Windows.Media.Imaging;
+using Log = SoltaRia.GALRILOR.Applications.Services.Log;
+using SoltaRia.GALRILOR.Applications.Services;
+using SoltaRia.GALRILOR.Applications.Implementations;
+using SoltaRia.GALRILOR.Resources.Properties;
+using System.Windows.Media;
+using System.Linq;
+using System.Runtime.CompilerServices;
+
+namespace SoltaRia.GALRILOR.Applications.FileTypes
+{
+	/// <summary>
+	/// Parses a FictionBook file and fills a book from it; every failure is logged and never thrown
+	/// to the caller.
+	/// </summary>
+	public class FB2Service 
+	{
+		/// <summary>
+		/// Element names are looked up under this namespace, so files declaring another namespace
+		/// match nothing.
+		/// </summary>
+		private const string fb = @"http://www.gribuser.ru/xml/fictionbook/2.0";
+		private const string l = @"http://www.w3.org/1999/xlink";
+		
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void ExtractMetaData(IUserSettingsService settingsService, FB2Book scanbook) 
+		{
+			ExtractMetaData(settingsService.ExtractISBNFileContent, 
+							settingsService.ExtractThumb, 
+							settingsService.ExtractCover, 
+							settingsService.ExtractMetaData, 
+							scanbook,
+							settingsService.ThumbHeight);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static void ExtractMetaData(Boolean extractISBNFileContent, 
+			Boolean extractThumb, 
+			Boolean extractCover, 
+			Boolean extractMetaData, 
+			FB2Book scanbook, 
+			Int32 thumbHeight) 
+		{
+			try
+			{
+				var doc = new System.Xml.XmlDocument();
+				// Without a resolver no external DTD or entity is fetched while loading.
+				doc.XmlResolver = null;
+				doc.Load(scanbook.FullPath);
+				doc.Normalize();
+
+				var xnm = new System.Xml.XmlNamespaceManager(doc.NameTable);
+				xnm.AddNamespace("fb", fb);
+				xnm.AddNamespace("l", l);
+				
+				var root = doc.DocumentElement;
+
+				if(extractISBNFileContent || extractMetaData)
+				{
+					if (root != null)
+					{
+						var xmlNode = root.SelectSingleNode("//fb:title-info/fb:isbn", xnm);
+						if (xmlNode != null)
+						{
+							Action action = null;
+							// Strips the prefixes only; hyphens and spaces stay, so a hyphenated
+							// number depends on what the ISBN checks accept.
+							var isbn = xmlNode.InnerText.Replace("ISBN:", string.Empty).Replace("ISBN-13:", string.Empty);
+							if(!string.IsNullOrEmpty(isbn))
+							{
+								if (ISBN.CheckISBN13(isbn))
+								{
+									if (action == null)
+									{
+										action = () =>
+														{
+															if (!scanbook.ListISBN13.Contains(isbn))
+															{
+																scanbook.ListISBN13.Add(isbn);
+															}
+														};
+									}
+									// List changes go through the dispatcher, presumably because
+									// the list is bound to the UI.
+									DispatchService.Dispatch(action);
+								}
+								
+								// A number passing both checks is added twice over, once as is and
+								// once converted.
+								if (ISBN.CheckISBN10(isbn))
+								{
+									var isbn13 = ISBN.ConvertISBN10ToISBN13(isbn);
+									// Each additional closure captures its own value; the Contains
+									// check keeps repeated runs from adding duplicates.
+									DispatchService.Dispatch(() =>
+																{
+																	if (!scanbook.ListISBN13.Contains(isbn13))
+																	{
+																		scanbook.ListISBN13.Add(isbn13);
+																	}
+																});
+								}
+							}
+						}
+					}
+				}
+				
+				if (extractCover || extractThumb)
+				{
+					if (root != null)
+					{
+						// Takes the first binary in the document as the cover, whatever its role.
+						var xElementBi = root.SelectSingleNode("//fb:binary", xnm);
+
+						if (xElementBi != null && xElementBi.Attributes!=null)
+						{
+							// Uses the first attribute, whatever its name, as the id; an element
+							// with no attributes throws and is logged.
+							var id = xElementBi.Attributes[0].InnerText.Replace("#", string.Empty);
+
+							var xPath3 = string.Format("//fb:binary[@id='{0}']", id);
+
+							var elementBi = root.SelectSingleNode(xPath3, xnm);
+							if (elementBi != null)
+							{
+								var replace = elementBi.InnerText.Replace(Environment.NewLine,
+								                                          string.Empty);
+
+								// Other whitespace left in the text can make this throw, which
+								// aborts everything after it, including metadata.
+								var bytes = Convert.FromBase64String(replace);
+
+								using (var memoryStream = new MemoryStream(bytes))
+								{
+									if (extractCover)
+									{
+										try
+										{
+											// The cover and thumb both read the same stream, so
+											// each rewinds it first.
+											memoryStream.Position = 0;
+											var image = System.Drawing.Image.FromStream(memoryStream);
+											if (image != null)
+											{
+												// The temp file is kept as the cover path and is not
+												// deleted here.
+												var file = Path.GetTempFileName();
+												image.Save(file);
+												if (File.Exists(file))
+												{
+													scanbook.LargeImage = file;
+												}
+											}
+										}
+										catch (Exception exception)
+										{
+											Log.Logger.Error(exception);
+										}
+									}
+
+									if (extractThumb)
+									{
+										try
+										{
+											memoryStream.Position = 0;
+											var bitmapImage = new BitmapImage();
+											bitmapImage.BeginInit();
+											// Decodes straight to the thumb height; the width
+											// follows the aspect ratio.
+											bitmapImage.DecodePixelHeight = thumbHeight;
+											bitmapImage.StreamSource = memoryStream;
+											// With no caching, the image is converted right away,
+											// while the stream is still open.
+											bitmapImage.CacheOption = BitmapCacheOption.None;
+											bitmapImage.EndInit();
+
+											scanbook.Thumb = ImageHelper.ConvertImageToByteArray(bitmapImage, ImageFormat.Jpeg);
+										}
+										catch (Exception exception)
+										{
+											Log.Logger.Error(exception);
+										}
+									}
+								}
+							}
+						}
+					}
+				}
+
+				if(extractMetaData)
+				{
+					if (root != null)
+					{
+						var element1 = root.SelectSingleNode("//fb:book-title", xnm);
+						if (element1 != null)
+						{
+							scanbook.Title = element1.InnerText;
+						}
+					}
+				
+					// Unlike the title, this and later steps don't check the root for null; a null
+					// root throws and is logged.
+					var element2 = root.SelectSingleNode("//fb:annotation", xnm);
+					if (element2 != null)
+					{
+						scanbook.Description = element2.InnerText;
+					}
+                
+					var xmlNodeList = root.SelectNodes("//fb:author", xnm);
+					foreach (XmlNode info in xmlNodeList)
+					{
+						var first = info.SelectSingleNode("fb:first-name", xnm);
+						var middle = info.SelectSingleNode("fb:middle-name", xnm);
+						var last = info.SelectSingleNode("fb:last-name", xnm);
+                        
+						var authorinfo = string.Empty;
+
+						if(first!=null && last!=null)
+						{
+							// A middle name is read but never used; an author with only a first
+							// name is skipped.
+							authorinfo = string.Format("{0} {1}", first.InnerText, last.InnerText);
+						}
+						else if(last!=null)
+						{
+							authorinfo = string.Format("{0}", last.InnerText);
+						}
+
+						
+						authorinfo = authorinfo.Trim();
+
+						if (!string.IsNullOrEmpty(authorinfo))
+						{
+							scanbook.Authors.Add(new BaseAuthorInfo(authorinfo));
+						}
+					}
+
+					var element3 = root.SelectSingleNode("//fb:lang", xnm);
+					// Language is set only when no ISBN-13 is known yet.
+					if (element3 != null && string.IsNullOrEmpty(scanbook.ISBN13))
+					{
+						var text = element3.InnerText;
+						// Only these four codes are mapped; any other code is stored as written.
+						switch (text.ToLower())
+						{
+							case "de":
+								text = Language.GetLanguage("Немецкий");
+                                break;
+							case "ru":
+								text = Language.GetLanguage("Русский");
+                                break;
+							case "en":
+								text = Language.GetLanguage("Английский");
+                                break;
+							case "fr":
+								text = Language.GetLanguage("Французский");
+                                break;
+						}
+						scanbook.Language = text;
+					}
+
+					var xmlNodeList2 = root.SelectNodes("//fb:genre", xnm);
+					foreach (XmlNode xmlNode3 in xmlNodeList2)
+					{
+						var value = xmlNode3.InnerText;
+						if (!string.IsNullOrEmpty(value))
+						{
+							// The genre is inserted into the pattern unescaped, and the line must
+							// end in a carriage return. Example: "sf" matches a line "sf - Science
+							// fiction\r" and yields "Science fiction".
+							var r = new System.Text.RegularExpressions.Regex(string.Format(@"^{0} \-(.+)\r", value),
+							                                                  System.Text.RegularExpressions.
+							                                                  	RegexOptions.Multiline);
+							var match =
+								r.Match(SoltaRia.GALRILOR.Resources.Properties.Resources.fb2genres);
+							if (match.Success && match.Groups.Count > 1)
+							{
+								var group = match.Groups[1].Value;
+								if (!string.IsNullOrEmpty(group))
+								{
+									// This removes every hyphen, including ones inside the genre
+									// name.
+									group = group.Replace("Subcategory -", string.Empty).Replace(@"-", string.Empty).Trim();
+								}
+
+								scanbook.Genres.Add(group);
+							}
+							else
+							{
+								scanbook.Genres.Add(value);
+							}
+						}
+					}
+
+					var xmlNodeList3 = root.SelectNodes("//fb:sequence", xnm);
+					foreach (XmlNode node in xmlNodeList3)
+					{
+						var attributes = node.Attributes;
+						if (attributes["name"] != null)
+						{
+							// With several sequences, the last named one wins.
+							scanbook.Series = attributes["name"].InnerText;
+						}
+					}
+
+					var element4 = root.SelectSingleNode("//fb:publish-info/fb:publisher", xnm);
+					if (element4 != null)
+					{
+						scanbook.Publisher = element4.InnerText;
+					}
+					var element5 = root.SelectSingleNode("//fb:publish-info/fb:year", xnm);
+					if (element5 != null)
+					{
+						scanbook.PublicationDate = element5.InnerText;
+					}
+				}
+			}
+			catch (Exception exception)
+			{
+				Log.Logger.Error(exception);
+			}
+		}
+	}
+}
