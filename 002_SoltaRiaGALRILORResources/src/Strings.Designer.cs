@@ -1781,6 +1781,12 @@ namespace SoltaRia.GALRILOR.Resources {
             }
         }
         
+        public static string Exportingddd {
+            get {
+                return ResourceManager.GetString("Exportingddd", resourceCulture);
+            }
+        }
+        
         public static string ExportingFormat {
             get {
                 return ResourceManager.GetString("ExportingFormat", resourceCulture);
@@ -2723,6 +2729,12 @@ namespace SoltaRia.GALRILOR.Resources {
             }
         }
         
+        public static string Loadingddd {
+            get {
+                return ResourceManager.GetString("Loadingddd", resourceCulture);
+            }
+        }
+        
         public static string LoadingGenres {
             get {
                 return ResourceManager.GetString("LoadingGenres", resourceCulture);
@@ -2912,6 +2924,18 @@ namespace SoltaRia.GALRILOR.Resources {
         public static string MoveFolder {
             get {
                 return ResourceManager.GetString("MoveFolder", resourceCulture);
+            }
+        }
+        
+        public static string MoveLeft {
+            get {
+                return ResourceManager.GetString("MoveLeft", resourceCulture);
+            }
+        }
+        
+        public static string MoveRight {
+            get {
+                return ResourceManager.GetString("MoveRight", resourceCulture);
             }
         }
         
@@ -3311,6 +3335,12 @@ namespace SoltaRia.GALRILOR.Resources {
             }
         }
         
+        public static string PathImportingDB {
+            get {
+                return ResourceManager.GetString("PathImportingDB", resourceCulture);
+            }
+        }
+        
         public static string People {
             get {
                 return ResourceManager.GetString("People", resourceCulture);
@@ -3386,6 +3416,12 @@ namespace SoltaRia.GALRILOR.Resources {
         public static string Processing {
             get {
                 return ResourceManager.GetString("Processing", resourceCulture);
+            }
+        }
+        
+        public static string Processingddd {
+            get {
+                return ResourceManager.GetString("Processingddd", resourceCulture);
             }
         }
         
@@ -3971,6 +4007,12 @@ namespace SoltaRia.GALRILOR.Resources {
             }
         }
         
+        public static string Retrieveingddd {
+            get {
+                return ResourceManager.GetString("Retrieveingddd", resourceCulture);
+            }
+        }
+        
         public static string RetrieveISBNfile {
             get {
                 return ResourceManager.GetString("RetrieveISBNfile", resourceCulture);
@@ -4097,6 +4139,12 @@ namespace SoltaRia.GALRILOR.Resources {
             }
         }
         
+        public static string Savingddd {
+            get {
+                return ResourceManager.GetString("Savingddd", resourceCulture);
+            }
+        }
+        
         public static string ScanAll {
             get {
                 return ResourceManager.GetString("ScanAll", resourceCulture);
@@ -4202,6 +4250,12 @@ namespace SoltaRia.GALRILOR.Resources {
         public static string SearchingOn {
             get {
                 return ResourceManager.GetString("SearchingOn", resourceCulture);
+            }
+        }
+        
+        public static string SearchingOnddd {
+            get {
+                return ResourceManager.GetString("SearchingOnddd", resourceCulture);
             }
         }
         
@@ -5132,6 +5186,12 @@ namespace SoltaRia.GALRILOR.Resources {
         public static string Updating {
             get {
                 return ResourceManager.GetString("Updating", resourceCulture);
+            }
+        }
+        
+        public static string Updatingddd {
+            get {
+                return ResourceManager.GetString("Updatingddd", resourceCulture);
             }
         }
         
