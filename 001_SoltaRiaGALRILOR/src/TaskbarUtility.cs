@@ -3,7 +3,7 @@ using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Windows;
 using SoltaRia.GALRILOR.Applications.Helpers;
-using SoltaRia.GALRILOR.Applications.Log;
+using static SoltaRia.GALRILOR.Applications.Log;
 
 /// <summary>
 /// Sets taskbar progress state and value on the main window's taskbar button through the shell's

@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using System.IO;
 using System.Windows.Media.Imaging;
-using Log = SoltaRia.GALRILOR.Applications.Services.Log;
+using Log = SoltaRia.GALRILOR.Applications.Log;
 using SoltaRia.GALRILOR.Applications.Services;
 using SoltaRia.GALRILOR.Applications.Implementations;
 using SoltaRia.GALRILOR.Resources.Properties;

@@ -1,0 +1,16 @@
+// Sub-namespaces of the shared library that files import without using a type from them.
+namespace SoltaRia.Common.Extensions
+{
+}
+
+namespace SoltaRia.Common.Annotations
+{
+}
+
+namespace SoltaRia.Common.Script
+{
+}
+
+namespace SoltaRia.Common.Interfaces
+{
+}
