@@ -11,6 +11,7 @@ using System.Waf.Applications;
 using SoltaRia.GALRILOR.Applications.Controllers;
 using System.Windows.Input;
 using SoltaRia.GALRILOR.Resources;
+using DelegateCommand = SoltaRia.Common.DelegateCommand;
 
 namespace SoltaRia.GALRILOR.Applications.ViewModels
 {

@@ -22,6 +22,7 @@ using SoltaRia.GALRILOR.Applications.Services;
 using SoltaRia.GALRILOR.Applications.Views;
 using SoltaRia.Common;
 using SoltaRia.Common.Script;
+using DelegateCommand = SoltaRia.Common.DelegateCommand;
 using Resources = SoltaRia.GALRILOR.Resources.Strings;
 using SoltaRia.GALRILOR.Applications.Import.CSV;
 using SoltaRia.GALRILOR.Domain;

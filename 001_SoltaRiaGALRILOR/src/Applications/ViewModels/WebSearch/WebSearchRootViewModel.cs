@@ -19,6 +19,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebSearch
   using SoltaRia.GALRILOR.Resources;
   using SoltaRia.Common;
   using SoltaRia.Common.Interfaces;
+  using DelegateCommand = SoltaRia.Common.DelegateCommand;
   using System.ComponentModel.Composition;
 
   /// <summary>
