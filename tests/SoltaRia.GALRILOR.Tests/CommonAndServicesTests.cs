@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Specialized;
+using System.Data.SQLite;
+using System.Data.SqlServerCe;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
@@ -127,6 +129,36 @@ namespace SoltaRia.GALRILOR.Tests
             }
             finally
             {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void TableExistsAndHasColumnReadTheLibraryFile()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sdf");
+            try
+            {
+                using (var sqlite = new SQLiteConnection("Data Source=" + file))
+                {
+                    sqlite.Open();
+                    new SQLiteCommand("CREATE TABLE BookFull (BookId TEXT, Thumb BLOB)", sqlite).ExecuteNonQuery();
+                }
+                var connection = new SqlCeConnection { ConnectionString = "Data Source=" + file + ";Max Database Size=2000" };
+                connection.Open();
+
+                Assert.True(DataBaseController.TableExists(connection, "BookFull"));
+                Assert.False(DataBaseController.TableExists(connection, "Book' OR '1'='1"));
+                using (var reader = new SqlCeCommand("SELECT * FROM BookFull", connection).ExecuteReader())
+                {
+                    Assert.True(reader.HasColumn("thumb"));
+                    Assert.False(reader.HasColumn("TOC"));
+                }
+                connection.Close();
+            }
+            finally
+            {
+                SQLiteConnection.ClearAllPools();
                 File.Delete(file);
             }
         }

@@ -14,3 +14,8 @@ namespace SoltaRia.Common.Script
 namespace SoltaRia.Common.Interfaces
 {
 }
+
+// The maker's data-access library, imported by a view model without a type used from it.
+namespace SoltaRia.DataRepository
+{
+}

@@ -58,5 +58,10 @@ namespace SoltaRia.GALRILOR.Applications.Controllers
                 }
             }
         }
+
+        public static bool HasColumn(this SqlCeDataReader reader, string column)
+        {
+            return Enumerable.Range(0, reader.FieldCount).Any(i => string.Equals(reader.GetName(i), column, StringComparison.OrdinalIgnoreCase));
+        }
     }
 }

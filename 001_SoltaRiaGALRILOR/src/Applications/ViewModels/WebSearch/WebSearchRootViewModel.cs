@@ -13,7 +13,6 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebSearch
   using SoltaRia.GALRILOR.Applications.Services;
   using SoltaRia.GALRILOR.Applications.Views;
   using SoltaRia.GALRILOR.Applications.Views.WebSearchRootView;
-  using SoltaRia.GALRILOR.Common.Properties;
   using SoltaRia.GALRILOR.Domain;
   using SoltaRia.GALRILOR.Domain.Extension;
   using SoltaRia.GALRILOR.Resources;
