@@ -376,7 +376,7 @@ namespace SoltaRia.GALRILOR.Domain
         [NotMapped]
         public bool IsValid
         {
-            get { return string.IsNullOrEmpty(Error); }
+            get { return string.IsNullOrEmpty(((System.ComponentModel.IDataErrorInfo)this).Error); }
         }
 
         [NotMapped]
