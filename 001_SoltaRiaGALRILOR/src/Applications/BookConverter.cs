@@ -11,6 +11,7 @@ using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using SoltaRia.GALRILOR.Applications.Controllers;
 using SoltaRia.GALRILOR.Applications.Import;
+using SoltaRia.GALRILOR.Applications.RTF;
 using SoltaRia.GALRILOR.Applications.Services;
 using SoltaRia.GALRILOR.Domain;
 using AmazonHelper;
@@ -683,23 +684,21 @@ namespace SoltaRia.GALRILOR.Applications
                             {
                                 if (settingsService.Value.IsUpdateMissingData)
                                 {
-                                    // As with Rating, "<= 0" is false for null, so the null check
-                                    // is needed to fill an empty edition.
-                                    if ((int?)book.Edition <= 0 || book.Edition == null)
+                                    if (string.IsNullOrEmpty(book.Edition))
                                     {
-                                        book.Edition = edition;
+                                        book.Edition = edition.ToString();
                                     }
                                 }
                                 else
                                 {
-                                    book.Edition = edition;
+                                    book.Edition = edition.ToString();
                                 }
 
                             }
                         }
                         else
                         {
-                            book.Edition = edition;
+                            book.Edition = edition.ToString();
                         }
 
                     }

@@ -169,7 +169,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
             if(IsSave)
             {
 
-                var converter = new BookConverter<ScanBook>(container);
+                var converter = new BookConverter<ScanBook>();
                 converter.UpdateBookFromScanBook(SelectedScanBook as ScanBook);
                 var controller = container.GetExportedValue<IEntityController>();
                 controller.Save();
@@ -208,7 +208,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
                        try
                        {
                            ScanListViewModel.ParseBook(settingsService, scanBook);
-                           var converter = new BookConverter<ScanBook>(container);
+                           var converter = new BookConverter<ScanBook>();
                            converter.UpdateBookFromScanBook(scanBook as ScanBook);
 
                           
