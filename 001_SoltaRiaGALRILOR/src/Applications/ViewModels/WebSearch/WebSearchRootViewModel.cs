@@ -13,12 +13,12 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebSearch
   using SoltaRia.GALRILOR.Applications.Services;
   using SoltaRia.GALRILOR.Applications.Views;
   using SoltaRia.GALRILOR.Applications.Views.WebSearchRootView;
-  using SoltaRia.GALRILOR.Common.Properties;
   using SoltaRia.GALRILOR.Domain;
   using SoltaRia.GALRILOR.Domain.Extension;
   using SoltaRia.GALRILOR.Resources;
   using SoltaRia.Common;
   using SoltaRia.Common.Interfaces;
+  using DelegateCommand = SoltaRia.Common.DelegateCommand;
   using System.ComponentModel.Composition;
 
   /// <summary>
