@@ -11,6 +11,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using SoltaRia.GALRILOR.Applications.Services;
+using ImageFormat = SoltaRia.GALRILOR.Resources.ImageFormat;
 
 namespace SoltaRia.GALRILOR.Applications.FileTypes
 {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using Log = SoltaRia.GALRILOR.Applications.Log;
 using SoltaRia.GALRILOR.Applications.Services;
+using ImageFormat = SoltaRia.GALRILOR.Resources.ImageFormat;
 using SoltaRia.GALRILOR.Applications.Implementations;
 using SoltaRia.GALRILOR.Resources.Properties;
 using System.Windows.Media;

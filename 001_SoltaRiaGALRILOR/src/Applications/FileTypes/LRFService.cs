@@ -1,6 +1,7 @@
 namespace SoltaRia.GALRILOR.Applications.FileTypes
 {
     using SoltaRia.GALRILOR.Applications.Services;
+    using ImageFormat = SoltaRia.GALRILOR.Resources.ImageFormat;
     using System;
     using System.Drawing;
     using System.IO;
