@@ -13,6 +13,23 @@ namespace SoltaRia.GALRILOR.Applications
     public static class ImageHelper
     {
         /// <summary>
+        /// A JPEG thumbnail of the image in the stream, decoded straight to the given height (the
+        /// width follows the aspect ratio). The readers' metadata code calls this rather than WPF
+        /// itself, so it runs where WPF does not (tests under Mono); there only this call fails.
+        /// </summary>
+        public static byte[] DecodeThumb(Stream stream, int height)
+        {
+            var image = new BitmapImage();
+            image.BeginInit();
+            image.DecodePixelHeight = height;
+            image.StreamSource = stream;
+            // With no caching the image is decoded at once, while the stream is open.
+            image.CacheOption = BitmapCacheOption.None;
+            image.EndInit();
+            return image.ConvertImageToByteArray(ImageFormat.Jpeg);
+        }
+
+        /// <summary>
         /// Encodes the image in the given format (JPEG is the one offered).
         /// </summary>
         public static byte[] ConvertImageToByteArray(this BitmapSource image, ImageFormat format)

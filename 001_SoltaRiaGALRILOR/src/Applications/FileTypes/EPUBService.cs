@@ -11,7 +11,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using SoltaRia.GALRILOR.Applications.Services;
-using ImageFormat = SoltaRia.GALRILOR.Resources.ImageFormat;
 
 namespace SoltaRia.GALRILOR.Applications.FileTypes
 {
@@ -121,13 +120,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                                             try
                                             {
                                                 stream.Position = 0;
-                                                var src = new BitmapImage();
-                                                src.BeginInit();
-                                                src.DecodePixelHeight = thumbHeight;
-                                                src.StreamSource = stream;
-                                                src.CacheOption = BitmapCacheOption.None;
-                                                src.EndInit();
-                                                scanbook.Thumb = ImageHelper.ConvertImageToByteArray(src, ImageFormat.Jpeg);
+                                                scanbook.Thumb = ImageHelper.DecodeThumb(stream, thumbHeight);
                                             }
                                             catch (Exception ex)
                                             {

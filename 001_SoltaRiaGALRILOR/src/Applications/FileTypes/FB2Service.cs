@@ -4,7 +4,6 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using Log = SoltaRia.GALRILOR.Applications.Log;
 using SoltaRia.GALRILOR.Applications.Services;
-using ImageFormat = SoltaRia.GALRILOR.Resources.ImageFormat;
 using SoltaRia.GALRILOR.Applications.Implementations;
 using SoltaRia.GALRILOR.Resources.Properties;
 using System.Windows.Media;
@@ -167,18 +166,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 										try
 										{
 											memoryStream.Position = 0;
-											var bitmapImage = new BitmapImage();
-											bitmapImage.BeginInit();
-											// Decodes straight to the thumb height; the width
-											// follows the aspect ratio.
-											bitmapImage.DecodePixelHeight = thumbHeight;
-											bitmapImage.StreamSource = memoryStream;
-											// With no caching, the image is converted right away,
-											// while the stream is still open.
-											bitmapImage.CacheOption = BitmapCacheOption.None;
-											bitmapImage.EndInit();
-
-											scanbook.Thumb = ImageHelper.ConvertImageToByteArray(bitmapImage, ImageFormat.Jpeg);
+											scanbook.Thumb = ImageHelper.DecodeThumb(memoryStream, thumbHeight);
 										}
 										catch (Exception exception)
 										{

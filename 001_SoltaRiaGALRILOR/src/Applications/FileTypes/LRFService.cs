@@ -1,7 +1,6 @@
 namespace SoltaRia.GALRILOR.Applications.FileTypes
 {
     using SoltaRia.GALRILOR.Applications.Services;
-    using ImageFormat = SoltaRia.GALRILOR.Resources.ImageFormat;
     using System;
     using System.Drawing;
     using System.IO;
@@ -341,16 +340,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                                             // The same stream is reused for the thumbnail, so it
                                             // is rewound after the cover decode.
                                             imageStream.Position = 0;
-                                            BitmapImage myBitmapImage = new BitmapImage();
-                                            myBitmapImage.BeginInit();
-                                            // Only the height is fixed; the width is derived to
-                                            // keep the aspect ratio.
-                                            myBitmapImage.DecodePixelHeight = ThumbHeight;
-                                            myBitmapImage.StreamSource = imageStream;
-                                            myBitmapImage.CacheOption = BitmapCacheOption.None;
-                                            myBitmapImage.EndInit();
-                                            scanbook.Thumb = ImageHelper.ConvertImageToByteArray(myBitmapImage, ImageFormat.Jpeg);
-                                            myBitmapImage = null;
+                                            scanbook.Thumb = ImageHelper.DecodeThumb(imageStream, ThumbHeight);
                                         }
                                         catch (Exception ex)
                                         {

@@ -108,15 +108,7 @@ namespace SoltaRia.GALRILOR.Applications.Scan.FileTypes.Audio
                                     try
                                     {
                                         mstream.Position = 0;
-                                        var bmpImage = new System.Windows.Media.Imaging.BitmapImage();
-                                        bmpImage.BeginInit();
-                                        // Decoding to the thumb height scales the width to match
-                                        // and avoids decoding the full picture.
-                                        bmpImage.DecodePixelHeight = thumbHeight;
-                                        bmpImage.StreamSource = mstream;
-                                        bmpImage.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.None;
-                                        bmpImage.EndInit();
-                                        scanbook.Thumb = ImageHelper.ConvertImageToByteArray(bmpImage, ImageFormat.Jpeg);
+                                        scanbook.Thumb = ImageHelper.DecodeThumb(mstream, thumbHeight);
                                     }
                                     catch (Exception ex)
                                     {
