@@ -62,7 +62,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 				{
 					if (root != null)
 					{
-						var xmlNode = root.SelectSingleNode("//fb:title-info/fb:isbn", xnm);
+						var xmlNode = root.SelectSingleNode("//fb:publish-info/fb:isbn", xnm);
 						if (xmlNode != null)
 						{
 							Action action = null;

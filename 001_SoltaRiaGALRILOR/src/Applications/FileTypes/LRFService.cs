@@ -444,7 +444,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                 }
             }
             //Summary
-            string patternSummary = "<Subject[^>]*>(.*?)</Subject>";
+            string patternSummary = "<FreeText[^>]*>(.*?)</FreeText>";
             Regex regexSummary = new Regex(patternSummary);
             Match matchSummary = regexSummary.Match(xml);
             if (matchSummary.Success && (matchSummary.Groups.Count > 0))
