@@ -130,7 +130,7 @@ namespace com.mobipocket.common.library.reader
         }
 
         /// <summary>
-        /// The culture name of the header's locale code (e.g. 1033 gives "en-US"); empty when unknown.
+        /// The culture name of the header's locale code (e.g. 1033 gives "en-US"); null when unknown.
         /// </summary>
         public string Locale
         {
@@ -138,11 +138,12 @@ namespace com.mobipocket.common.library.reader
             {
                 try
                 {
-                    return CultureInfo.GetCultureInfo(this.locale).Name;
+                    var name = CultureInfo.GetCultureInfo(this.locale).Name;
+                    return name.Length > 0 ? name : null;
                 }
                 catch (ArgumentException)
                 {
-                    return string.Empty;
+                    return null;
                 }
             }
         }
