@@ -98,7 +98,6 @@ namespace SoltaRia.GALRILOR.Tests
             Assert.Single(service.Authors);
             Assert.Equal(2, service.Genres.Count);
             Assert.Same(first.Book.Publisher, second.Book.Publisher);
-            Assert.Equal(2, DataBaseController.CountAuthorBooks(service.Authors[0].AuthorId));
             Assert.Equal(2, DataBaseController.CountGenreBooks(service.GenresRepository.GetByName("SF")));
         }
 

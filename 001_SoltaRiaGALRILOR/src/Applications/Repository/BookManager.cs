@@ -155,6 +155,22 @@ namespace SoltaRia.GALRILOR.Applications.Repository
             }
         }
 
+        /// <summary>
+        /// The thumb made from the front cover file, when there is one.
+        /// </summary>
+        public void SetThumbFromFront()
+        {
+            var path = Book.FrontCoverLocation;
+            if (string.IsNullOrEmpty(path) || !File.Exists(path))
+            {
+                return;
+            }
+            using (var stream = File.OpenRead(path))
+            {
+                Book.Thumb = ImageHelper.DecodeThumb(stream, ApplicationController.Container.GetExportedValue<IUserSettingsService>().ThumbHeight);
+            }
+        }
+
         public void DownloadOrSetFrontCover(WebBook webBook)
         {
             SetFrontCoverLocation(DownloadOrLocal(webBook.LargeImage, string.Empty));
