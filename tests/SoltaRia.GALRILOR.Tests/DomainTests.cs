@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-using System.ComponentModel.Composition.Hosting;
+using System.IO;
 using SoltaRia.GALRILOR.Applications.Controllers;
 using SoltaRia.GALRILOR.Applications.Services;
 using SoltaRia.GALRILOR.Domain;
@@ -41,6 +41,19 @@ namespace SoltaRia.GALRILOR.Tests
             Assert.Equal("512 bytes", new BookFile { Size = 512 }.FormatSize);
             Assert.Equal("1.5 MB", new BookFile { Size = 1536 * 1024 }.FormatSize);
             Assert.Equal("0 bytes", new BookFile().FormatSize);
+        }
+
+        [Fact]
+        public void BookFileStoresItsPathRelativeToItsDrive()
+        {
+            var root = Path.GetPathRoot(Path.GetTempPath());
+            var location = Path.Combine(root, "books", "dune", "dune.epub");
+            var file = new BookFile { Drive = new Drive { Letter = root } };
+
+            file.SetPath(location);
+
+            Assert.Equal(Path.Combine("books", "dune", "dune.epub"), file.Path);
+            Assert.Equal(location, file.BookLocation);
         }
 
         [Fact]

@@ -55,10 +55,10 @@ namespace SoltaRia.GALRILOR.Domain
         {
             if (string.IsNullOrEmpty(newpath))
                 return;
-            // Strips the drive letter wherever it occurs, then the leading separator, so
+            // Strips the leading drive letter, then the leading separator, so
             // "D:\Books\a.pdf" with Letter "D:" is stored as "Books\a.pdf". Drive must be set
             // first, or Drive.Letter throws; a null or empty path leaves Path unchanged.
-            newpath = newpath.Replace(Drive.Letter,string.Empty);
+            if (newpath.StartsWith(Drive.Letter)) newpath = newpath.Substring(Drive.Letter.Length);
             Path = newpath.TrimStart(System.IO.Path.DirectorySeparatorChar);
             // BookLocation is computed from Path, so bindings to it are told to refresh as well.
             RaisePropertyChanged("BookLocation");
