@@ -120,13 +120,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                                             try
                                             {
                                                 stream.Position = 0;
-                                                var src = new BitmapImage();
-                                                src.BeginInit();
-                                                src.DecodePixelHeight = thumbHeight;
-                                                src.StreamSource = stream;
-                                                src.CacheOption = BitmapCacheOption.None;
-                                                src.EndInit();
-                                                scanbook.Thumb = ImageHelper.ConvertImageToByteArray(src, ImageFormat.Jpeg);
+                                                scanbook.Thumb = ImageHelper.DecodeThumb(stream, thumbHeight);
                                             }
                                             catch (Exception ex)
                                             {

@@ -62,7 +62,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 				{
 					if (root != null)
 					{
-						var xmlNode = root.SelectSingleNode("//fb:title-info/fb:isbn", xnm);
+						var xmlNode = root.SelectSingleNode("//fb:publish-info/fb:isbn", xnm);
 						if (xmlNode != null)
 						{
 							Action action = null;
@@ -166,18 +166,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 										try
 										{
 											memoryStream.Position = 0;
-											var bitmapImage = new BitmapImage();
-											bitmapImage.BeginInit();
-											// Decodes straight to the thumb height; the width
-											// follows the aspect ratio.
-											bitmapImage.DecodePixelHeight = thumbHeight;
-											bitmapImage.StreamSource = memoryStream;
-											// With no caching, the image is converted right away,
-											// while the stream is still open.
-											bitmapImage.CacheOption = BitmapCacheOption.None;
-											bitmapImage.EndInit();
-
-											scanbook.Thumb = ImageHelper.ConvertImageToByteArray(bitmapImage, ImageFormat.Jpeg);
+											scanbook.Thumb = ImageHelper.DecodeThumb(memoryStream, thumbHeight);
 										}
 										catch (Exception exception)
 										{

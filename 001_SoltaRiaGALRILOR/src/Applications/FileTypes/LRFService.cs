@@ -340,16 +340,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                                             // The same stream is reused for the thumbnail, so it
                                             // is rewound after the cover decode.
                                             imageStream.Position = 0;
-                                            BitmapImage myBitmapImage = new BitmapImage();
-                                            myBitmapImage.BeginInit();
-                                            // Only the height is fixed; the width is derived to
-                                            // keep the aspect ratio.
-                                            myBitmapImage.DecodePixelHeight = ThumbHeight;
-                                            myBitmapImage.StreamSource = imageStream;
-                                            myBitmapImage.CacheOption = BitmapCacheOption.None;
-                                            myBitmapImage.EndInit();
-                                            scanbook.Thumb = ImageHelper.ConvertImageToByteArray(myBitmapImage, ImageFormat.Jpeg);
-                                            myBitmapImage = null;
+                                            scanbook.Thumb = ImageHelper.DecodeThumb(imageStream, ThumbHeight);
                                         }
                                         catch (Exception ex)
                                         {
@@ -453,7 +444,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                 }
             }
             //Summary
-            string patternSummary = "<Subject[^>]*>(.*?)</Subject>";
+            string patternSummary = "<FreeText[^>]*>(.*?)</FreeText>";
             Regex regexSummary = new Regex(patternSummary);
             Match matchSummary = regexSummary.Match(xml);
             if (matchSummary.Success && (matchSummary.Groups.Count > 0))
