@@ -1,6 +1,10 @@
+using System;
+using System.IO;
+using System.Linq;
 using SoltaRia.Common;
 using SoltaRia.GALRILOR.Applications;
 using SoltaRia.GALRILOR.Applications.Controllers;
+using SoltaRia.GALRILOR.Applications.FileTypes;
 using SoltaRia.GALRILOR.Applications.RTF;
 using SoltaRia.GALRILOR.Applications.Services;
 using SoltaRia.GALRILOR.Domain;
@@ -10,6 +14,48 @@ namespace SoltaRia.GALRILOR.Tests
 {
     public class ConverterTests
     {
+        [Fact]
+        public void ScanBookBecomesOneBookLinkedToTheLibrary()
+        {
+            ApplicationController.Container = TestContainer.Create();
+            var service = ApplicationController.Container.GetExportedValue<IEntityService>();
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            var file = Path.Combine(folder, "dune.txt");
+            File.WriteAllText(file, "Dune. ISBN 0-306-40615-2");
+            try
+            {
+                Func<Book> convert = () =>
+                {
+                    var scan = new TXTBook(null, file, new FileInfo(file).Length) { Title = "Dune", Publisher = "Ace", Series = "Dune Chronicles", Edition = "2" };
+                    scan.Authors.Add(new BaseAuthorInfo("Frank Herbert"));
+                    scan.Authors.Add(new BaseAuthorInfo("Brian Herbert"));
+                    scan.ExtractISBNFileContentMethod();
+                    return new BookConverter<ScanBook>(new ScanBook[] { scan }).ConvertToBook().Single();
+                };
+                var first = convert();
+                var second = convert();
+
+                Assert.Equal("Dune", first.Title);
+                Assert.Equal("9780306406157", first.ISBN13);
+                Assert.Equal("2", first.Edition);
+                Assert.Equal(new[] { "Frank Herbert", "Brian Herbert" }, first.Authors.Select(a => a.Name));
+                Assert.Equal(first.Authors, second.Authors);
+                Assert.Equal(2, service.Authors.Count);
+                Assert.Same(service.Publishers.Single(), first.Publisher);
+                Assert.Same(first.Publisher, second.Publisher);
+                Assert.Same(service.Seriess.Single(), second.Series);
+                Assert.Same(first.Series, second.Series);
+                Assert.Equal(file, first.BookFiles.Single().BookLocation);
+                Assert.Same(service.DrivesRepository.SyncItems.Single(), first.BookFiles.Single().Drive);
+                Assert.Same(first.BookFiles.Single().Drive, second.BookFiles.Single().Drive);
+                Assert.NotNull(first.DateAdd);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]

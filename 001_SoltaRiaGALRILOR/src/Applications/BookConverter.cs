@@ -15,6 +15,8 @@ using SoltaRia.GALRILOR.Applications.RTF;
 using SoltaRia.GALRILOR.Applications.Services;
 using SoltaRia.GALRILOR.Domain;
 using AmazonHelper;
+using SoltaRia.Common;
+using SoltaRia.GALRILOR.Resources;
 
 namespace SoltaRia.GALRILOR.Applications
 {
@@ -1036,6 +1038,11 @@ namespace SoltaRia.GALRILOR.Applications
                         IntPtr ptr = img.GetHbitmap();
                         try
                         {
+                            // The WPF work runs in a method of its own, so a host without WPF (tests under
+                            // Mono) fails only this step.
+                            SaveCover();
+                            void SaveCover()
+                            {
                             BitmapSource bitmap = Imaging.CreateBitmapSourceFromHBitmap(ptr, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
                             if (ImageHelper.SaveImageToDisk(bitmap, nf, string.Format("e1RlCAZENhFg7ngPa8.zEHZnBBzwgyU", ext)))
@@ -1052,6 +1059,7 @@ namespace SoltaRia.GALRILOR.Applications
                                         sbook.Thumb = bitmap.ConvertImageToByteArray(ImageFormat.Jpeg);
                                     }
                                 }
+                            }
                             }
                         }
                         catch (Exception ex)

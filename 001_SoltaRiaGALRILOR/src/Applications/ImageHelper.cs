@@ -2,7 +2,9 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
+using SoltaRia.GALRILOR.Domain;
 using SoltaRia.GALRILOR.Resources;
 
 namespace SoltaRia.GALRILOR.Applications
@@ -57,5 +59,67 @@ namespace SoltaRia.GALRILOR.Applications
             }
             return result;
         }
+
+        /// <summary>
+        /// Scales the book's thumbnail down to the height (the width follows); a lower one stays
+        /// as it is.
+        /// </summary>
+        public static void ResizeThumb(Book book, int height)
+        {
+            try
+            {
+                using (var source = new MemoryStream(book.Thumb))
+                using (var image = Image.FromStream(source))
+                {
+                    if (height <= 0 || image.Height <= height)
+                    {
+                        return;
+                    }
+                    using (var thumb = ResizeImage(image, new System.Windows.Size(image.Width, height)))
+                    using (var stream = new MemoryStream())
+                    {
+                        thumb.Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
+                        book.Thumb = stream.ToArray();
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Logger.Error(e);
+            }
+        }
+
+        /// <summary>
+        /// Writes the image to the path, as PNG, BMP or GIF when the format names one, else as
+        /// JPEG; false when it could not be written.
+        /// </summary>
+        public static bool SaveImageToDisk(BitmapSource image, string path, string format)
+        {
+            try
+            {
+                format = format.ToLowerInvariant();
+                BitmapEncoder encoder = format.Contains("png") ? new PngBitmapEncoder()
+                    : format.Contains("bmp") ? new BmpBitmapEncoder()
+                    : format.Contains("gif") ? new GifBitmapEncoder()
+                    : (BitmapEncoder)new JpegBitmapEncoder();
+                encoder.Frames.Add(BitmapFrame.Create(image));
+                using (var stream = File.Create(path))
+                {
+                    encoder.Save(stream);
+                }
+                return true;
+            }
+            catch (Exception e)
+            {
+                Log.Logger.Error(e);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Frees a GDI handle, such as the one Bitmap.GetHbitmap gives.
+        /// </summary>
+        [DllImport("gdi32.dll")]
+        public static extern bool DeleteObject(IntPtr handle);
     }
 }
