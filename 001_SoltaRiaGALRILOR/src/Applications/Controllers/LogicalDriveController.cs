@@ -1,4 +1,6 @@
 using System.ComponentModel.Composition;
+using System.IO;
+using System.Linq;
 using SoltaRia.GALRILOR.Applications.Repository;
 using SoltaRia.GALRILOR.Domain;
 
@@ -12,16 +14,24 @@ namespace SoltaRia.GALRILOR.Applications.Controllers
     public class LogicalDriveController
     {
         /// <summary>
-        /// Adds the file at the path to the book; false when the path has no root.
+        /// Puts the book's file at the path (a book without one gets it); false when the path has
+        /// no root.
         /// </summary>
         public bool SetBookLocation(Book book, string path)
         {
-            BookFile bookFile = BookManager.CreateBookFile(path);
-            if (bookFile == null)
+            if (string.IsNullOrEmpty(path) || BookExtension.GetDriveByFilePath(path) == null)
             {
                 return false;
             }
-            new BookManager(book).AddBookFile(bookFile);
+            BookFile bookFile = book.BookFiles.FirstOrDefault();
+            if (bookFile == null)
+            {
+                new BookManager(book).AddBookFile(BookManager.CreateBookFile(path));
+            }
+            else
+            {
+                BookManager.ChangePathBookFile(path, bookFile, File.Exists(path) ? new FileInfo(path).Length : bookFile.Size ?? 0);
+            }
             return true;
         }
 
