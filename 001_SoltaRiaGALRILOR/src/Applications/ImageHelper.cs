@@ -2,8 +2,12 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
+using System.Net;
 using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
+using SoltaRia.Common;
+using SoltaRia.GALRILOR.Applications.Controllers;
+using SoltaRia.GALRILOR.Applications.ViewModels;
 using SoltaRia.GALRILOR.Domain;
 using SoltaRia.GALRILOR.Resources;
 
@@ -114,6 +118,43 @@ namespace SoltaRia.GALRILOR.Applications
                 Log.Logger.Error(e);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Downloads the front or back cover of the found book into a temporary file behind a progress window and
+        /// points the book at that file, so the cover can be shown and stored from there. A failed download is
+        /// reported by the progress window and leaves the book as it was.
+        /// </summary>
+        public static void DownloadCoverWindow(WebBook webBook, bool front, object owner)
+        {
+            var address = front ? webBook.LargeImage : webBook.BackImage;
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg");
+            var progress = ApplicationController.Container.GetExportedValue<ProgressViewModel>();
+            progress.Text = address;
+            progress.IsIndeterminate = true;
+            progress.IsCancelVisible = false;
+            progress.DoWork = () =>
+            {
+                using (var client = new WebClient())
+                {
+                    client.DownloadFile(address, file);
+                }
+            };
+            progress.CompleteWork = () =>
+            {
+                if (File.Exists(file))
+                {
+                    if (front)
+                    {
+                        webBook.LargeImage = file;
+                    }
+                    else
+                    {
+                        webBook.BackImage = file;
+                    }
+                }
+            };
+            progress.ShowDialog(owner);
         }
 
         /// <summary>

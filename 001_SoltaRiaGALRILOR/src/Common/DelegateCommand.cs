@@ -4,7 +4,7 @@ using System.Windows.Input;
 namespace SoltaRia.Common
 {
     /// <summary>
-    /// Command that calls the given delegates; CanExecuteChanged is raised on request.
+    /// Command that calls the given delegates.
     /// </summary>
     public class DelegateCommand : ICommand
     {
@@ -21,7 +21,14 @@ namespace SoltaRia.Common
             this.canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        private EventHandler canExecuteChanged;
+
+        // Raised on request, and whenever WPF asks its commands again (after input).
+        public event EventHandler CanExecuteChanged
+        {
+            add { canExecuteChanged += value; CommandManager.RequerySuggested += value; }
+            remove { canExecuteChanged -= value; CommandManager.RequerySuggested -= value; }
+        }
 
         public bool CanExecute(object parameter)
         {
@@ -43,7 +50,7 @@ namespace SoltaRia.Common
 
         public void RaiseCanExecuteChanged()
         {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            canExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 
@@ -65,7 +72,14 @@ namespace SoltaRia.Common
             this.canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        private EventHandler canExecuteChanged;
+
+        // Raised on request, and whenever WPF asks its commands again (after input).
+        public event EventHandler CanExecuteChanged
+        {
+            add { canExecuteChanged += value; CommandManager.RequerySuggested += value; }
+            remove { canExecuteChanged -= value; CommandManager.RequerySuggested -= value; }
+        }
 
         public bool CanExecute(object parameter)
         {
@@ -82,7 +96,7 @@ namespace SoltaRia.Common
 
         public void RaiseCanExecuteChanged()
         {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            canExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }
