@@ -7,11 +7,11 @@ using SoltaRia.GALRILOR.Applications.Controllers;
 namespace SoltaRia.GALRILOR.Tests
 {
     /// <summary>
-    /// The container the start builds over the program's assembly, less the WPF types that Mono can't load.
+    /// The container the start builds over the program's assembly, less the WPF types that Mono can't load, plus the test doubles given.
     /// </summary>
     internal static class TestContainer
     {
-        public static CompositionContainer Create()
+        public static CompositionContainer Create(params Type[] extraTypes)
         {
             Type[] types;
             try
@@ -22,7 +22,7 @@ namespace SoltaRia.GALRILOR.Tests
             {
                 types = e.Types.Where(t => t != null).ToArray();
             }
-            return new CompositionContainer(new TypeCatalog(types.Where(t => !t.Name.Contains("<") && Loads(t))));
+            return new CompositionContainer(new TypeCatalog(types.Where(t => !t.Name.Contains("<") && Loads(t)).Concat(extraTypes)));
         }
 
         private static bool Loads(Type type)

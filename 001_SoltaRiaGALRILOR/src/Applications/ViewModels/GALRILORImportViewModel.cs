@@ -113,14 +113,14 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
 
         /// <summary>
         /// Closes any previous import before opening a new one, so only one source connection stays
-        /// open at a time. Nothing happens for a path that does not exist, and the previous import
-        /// object stays assigned.
+        /// open at a time. A path that does not exist, or of another extension, leaves no import.
         /// </summary>
         private void CreateImport(string path)
         {
             if (import != null)
             {
                 import.CloseConnection();
+                import = null;
             }
             if (File.Exists(path))
             {
@@ -141,6 +141,8 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
                         case ".galrilor":
                             import = new AEMv2Import(path);
                           break;
+                        default:
+                            return;
                     }
                 }
                 // Lookup tables are reloaded from the new source and all three filters are
@@ -470,7 +472,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
 
         private bool CanLoad()
         {
-            return (!String.IsNullOrEmpty(DbPath) && File.Exists(DbPath));
+            return (import != null && !String.IsNullOrEmpty(DbPath) && File.Exists(DbPath));
 
         }
 

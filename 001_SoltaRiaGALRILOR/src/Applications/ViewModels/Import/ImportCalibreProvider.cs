@@ -118,8 +118,8 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                                    @" AS Name " +
                                    $@"FROM [books_ratings_link] LEFT OUTER JOIN [ratings] ON ratings.id = books_ratings_link.rating WHERE books_ratings_link.book={book.id}; ");
                         // The rating value is read through the Name column of StringT, whatever
-                        // its type in the database.
-                        newBookManager.SetRating(ratings.FirstOrDefault()?.Name);
+                        // its type in the database; the source rates 0-10, the library 0-5.
+                        newBookManager.SetRating(double.TryParse(ratings.FirstOrDefault()?.Name, out var rating) ? rating / 2 : (double?)null);
 
 
                         // Without a stored folder the book gets neither files nor a cover.

@@ -327,10 +327,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                                         using (var authorCommand = new SqlCeCommand(selectAuthorInGalrilorCommand, connection))
                                         {
                                             authorCommand.Parameters.AddWithValue("@bookId", importBook.GalrilorBookId);
-                                            // SingleRow asks the provider for at most one row, so
-                                            // only the first author linked to the book is read
-                                            // even though the join can return several.
-                                            using (var authorReader = authorCommand.ExecuteReader(System.Data.CommandBehavior.SingleRow))
+                                            using (var authorReader = authorCommand.ExecuteReader())
                                             {
                                                 while (authorReader.Read())
                                                 {
