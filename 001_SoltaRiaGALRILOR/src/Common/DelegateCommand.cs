@@ -4,12 +4,14 @@ using System.Windows.Input;
 namespace SoltaRia.Common
 {
     /// <summary>
-    /// Command that calls the given delegates; CanExecuteChanged is raised on request.
+    /// Command that calls the given delegates; CanExecuteChanged is raised on request and whenever
+    /// WPF asks its commands again (the view models change the state they test without raising it).
     /// </summary>
     public class DelegateCommand : ICommand
     {
         private readonly Action execute;
         private readonly Func<bool> canExecute;
+        private EventHandler canExecuteChanged;
 
         public DelegateCommand(Action execute) : this(execute, null)
         {
@@ -21,7 +23,11 @@ namespace SoltaRia.Common
             this.canExecute = canExecute;
         }
 
-        public event EventHandler CanExecuteChanged;
+        public event EventHandler CanExecuteChanged
+        {
+            add { canExecuteChanged += value; CommandManager.RequerySuggested += value; }
+            remove { canExecuteChanged -= value; CommandManager.RequerySuggested -= value; }
+        }
 
         public bool CanExecute(object parameter)
         {
@@ -43,7 +49,7 @@ namespace SoltaRia.Common
 
         public void RaiseCanExecuteChanged()
         {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            canExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 

@@ -23,7 +23,6 @@ using SoltaRia.GALRILOR.Applications.Views;
 using SoltaRia.Common;
 using SoltaRia.Common.Script;
 using DelegateCommand = SoltaRia.Common.DelegateCommand;
-using Resources = SoltaRia.GALRILOR.Resources.Strings;
 using SoltaRia.GALRILOR.Applications.Import.CSV;
 using SoltaRia.GALRILOR.Domain;
 
@@ -31,6 +30,7 @@ using SoltaRia.GALRILOR.Domain;
 
 namespace SoltaRia.GALRILOR.Applications.ViewModels.Export
 {
+    using Resources = SoltaRia.GALRILOR.Resources.Strings;
     /// <summary>
     ///     Export View
     /// </summary>
@@ -582,7 +582,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Export
             templateBuilder.Replace("<Files>", book.GetBookFilesLine());
             return templateBuilder.Replace("<Author>", BookExtension.GetBookAuthor(book)).Replace(
                 "<Year>",
-                book.Year.HasValue
+                book.Year != 0
                     ? book.Year.ToString()
                     : string.Empty).ToString();
         }
