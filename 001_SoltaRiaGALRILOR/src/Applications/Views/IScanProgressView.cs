@@ -3,7 +3,7 @@ using System.Waf.Applications;
 namespace SoltaRia.GALRILOR.Applications.Views
 {
     /// <summary>
-    /// Progress page of the scan, import and export wizards, told apart by its type.
+    /// Wizard page showing the progress of a running scan, import or export.
     /// </summary>
     public interface IScanProgressView : IView
     {
