@@ -123,19 +123,20 @@ namespace SoltaRia.GALRILOR.Tests
             File.WriteAllText(file, "<library><books>"
                                     + "<book><title>T</title><id>abcdefghijkl</id><contributor>A, B</contributor><identifier><type>ISBN</type><value>0306406152</value></identifier></book>"
                                     + "<book><id>untitled0000</id></book>"
-                                    + "<book><title>U</title><id>mnopqrstuvwx</id></book></books></library>");
+                                    + "<book><title>U</title><id>mnopqrstuvwx</id></book><book><title>V</title><id>yz0123456789</id></book></books></library>");
             var provider = new ImportGoogleProvider(file, null);
 
             var rows = provider.ImportBooksAsync(new CancellationTokenSource(), service).Result;
-            var books = provider.ConvertAsync(new CancellationTokenSource(), service, rows).Result;
+            FakeGooglePlugin.Cancel = new CancellationTokenSource();
+            var books = provider.ConvertAsync(FakeGooglePlugin.Cancel, service, rows).Result;
 
-            Assert.Equal(new[] { "T", "U" }, rows.Select(r => r.title));
+            Assert.Equal(new[] { "T", "U", "V" }, rows.Select(r => r.title));
             Assert.Equal(new[] { KnownIsbn, "0306406152", "True" }, new[] { rows[0].ISBN13, rows[0].ISBN10, rows[0].IsISBN13Exists.ToString() });
             Assert.Equal(new[] { "A", "B" }, rows[0].BaseAuthors.Select(a => a.Name));
             Assert.Equal(string.Format(ImportGoogleProvider.URL_THUMB, "abcdefghijkl"), rows[0].SmallImage);
             Assert.Equal(new[] { "Found abcdefghijkl", "Found mnopqrstuvwx" }, books.Select(b => b.Title));
             Assert.Equal("mnopqrstuvwx", books[1].GoogleID);
-            Assert.True(rows.All(r => r.IsImported));
+            Assert.Equal(new[] { true, true, false }, rows.Select(r => r.IsImported));
         }
 
         [Fact]
@@ -262,11 +263,12 @@ namespace SoltaRia.GALRILOR.Tests
         }
 
         /// <summary>
-        /// Finds a book for any Google id.
+        /// Finds a book for any Google id; the search for "mnopqrstuvwx" cancels the conversion.
         /// </summary>
         [Export(typeof(ISitePlugin))]
         public class FakeGooglePlugin : ISitePlugin
         {
+            public static CancellationTokenSource Cancel;
             private readonly List<WebBook> webBooks = new List<WebBook>();
             public string Name => Site;
             public string Site => "Google.com";
@@ -280,6 +282,10 @@ namespace SoltaRia.GALRILOR.Tests
             public void Search(string text)
             {
                 webBooks.Clear();
+                if (text == "mnopqrstuvwx")
+                {
+                    Cancel?.Cancel();
+                }
                 webBooks.Add(new WebBook { Title = "Found " + text, GoogleID = text.ToUpper(), Identifier = text });
             }
         }

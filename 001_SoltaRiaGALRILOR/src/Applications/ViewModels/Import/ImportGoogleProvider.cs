@@ -78,9 +78,9 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
         // rows are marked imported.
         foreach (var importBook in books.ToList())
         {
-            // Unlike the CSV provider, cancelling here discards every book converted so far.
+            // As in the CSV provider, cancelling here returns the books converted so far.
             if (cts.Token.IsCancellationRequested)
-              return new List<Book>();
+              break;
             count++;
 
             OnProgressChanged(new ProgressArgs(count,string.Format(Strings.Importingprog, count, totalBooks), "'" + importBook.title + "'"));
