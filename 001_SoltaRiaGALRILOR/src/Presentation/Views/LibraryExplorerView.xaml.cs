@@ -34,7 +34,7 @@ namespace SoltaRia.GALRILOR.Presentation.Views
         {
             if (panes.SelectedItem is ListBoxItem item && DataContext is LibraryExplorerViewModel viewModel)
             {
-                viewModel.SetPane.Execute(item.Tag);
+                viewModel.SetPane?.Execute(item.Tag);
             }
         }
     }
