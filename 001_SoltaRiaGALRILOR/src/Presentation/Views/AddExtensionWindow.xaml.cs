@@ -15,7 +15,7 @@ namespace SoltaRia.GALRILOR.Presentation.Views
 
         public void FocusFirstControl()
         {
-            name.Focus();
+            extensionBox.Focus();
         }
 
         public void ShowDialog(object owner)

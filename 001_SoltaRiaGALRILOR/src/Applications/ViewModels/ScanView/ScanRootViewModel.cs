@@ -466,7 +466,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.ScanView
                 // Leading and trailing dots are stripped and one is added back in lowercase, e.g.
                 // "..PDF" becomes ".pdf"; an extension already in the list is not added again.
                 var name = addForm.ExtensionName.Trim('.');
-                var newext = new FileExtensionViewModel("." + name.ToLower()) { IsChecked = true };
+                var newext = new FileExtensionViewModel("." + name.ToLower()) { IsChecked = true, Remove = RemoveExtension };
                 if (ListExtensions.All(e => e.Name != newext.Name))
                     ListExtensions.Add(newext);
             }
