@@ -72,7 +72,7 @@ namespace SoltaRia.GALRILOR.Applications.Services
         public bool IsAutoChangeAudioFile { get; set; }
         public bool IsBackupBook { get; set; }
         public string OPDSServerName { get; set; }
-        public string OPDSServerPort { get; set; }
+        public string OPDSServerPort { get; set; } = "8080";
         public int OPDSThreshold { get; set; }
         public int OPDSWrongAttemptsCount { get; set; }
         public bool OPDSUseAbsoluteUri { get; set; }

@@ -8,6 +8,7 @@ using SoltaRia.GALRILOR.Applications.Views.BookPresenter;
 using SoltaRia.GALRILOR.Domain;
 using System.Waf.Applications;
 using SoltaRia.GALRILOR.Applications.ViewModels.BookPresenter;
+using IBook3DView = SoltaRia.GALRILOR.Applications.Views.BookPresenter.IBook3DView;
 
 namespace SoltaRia.GALRILOR.Applications.ViewModels
 {

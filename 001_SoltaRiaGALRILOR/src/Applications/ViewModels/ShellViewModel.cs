@@ -1,46 +1,122 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Diagnostics;
+using System.Linq;
+using System.Net;
 using System.Waf.Applications;
+using System.Windows.Input;
+using AlfaReader.ReaderService;
+using SoltaRia.Common;
 using SoltaRia.GALRILOR.Applications.Controllers;
 using SoltaRia.GALRILOR.Applications.Helpers;
+using SoltaRia.GALRILOR.Applications.Services;
 using SoltaRia.GALRILOR.Applications.ViewModels.BookPresenter;
 using SoltaRia.GALRILOR.Applications.Views;
+using SoltaRia.GALRILOR.Domain;
+using DelegateCommand = SoltaRia.Common.DelegateCommand;
 
 namespace SoltaRia.GALRILOR.Applications.ViewModels
 {
     /// <summary>
-    /// The main window: the book presenter, the option pages and the web server.
+    /// The main window: the library's books, the book presenter, the option pages and the web server.
     /// </summary>
     [Export]
     public class ShellViewModel : ViewModel<IShellView>
     {
+        private readonly IEntityService entityService;
+        private readonly IUserSettingsService settings;
+        private readonly BookController bookController;
+        private WebServer webServer;
+        private IOptionsView optionsView;
+        private bool optionsSaved;
+        private int optionsPage;
+
         [ImportingConstructor]
-        public ShellViewModel(IShellView view, BookPresenterViewModel bookPresenter) : base(view)
+        public ShellViewModel(IShellView view, BookPresenterViewModel bookPresenter, IEntityService entityService,
+            IUserSettingsService settings, BookController bookController) : base(view)
         {
             BookPresenter = bookPresenter;
+            this.entityService = entityService;
+            this.settings = settings;
+            this.bookController = bookController;
+            SelectionChangedCommand = new DelegateCommand<IList>(SelectionChanged);
+            ShowOptions = new DelegateCommand(() => ShowOptionsWindow(0));
+            SaveOptions = new DelegateCommand(SaveOptionsMethod);
+            StartWebServer = new DelegateCommand(StartWebServerMethod);
+            Exit = new DelegateCommand(() => ViewCore.Close());
         }
 
         public BookPresenterViewModel BookPresenter { get; }
 
+        public SyncObservableCollection<Book> Books => entityService.Books;
+
+        public IUserSettingsService Settings => settings;
+
         /// <summary>
-        /// The main window, the owner of the dialogs opened from it.
+        /// The page the options window opens on.
         /// </summary>
-        public object PresenterView
+        public int OptionsPage
         {
-            get { return View; }
+            get { return optionsPage; }
+            set { SetProperty(ref optionsPage, value); }
         }
+
+        /// <summary>
+        /// Takes the books selected in the list (IList of Book).
+        /// </summary>
+        public ICommand SelectionChangedCommand { get; }
+
+        public ICommand ShowOptions { get; }
+
+        public ICommand SaveOptions { get; }
+
+        public ICommand StartWebServer { get; }
+
+        public ICommand Exit { get; }
+
+        #region Screens
+        // The commands that open the other screens (scan, retrieve ISBN, import, BookCat/old
+        // import, export, edit selected books, web search, web update) go here, each bound to an
+        // item of the Library menu in ShellWindow.xaml. Dialogs take ViewCore (IShellView) as owner.
+        #endregion
 
         public void Show()
         {
             ViewCore.Show();
         }
 
+        /// <summary>
+        /// Nothing is left to load here: the start opens the library before the shell is made.
+        /// </summary>
         public void LoadComplete()
         {
         }
 
+        /// <summary>
+        /// Serves the library on the port of the settings (OPDS catalogue and files); a second call
+        /// while it runs does nothing.
+        /// </summary>
         public void StartWebServerMethod()
         {
+            if (webServer != null)
+            {
+                return;
+            }
+            try
+            {
+                var credential = settings.IsUseAuthentication ? new NetworkCredential(settings.WebServerUser, settings.WebServerPassword) : null;
+                var server = new WebServer(string.Format("http://+:{0}/", settings.OPDSServerPort),
+                    string.IsNullOrEmpty(settings.OPDSServerName) ? ApplicationConstants.ProgramName : settings.OPDSServerName,
+                    entityService.Books, credential);
+                server.Start();
+                webServer = server;
+            }
+            catch (Exception e)
+            {
+                ApplicationController.ShowError(e);
+            }
         }
 
         public void ShowOptionsWindow(int page)
@@ -48,8 +124,21 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
             ShowOptionsWindow(page, View);
         }
 
+        /// <summary>
+        /// The options window over the settings, opened on the page (4 = transfer of web and import
+        /// data, 5 = web server). OK saves them; any other close reloads the saved values.
+        /// </summary>
         public void ShowOptionsWindow(int page, object owner)
         {
+            OptionsPage = page;
+            optionsView = ApplicationController.Container.GetExportedValue<IOptionsView>();
+            optionsView.DataContext = this;
+            optionsSaved = false;
+            optionsView.ShowDialog(owner);
+            if (!optionsSaved)
+            {
+                settings.Reload();
+            }
         }
 
         /// <summary>
@@ -58,6 +147,24 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
         public void ShowBuyNow(AVersion version)
         {
             Process.Start(ApplicationConstants.BuyNowUrl);
+        }
+
+        private void SaveOptionsMethod()
+        {
+            settings.Save();
+            optionsSaved = true;
+            optionsView.Close();
+        }
+
+        private void SelectionChanged(IList items)
+        {
+            var books = items?.OfType<Book>().ToList() ?? new List<Book>();
+            bookController.SelectedBooks.Clear();
+            foreach (var book in books)
+            {
+                bookController.SelectedBooks.Add(book);
+            }
+            BookPresenter.BookViewModel.SelectedBook = books.FirstOrDefault();
         }
     }
 }

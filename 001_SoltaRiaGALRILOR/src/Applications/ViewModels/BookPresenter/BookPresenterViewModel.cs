@@ -1,5 +1,6 @@
 using System.ComponentModel.Composition;
 using System.Waf.Foundation;
+using SoltaRia.GALRILOR.Domain;
 
 namespace SoltaRia.GALRILOR.Applications.ViewModels.BookPresenter
 {
@@ -29,13 +30,44 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.BookPresenter
     [Export]
     public class BookViewModel : Model
     {
+        private readonly Book3DViewModel book3D;
         private BookPresenterView bookPresenterView;
         private object presenter;
+        private Book selectedBook;
 
+        [ImportingConstructor]
+        public BookViewModel(Book3DViewModel book3D)
+        {
+            this.book3D = book3D;
+        }
+
+        /// <summary>
+        /// Setting it, even to the mode it has, shows that mode's view: the 3D view for Book3D.
+        /// </summary>
         public BookPresenterView BookPresenterView
         {
             get { return bookPresenterView; }
-            set { bookPresenterView = value; RaisePropertyChanged(nameof(BookPresenterView)); }
+            set
+            {
+                bookPresenterView = value;
+                Presenter = value == BookPresenterView.Book3D ? book3D.View : null;
+                RaisePropertyChanged(nameof(BookPresenterView));
+            }
+        }
+
+        /// <summary>
+        /// The first book selected in the list; the 3D view shows it too.
+        /// </summary>
+        public Book SelectedBook
+        {
+            get { return selectedBook; }
+            set
+            {
+                if (SetProperty(ref selectedBook, value))
+                {
+                    book3D.SelectedBook = value;
+                }
+            }
         }
 
         /// <summary>
