@@ -9,7 +9,7 @@ interface INotifyCollectionStateProvider
     /// <summary>
     /// Gets or sets the requested state for the collection control.
     /// </summary>
-    NotifyCollectionState RequestedState { get; set; }
+    NotifyCollectionAction RequestedState { get; set; }
 }
 
 /// <summary>
