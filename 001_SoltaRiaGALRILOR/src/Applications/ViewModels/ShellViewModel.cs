@@ -13,6 +13,9 @@ using SoltaRia.GALRILOR.Applications.Controllers;
 using SoltaRia.GALRILOR.Applications.Helpers;
 using SoltaRia.GALRILOR.Applications.Services;
 using SoltaRia.GALRILOR.Applications.ViewModels.BookPresenter;
+using SoltaRia.GALRILOR.Applications.ViewModels.Export;
+using SoltaRia.GALRILOR.Applications.ViewModels.Import;
+using SoltaRia.GALRILOR.Applications.ViewModels.ScanView;
 using SoltaRia.GALRILOR.Applications.Views;
 using SoltaRia.GALRILOR.Domain;
 using DelegateCommand = SoltaRia.Common.DelegateCommand;
@@ -35,8 +38,14 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
 
         [ImportingConstructor]
         public ShellViewModel(IShellView view, BookPresenterViewModel bookPresenter, IEntityService entityService,
-            IUserSettingsService settings, BookController bookController) : base(view)
+            IUserSettingsService settings, BookController bookController, LibraryExplorerViewModel libraryExplorer) : base(view)
         {
+            LibraryExplorer = libraryExplorer;
+            LibraryExplorer.Init();
+            LibraryExplorer.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(LibraryExplorerViewModel.SelectedItem)) RaisePropertyChanged(nameof(ShownBooks));
+            };
             BookPresenter = bookPresenter;
             this.entityService = entityService;
             this.settings = settings;
@@ -77,9 +86,48 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
         public ICommand Exit { get; }
 
         #region Screens
-        // The commands that open the other screens (scan, retrieve ISBN, import, BookCat/old
-        // import, export, edit selected books, web search, web update) go here, each bound to an
-        // item of the Library menu in ShellWindow.xaml. Dialogs take ViewCore (IShellView) as owner.
+
+        public ICommand ScanBooks => new DelegateCommand(() => Screen<ScanRootViewModel>().ShowDialog(ViewCore));
+
+        public ICommand RetrieveISBN => new DelegateCommand(RetrieveISBNMethod, () => bookController.SelectedBooks.Any());
+
+        public ICommand Import => new DelegateCommand(() => Screen<ImportRootViewModel>().ShowDialog(ViewCore));
+
+        public ICommand ImportOldLibrary => new DelegateCommand(() => ImportOldLibraryMethod(false));
+
+        public ICommand ImportBookCat => new DelegateCommand(() => ImportOldLibraryMethod(true));
+
+        public ICommand Export => new DelegateCommand(() => Screen<ExportViewModel>().ShowDialog(ViewCore));
+
+        public ICommand EditBooks => new DelegateCommand(() => Screen<EditBooksParametersViewModel>().ShowDialog(View),
+            () => bookController.SelectedBooks.Any());
+
+        /// <summary>
+        /// The side pane of the library explorer; its selected node limits the books listed.
+        /// </summary>
+        public LibraryExplorerViewModel LibraryExplorer { get; }
+
+        public IEnumerable<Book> ShownBooks => (LibraryExplorer.SelectedItem as PaneNode)?.Books ?? (IEnumerable<Book>)Books;
+
+        private static T Screen<T>()
+        {
+            return ApplicationController.Container.GetExportedValue<T>();
+        }
+
+        private void RetrieveISBNMethod()
+        {
+            var container = ApplicationController.Container;
+            var retrieve = new RetrieveISBNViewModel(container, container.GetExportedValue<IRetrieveISBNView>(), settings,
+                entityService, bookController.SelectedBooks.ToList());
+            retrieve.LoadBooks();
+            retrieve.ShowDialog(View);
+        }
+
+        private void ImportOldLibraryMethod(bool isBookCat)
+        {
+            new GALRILORImportViewModel(Screen<IAEMImportView>(), isBookCat).ShowDialog(View);
+        }
+
         #endregion
 
         public void Show()

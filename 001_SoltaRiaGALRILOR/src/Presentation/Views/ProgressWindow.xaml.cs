@@ -14,7 +14,9 @@ namespace SoltaRia.GALRILOR.Presentation.Views
 
         public void ShowDialog(object owner)
         {
-            Owner = owner as Window;
+            // A window not shown yet (a dialog still loading its items) can't own another.
+            var window = owner as Window;
+            if (window != null && window.IsVisible) Owner = window;
             ShowDialog();
         }
     }
