@@ -7,12 +7,11 @@ using SoltaRia.GALRILOR.Applications.Controllers;
 namespace SoltaRia.GALRILOR.Tests
 {
     /// <summary>
-    /// The container the start builds over the program's assembly, less the WPF types that Mono can't load, plus the
-    /// test's own parts (stand-ins for the views).
+    /// The container the start builds over the program's assembly, less the WPF types that Mono can't load, plus the test doubles given.
     /// </summary>
     internal static class TestContainer
     {
-        public static CompositionContainer Create(params Type[] testParts)
+        public static CompositionContainer Create(params Type[] extraTypes)
         {
             Type[] types;
             try
@@ -23,7 +22,7 @@ namespace SoltaRia.GALRILOR.Tests
             {
                 types = e.Types.Where(t => t != null).ToArray();
             }
-            return new CompositionContainer(new TypeCatalog(types.Where(t => !t.Name.Contains("<") && Loads(t)).Concat(testParts)));
+            return new CompositionContainer(new TypeCatalog(types.Where(t => !t.Name.Contains("<") && Loads(t)).Concat(extraTypes)));
         }
 
         private static bool Loads(Type type)

@@ -4,12 +4,14 @@ using System.Windows.Input;
 namespace SoltaRia.Common
 {
     /// <summary>
-    /// Command that calls the given delegates.
+    /// Command that calls the given delegates; CanExecuteChanged is raised on request and whenever
+    /// WPF asks its commands again (the view models change the state they test without raising it).
     /// </summary>
     public class DelegateCommand : ICommand
     {
         private readonly Action execute;
         private readonly Func<bool> canExecute;
+        private EventHandler canExecuteChanged;
 
         public DelegateCommand(Action execute) : this(execute, null)
         {
@@ -21,9 +23,6 @@ namespace SoltaRia.Common
             this.canExecute = canExecute;
         }
 
-        private EventHandler canExecuteChanged;
-
-        // Raised on request, and whenever WPF asks its commands again (after input).
         public event EventHandler CanExecuteChanged
         {
             add { canExecuteChanged += value; CommandManager.RequerySuggested += value; }
@@ -72,14 +71,7 @@ namespace SoltaRia.Common
             this.canExecute = canExecute;
         }
 
-        private EventHandler canExecuteChanged;
-
-        // Raised on request, and whenever WPF asks its commands again (after input).
-        public event EventHandler CanExecuteChanged
-        {
-            add { canExecuteChanged += value; CommandManager.RequerySuggested += value; }
-            remove { canExecuteChanged -= value; CommandManager.RequerySuggested -= value; }
-        }
+        public event EventHandler CanExecuteChanged;
 
         public bool CanExecute(object parameter)
         {
@@ -96,7 +88,7 @@ namespace SoltaRia.Common
 
         public void RaiseCanExecuteChanged()
         {
-            canExecuteChanged?.Invoke(this, EventArgs.Empty);
+            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
         }
     }
 }

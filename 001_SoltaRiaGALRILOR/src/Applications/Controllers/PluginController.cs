@@ -1,16 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
+using System.Linq;
 using SoltaRia.Common;
 using SoltaRia.GALRILOR.Applications.Services;
 
 namespace SoltaRia.GALRILOR.Applications.Controllers
 {
     /// <summary>
-    /// The web-search site plugins: the ISitePlugin exports of the assemblies in the Plugins folder beside the
-    /// program.
+    /// The web-search site plugins: those the program's container holds and the ISitePlugin exports of the
+    /// assemblies in the Plugins folder beside the program.
     /// </summary>
     [Export]
     public class PluginController
@@ -18,12 +20,12 @@ namespace SoltaRia.GALRILOR.Applications.Controllers
         public const string PluginsFolder = "Plugins";
 
         [ImportingConstructor]
-        public PluginController(IUserSettingsService settingsService)
+        public PluginController([ImportMany] IEnumerable<ISitePlugin> sitePlugins, IUserSettingsService settingsService)
         {
             var folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, PluginsFolder);
-            SitePlugins = Directory.Exists(folder)
-                ? new ObservableCollection<ISitePlugin>(new CompositionContainer(new DirectoryCatalog(folder)).GetExportedValues<ISitePlugin>())
-                : new ObservableCollection<ISitePlugin>();
+            SitePlugins = new ObservableCollection<ISitePlugin>(Directory.Exists(folder)
+                ? sitePlugins.Concat(new CompositionContainer(new DirectoryCatalog(folder)).GetExportedValues<ISitePlugin>())
+                : sitePlugins);
 
             // The web search stores the plugins it has listed and the checked ones; a plugin not listed yet keeps
             // its own default.

@@ -78,9 +78,9 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
         // rows are marked imported.
         foreach (var importBook in books.ToList())
         {
-            // Unlike the CSV provider, cancelling here discards every book converted so far.
+            // As in the CSV provider, cancelling here returns the books converted so far.
             if (cts.Token.IsCancellationRequested)
-              return new List<Book>();
+              break;
             count++;
 
             OnProgressChanged(new ProgressArgs(count,string.Format(Strings.Importingprog, count, totalBooks), "'" + importBook.title + "'"));
@@ -168,7 +168,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                       {
                           // Contributors are split on commas and trimmed, so "A, B" yields "A" and
                           // "B".
-                          var result = authors.Split(System.Convert.ToChar(","), StringSplitOptions.RemoveEmptyEntries);
+                          var result = authors.Split(new[] { System.Convert.ToChar(",") }, StringSplitOptions.RemoveEmptyEntries);
                           foreach (var elements in result)
                           {
                               book.BaseAuthors.Add(new BaseAuthor(elements.Trim()));
