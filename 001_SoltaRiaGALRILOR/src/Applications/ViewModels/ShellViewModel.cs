@@ -16,6 +16,8 @@ using SoltaRia.GALRILOR.Applications.ViewModels.BookPresenter;
 using SoltaRia.GALRILOR.Applications.ViewModels.Export;
 using SoltaRia.GALRILOR.Applications.ViewModels.Import;
 using SoltaRia.GALRILOR.Applications.ViewModels.ScanView;
+using SoltaRia.GALRILOR.Applications.ViewModels.WebSearch;
+using SoltaRia.GALRILOR.Applications.ViewModels.WebUpdate;
 using SoltaRia.GALRILOR.Applications.Views;
 using SoltaRia.GALRILOR.Domain;
 using DelegateCommand = SoltaRia.Common.DelegateCommand;
@@ -102,6 +104,16 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
         public ICommand EditBooks => new DelegateCommand(() => Screen<EditBooksParametersViewModel>().ShowDialog(View),
             () => bookController.SelectedBooks.Any());
 
+        public ICommand WebSearch => new DelegateCommand(() => Screen<WebSearchRootViewModel>().ShowDialog(View, false));
+
+        /// <summary>
+        /// Searches the web for the selected book and transfers what is found into it.
+        /// </summary>
+        public ICommand WebSearchSelected => new DelegateCommand(WebSearchSelectedMethod, () => bookController.SelectedBooks.Any());
+
+        public ICommand WebUpdate => new DelegateCommand(() => Screen<WebUpdateRootViewModel>().ShowDialog(View, bookController.SelectedBooks.ToList()),
+            () => bookController.SelectedBooks.Any());
+
         /// <summary>
         /// The side pane of the library explorer; its selected node limits the books listed.
         /// </summary>
@@ -121,6 +133,16 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
                 entityService, bookController.SelectedBooks.ToList());
             retrieve.LoadBooks();
             retrieve.ShowDialog(View);
+        }
+
+        private void WebSearchSelectedMethod()
+        {
+            var book = bookController.SelectedBooks.First();
+            var search = Screen<WebSearchRootViewModel>();
+            search.Book = book;
+            search.IsTransferMode = true;
+            search.SearchText = string.IsNullOrEmpty(book.ISBN13) ? book.Title : book.ISBN13;
+            search.ShowDialog(View, true);
         }
 
         private void ImportOldLibraryMethod(bool isBookCat)
