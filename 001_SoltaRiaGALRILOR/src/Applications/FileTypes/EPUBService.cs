@@ -11,6 +11,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using SoltaRia.GALRILOR.Applications.Services;
+using ImageFormat = SoltaRia.GALRILOR.Resources.ImageFormat;
 
 namespace SoltaRia.GALRILOR.Applications.FileTypes
 {
@@ -120,7 +121,18 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                                             try
                                             {
                                                 stream.Position = 0;
-                                                scanbook.Thumb = ImageHelper.DecodeThumb(stream, thumbHeight);
+                                                // The WPF decoding sits in a local function, so the rest of the reader runs where WPF is missing.
+                                                void DecodeThumb()
+                                                {
+                                                var src = new BitmapImage();
+                                                src.BeginInit();
+                                                src.DecodePixelHeight = thumbHeight;
+                                                src.StreamSource = stream;
+                                                src.CacheOption = BitmapCacheOption.None;
+                                                src.EndInit();
+                                                scanbook.Thumb = ImageHelper.ConvertImageToByteArray(src, ImageFormat.Jpeg);
+                                                }
+                                                DecodeThumb();
                                             }
                                             catch (Exception ex)
                                             {

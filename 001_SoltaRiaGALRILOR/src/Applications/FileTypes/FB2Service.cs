@@ -4,6 +4,7 @@ using System.IO;
 using System.Windows.Media.Imaging;
 using Log = SoltaRia.GALRILOR.Applications.Log;
 using SoltaRia.GALRILOR.Applications.Services;
+using ImageFormat = SoltaRia.GALRILOR.Resources.ImageFormat;
 using SoltaRia.GALRILOR.Applications.Implementations;
 using SoltaRia.GALRILOR.Resources.Properties;
 using System.Windows.Media;
@@ -166,7 +167,23 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 										try
 										{
 											memoryStream.Position = 0;
-											scanbook.Thumb = ImageHelper.DecodeThumb(memoryStream, thumbHeight);
+											// The WPF decoding sits in a local function, so the rest of the reader runs where WPF is missing.
+											void DecodeThumb()
+											{
+											var bitmapImage = new BitmapImage();
+											bitmapImage.BeginInit();
+											// Decodes straight to the thumb height; the width
+											// follows the aspect ratio.
+											bitmapImage.DecodePixelHeight = thumbHeight;
+											bitmapImage.StreamSource = memoryStream;
+											// With no caching, the image is converted right away,
+											// while the stream is still open.
+											bitmapImage.CacheOption = BitmapCacheOption.None;
+											bitmapImage.EndInit();
+
+											scanbook.Thumb = ImageHelper.ConvertImageToByteArray(bitmapImage, ImageFormat.Jpeg);
+											}
+											DecodeThumb();
 										}
 										catch (Exception exception)
 										{

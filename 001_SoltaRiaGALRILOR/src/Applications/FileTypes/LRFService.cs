@@ -1,6 +1,7 @@
 namespace SoltaRia.GALRILOR.Applications.FileTypes
 {
     using SoltaRia.GALRILOR.Applications.Services;
+    using ImageFormat = SoltaRia.GALRILOR.Resources.ImageFormat;
     using System;
     using System.Drawing;
     using System.IO;
@@ -340,7 +341,21 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                                             // The same stream is reused for the thumbnail, so it
                                             // is rewound after the cover decode.
                                             imageStream.Position = 0;
-                                            scanbook.Thumb = ImageHelper.DecodeThumb(imageStream, ThumbHeight);
+                                            // The WPF decoding sits in a local function, so the rest of the reader runs where WPF is missing.
+                                            void DecodeThumb()
+                                            {
+                                            BitmapImage myBitmapImage = new BitmapImage();
+                                            myBitmapImage.BeginInit();
+                                            // Only the height is fixed; the width is derived to
+                                            // keep the aspect ratio.
+                                            myBitmapImage.DecodePixelHeight = ThumbHeight;
+                                            myBitmapImage.StreamSource = imageStream;
+                                            myBitmapImage.CacheOption = BitmapCacheOption.None;
+                                            myBitmapImage.EndInit();
+                                            scanbook.Thumb = ImageHelper.ConvertImageToByteArray(myBitmapImage, ImageFormat.Jpeg);
+                                            myBitmapImage = null;
+                                            }
+                                            DecodeThumb();
                                         }
                                         catch (Exception ex)
                                         {

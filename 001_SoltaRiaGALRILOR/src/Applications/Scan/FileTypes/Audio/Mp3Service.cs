@@ -108,7 +108,20 @@ namespace SoltaRia.GALRILOR.Applications.Scan.FileTypes.Audio
                                     try
                                     {
                                         mstream.Position = 0;
-                                        scanbook.Thumb = ImageHelper.DecodeThumb(mstream, thumbHeight);
+                                        // The WPF decoding sits in a local function, so the rest of the reader runs where WPF is missing.
+                                        void DecodeThumb()
+                                        {
+                                        var bmpImage = new System.Windows.Media.Imaging.BitmapImage();
+                                        bmpImage.BeginInit();
+                                        // Decoding to the thumb height scales the width to match
+                                        // and avoids decoding the full picture.
+                                        bmpImage.DecodePixelHeight = thumbHeight;
+                                        bmpImage.StreamSource = mstream;
+                                        bmpImage.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.None;
+                                        bmpImage.EndInit();
+                                        scanbook.Thumb = ImageHelper.ConvertImageToByteArray(bmpImage, ImageFormat.Jpeg);
+                                        }
+                                        DecodeThumb();
                                     }
                                     catch (Exception ex)
                                     {
