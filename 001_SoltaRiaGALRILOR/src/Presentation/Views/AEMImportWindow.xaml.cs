@@ -30,20 +30,9 @@ namespace SoltaRia.GALRILOR.Presentation.Views
             books.SelectAll();
         }
 
-        /// <summary>
-        /// Keeps the collection bound to the grid's Tag equal to the grid's selection.
-        /// </summary>
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var selected = (IList)books.Tag;
-            foreach (var item in e.RemovedItems)
-            {
-                selected.Remove(item);
-            }
-            foreach (var item in e.AddedItems)
-            {
-                selected.Add(item);
-            }
+            SelectionSync.Apply((IList)books.Tag, e);
         }
     }
 }

@@ -30,20 +30,9 @@ namespace SoltaRia.GALRILOR.Presentation.Views
             items.Items.Refresh();
         }
 
-        /// <summary>
-        /// Keeps the view model's picked items (bound to the list's Tag) in step with the list.
-        /// </summary>
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var picked = (IList)items.Tag;
-            foreach (var item in e.RemovedItems)
-            {
-                picked.Remove(item);
-            }
-            foreach (var item in e.AddedItems)
-            {
-                picked.Add(item);
-            }
+            SelectionSync.Apply((IList)items.Tag, e);
         }
     }
 }
