@@ -1,5 +1,6 @@
-// Stand-in for a web-search site plugin (ISitePlugin): web sites can't be reached here, so this plugin searches the
-// small catalogue file beside it (SitePluginCatalogue.xml) by title, author or ISBN, as a site searches its books.
+// Stand-in for the web-search site plugin of google.com (ISitePlugin): web sites can't be reached here, so this plugin
+// searches the small catalogue file beside it (SitePluginCatalogue.xml) by title, author, ISBN or Google id, as the site
+// searches its books.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -19,7 +20,7 @@ namespace LocalCatalogue
 
         public string Name => "LocalCatalogue";
 
-        public string Site => new Uri(CataloguePath).AbsoluteUri;
+        public string Site => "google.com";
 
         public string SiteName => "Local catalogue";
 
@@ -32,8 +33,8 @@ namespace LocalCatalogue
         public IEnumerable<WebBook> WebBooks => webBooks;
 
         /// <summary>
-        /// Lists the books whose ISBN-10 or ISBN-13 is the text (hyphens and spaces ignored), or whose title and
-        /// authors hold every word of it; like a site's result page, the list gives the short record.
+        /// Lists the books whose Google id is the text, whose ISBN-10 or ISBN-13 is the text (hyphens and spaces ignored),
+        /// or whose title and authors hold every word of it; like a site's result page, the list gives the short record.
         /// </summary>
         public void Search(string text)
         {
@@ -47,7 +48,7 @@ namespace LocalCatalogue
             foreach (var book in Catalogue())
             {
                 var names = ((string)book.Element("title") + " " + string.Join(" ", book.Elements("author").Select(a => a.Value))).ToLowerInvariant();
-                if (isbn == (string)book.Element("isbn10") || isbn == (string)book.Element("isbn13") || words.All(names.Contains))
+                if (text == (string)book.Element("googleid") || isbn == (string)book.Element("isbn10") || isbn == (string)book.Element("isbn13") || words.All(names.Contains))
                 {
                     webBooks.Add(new WebBook
                     {
@@ -55,6 +56,8 @@ namespace LocalCatalogue
                         ISBN10 = (string)book.Element("isbn10"),
                         ISBN13 = (string)book.Element("isbn13"),
                         Publisher = (string)book.Element("publisher"),
+                        GoogleID = (string)book.Element("googleid"),
+                        Identifier = (string)book.Element("googleid"),
                         BaseAuthors = book.Elements("author").Select(a => new BaseAuthor(a.Value)).ToList()
                     });
                 }

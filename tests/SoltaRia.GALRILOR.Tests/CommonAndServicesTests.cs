@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data.SQLite;
 using System.Data.SqlServerCe;
@@ -6,6 +8,8 @@ using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
 using SoltaRia.Common;
 using SoltaRia.GALRILOR.Applications;
 using SoltaRia.GALRILOR.Applications.Controllers;
@@ -58,6 +62,33 @@ namespace SoltaRia.GALRILOR.Tests
 
             Assert.Equal(1, changes);
             Assert.Equal(3, service.SyncBooks.Count());
+        }
+
+        [Fact]
+        public void WorkerChangesToAContinuousCollectionAreRaisedOnTheCreatingThreadsContext()
+        {
+            var context = new QueueContext();
+            SynchronizationContext.SetSynchronizationContext(context);
+            var books = new ContinuousCollection<string>();
+            var raisedOn = new List<int>();
+            books.CollectionChanged += (s, e) => raisedOn.Add(Thread.CurrentThread.ManagedThreadId);
+
+            Task.Run(() => books.Add("Dune")).Wait();
+            Assert.Empty(raisedOn);
+            while (context.Posted.TryDequeue(out var raise))
+            {
+                raise();
+            }
+
+            Assert.Equal(new[] { Thread.CurrentThread.ManagedThreadId }, raisedOn);
+            SynchronizationContext.SetSynchronizationContext(null);
+        }
+
+        private class QueueContext : SynchronizationContext
+        {
+            public ConcurrentQueue<Action> Posted { get; } = new ConcurrentQueue<Action>();
+
+            public override void Post(SendOrPostCallback callback, object state) => Posted.Enqueue(() => callback(state));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
@@ -10,10 +11,12 @@ using System.Windows.Input;
 using System.Xml.Serialization;
 using SoltaRia.GALRILOR.Applications.Controllers;
 using SoltaRia.GALRILOR.Applications.Export;
+using SoltaRia.GALRILOR.Applications.Helpers;
 using SoltaRia.GALRILOR.Applications.Repository;
 using SoltaRia.GALRILOR.Applications.Services;
 using SoltaRia.GALRILOR.Applications.ViewModels;
 using SoltaRia.GALRILOR.Applications.ViewModels.Export;
+using SoltaRia.GALRILOR.Applications.ViewModels.Import;
 using SoltaRia.GALRILOR.Applications.Views;
 using SoltaRia.GALRILOR.Domain;
 using Xunit;
@@ -66,16 +69,30 @@ namespace SoltaRia.GALRILOR.Tests
         }
 
         [Fact]
-        public void SelectedBooksExportToCsvInTheChosenColumnOrder()
+        public void SelectedBooksExportToCsvInTheChosenColumnOrderAndImportBack()
         {
+            var manager = new BookManager(dune);
+            manager.AddGenres(new[] { "SF", "Classic" });
+            manager.AddTagByName("Desert");
+            manager.AddBookFile(BookManager.CreateBookFile("/b/dune.epub"));
+            manager.AddBookFile(BookManager.CreateBookFile("/b/dune.pdf"));
+            var columns = new[] { "Publisher", "title", "Genres", "Tags", "path" };
             Export(false, vm => vm.ExportCvs, vm =>
             {
                 vm.CsvFile = file;
-                vm.SelectionRightChangedCommand.Execute(new[] { vm.CsvTemplate.Single(c => c.BindingPath == "Publisher"), vm.CsvTemplate.Single(c => c.BindingPath == "title") });
+                vm.SelectionRightChangedCommand.Execute(columns.Select(p => vm.CsvTemplate.Single(c => c.BindingPath == p)).ToArray());
                 vm.SetLeft.Execute(null);
             });
 
-            Assert.Equal("Publisher,Title\r\"Ace, Inc.\",Dune\rPutnam,Dune Messiah\r", File.ReadAllText(file));
+            Assert.StartsWith("Publisher,Title,", File.ReadAllText(file));
+            Assert.EndsWith("\rPutnam,Dune Messiah,,Sequel,\r", File.ReadAllText(file));
+            var provider = new ImportCsvProvider(file);
+            var rows = provider.ImportBooksAsync(new CancellationTokenSource(), service, new Collection<CsvColumn>(columns.Select(c => new CsvColumn(c, c)).ToList())).Result;
+            var book = provider.ConvertAsync(new CancellationTokenSource(), service, rows.Take(1).ToList()).Result.Single();
+            Assert.Equal("Dune", book.Title);
+            Assert.Equal(new[] { "SF", "Classic" }, book.Genres.Select(g => g.Name));
+            Assert.Equal(new[] { "Classic", "Desert" }, book.Tags.Select(t => t.Name));
+            Assert.Equal(new[] { "/b/dune.epub", "/b/dune.pdf" }, book.BookFiles.Select(f => f.BookLocation));
         }
 
         [Fact]

@@ -27,7 +27,7 @@ namespace SoltaRia.GALRILOR.Tests
 
         public ImportTests()
         {
-            ApplicationController.Container = TestContainer.Create(typeof(FakeProgressView), typeof(FakeGooglePlugin));
+            ApplicationController.Container = TestContainer.Create(typeof(FakeProgressView));
             service = ApplicationController.Container.GetExportedValue<IEntityService>();
             service.BooksRepository.Add(new Book { Title = "Known", ISBN13 = KnownIsbn });
         }
@@ -121,21 +121,23 @@ namespace SoltaRia.GALRILOR.Tests
         {
             var file = Path.Combine(folder, "library.xml");
             File.WriteAllText(file, "<library><books>"
-                                    + "<book><title>T</title><id>abcdefghijkl</id><contributor>A, B</contributor><identifier><type>ISBN</type><value>0306406152</value></identifier></book>"
+                                    + "<book><title>T</title><id>lcDune000001</id><contributor>A, B</contributor><identifier><type>ISBN</type><value>0306406152</value></identifier></book>"
                                     + "<book><id>untitled0000</id></book>"
-                                    + "<book><title>U</title><id>mnopqrstuvwx</id></book><book><title>V</title><id>yz0123456789</id></book></books></library>");
+                                    + "<book><title>U</title><id>lcEmma000001</id></book><book><title>V</title><id>lcFrank00001</id></book></books></library>");
             var provider = new ImportGoogleProvider(file, null);
+            var cancel = new CancellationTokenSource();
+            // Cancelled while the second book is converted: the books converted so far come back.
+            provider.ProgressChanged += args => { if (args.Progress == 2) cancel.Cancel(); };
 
             var rows = provider.ImportBooksAsync(new CancellationTokenSource(), service).Result;
-            FakeGooglePlugin.Cancel = new CancellationTokenSource();
-            var books = provider.ConvertAsync(FakeGooglePlugin.Cancel, service, rows).Result;
+            var books = provider.ConvertAsync(cancel, service, rows).Result;
 
             Assert.Equal(new[] { "T", "U", "V" }, rows.Select(r => r.title));
             Assert.Equal(new[] { KnownIsbn, "0306406152", "True" }, new[] { rows[0].ISBN13, rows[0].ISBN10, rows[0].IsISBN13Exists.ToString() });
             Assert.Equal(new[] { "A", "B" }, rows[0].BaseAuthors.Select(a => a.Name));
-            Assert.Equal(string.Format(ImportGoogleProvider.URL_THUMB, "abcdefghijkl"), rows[0].SmallImage);
-            Assert.Equal(new[] { "Found abcdefghijkl", "Found mnopqrstuvwx" }, books.Select(b => b.Title));
-            Assert.Equal("mnopqrstuvwx", books[1].GoogleID);
+            Assert.Equal(string.Format(ImportGoogleProvider.URL_THUMB, "lcDune000001"), rows[0].SmallImage);
+            Assert.Equal(new[] { "Dune", "Emma" }, books.Select(b => b.Title));
+            Assert.Equal("lcEmma000001", books[1].GoogleID);
             Assert.Equal(new[] { true, true, false }, rows.Select(r => r.IsImported));
         }
 
@@ -260,34 +262,6 @@ namespace SoltaRia.GALRILOR.Tests
             public void ShowDialog(object owner) { }
             public void Close() { }
             public void SelectAll() => AllSelected = true;
-        }
-
-        /// <summary>
-        /// Finds a book for any Google id; the search for "mnopqrstuvwx" cancels the conversion.
-        /// </summary>
-        [Export(typeof(ISitePlugin))]
-        public class FakeGooglePlugin : ISitePlugin
-        {
-            public static CancellationTokenSource Cancel;
-            private readonly List<WebBook> webBooks = new List<WebBook>();
-            public string Name => Site;
-            public string Site => "Google.com";
-            public string SiteName => Site;
-            public string Country => "";
-            public byte[] Icon => null;
-            public bool IsChecked { get; set; }
-            public IEnumerable<WebBook> WebBooks => webBooks;
-            public void FillWebBook(WebBook webBook) { }
-
-            public void Search(string text)
-            {
-                webBooks.Clear();
-                if (text == "mnopqrstuvwx")
-                {
-                    Cancel?.Cancel();
-                }
-                webBooks.Add(new WebBook { Title = "Found " + text, GoogleID = text.ToUpper(), Identifier = text });
-            }
         }
     }
 }

@@ -10,60 +10,17 @@ using System.Threading;
 namespace SoltaRia.Common
 {
     /// <summary>
-    /// Observable collection that can take a batch of items with a single Reset notification.
+    /// Observable collection that can take a batch of items with a single Reset notification, and
+    /// that worker threads may fill: it raises its notifications as SyncObservableCollection does.
     /// </summary>
-    public class ContinuousCollection<T> : ObservableCollection<T>
+    public class ContinuousCollection<T> : SyncObservableCollection<T>
     {
-        private bool isSuspended;
-
         public ContinuousCollection()
         {
         }
 
         public ContinuousCollection(IEnumerable<T> items) : base(items)
         {
-        }
-
-        /// <summary>
-        /// Adds the items and raises one Reset instead of one Add per item.
-        /// </summary>
-        public void AddRange(IEnumerable<T> items)
-        {
-            if (items == null)
-            {
-                return;
-            }
-            isSuspended = true;
-            try
-            {
-                foreach (var item in items.ToList())
-                {
-                    Add(item);
-                }
-            }
-            finally
-            {
-                isSuspended = false;
-            }
-            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
-            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-        }
-
-        protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
-        {
-            if (!isSuspended)
-            {
-                base.OnCollectionChanged(e);
-            }
-        }
-
-        protected override void OnPropertyChanged(PropertyChangedEventArgs e)
-        {
-            if (!isSuspended)
-            {
-                base.OnPropertyChanged(e);
-            }
         }
     }
 

@@ -431,12 +431,12 @@ namespace SoltaRia.GALRILOR.Domain
 
         public string GenresToCVSString()
         {
-            return string.Join(";", Genres.Select(g => g.Name));
+            return string.Join("||", Genres.Select(g => g.Name));
         }
 
         public string TagsToString()
         {
-            return string.Join(", ", Tags.Select(t => t.Name));
+            return string.Join(";", Tags.Select(t => t.Name));
         }
 
         public string GetBookFilesLine()
@@ -446,7 +446,7 @@ namespace SoltaRia.GALRILOR.Domain
 
         public string GetBookFilesLineExport()
         {
-            return string.Join(";", BookFiles.Select(f => f.BookLocation));
+            return string.Join("|", BookFiles.Select(f => f.BookLocation));
         }
 
         public override string ToString()
