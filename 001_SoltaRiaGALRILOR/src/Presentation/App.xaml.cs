@@ -33,6 +33,10 @@ namespace SoltaRia.GALRILOR.Presentation
                 Directory.CreateDirectory(ApplicationConstants.AemdataPath);
                 container.GetExportedValue<EntityService>().Open(new BookLibraryEntities("Data Source=" + LibraryPath + ";Max Database Size=2000"));
                 var settings = container.GetExportedValue<IUserSettingsService>();
+                if (!string.IsNullOrEmpty(settings.CoverFolder))
+                {
+                    Directory.CreateDirectory(settings.CoverFolder);
+                }
                 if (settings.StartAsWebServer)
                 {
                     var webServer = container.GetExportedValue<WebServerStandaloneViewModel>();
@@ -62,6 +66,7 @@ namespace SoltaRia.GALRILOR.Presentation
 
         protected override void OnExit(ExitEventArgs e)
         {
+            container?.GetExportedValue<IUserSettingsService>().Save();
             container?.Dispose();
             base.OnExit(e);
         }
