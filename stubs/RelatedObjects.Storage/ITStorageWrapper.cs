@@ -1,7 +1,11 @@
 // Stand-in for RelatedObjects.Storage, a CHM (ITSS/IStorage) reader over a Windows COM component: the members the
-// CHM reader calls. Without that component no storage can be opened, so opening one reports it.
+// CHM reader calls. It hands on to Debian's extract_chmLib (libchm-bin), which writes every file of the storage into
+// a folder; each file is read from there, and the folder is removed again.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
 using RelatedObjects.Storage.IBaseStorageWrapper.FileObjects;
 
 namespace RelatedObjects.Storage
@@ -10,7 +14,36 @@ namespace RelatedObjects.Storage
     {
         public ITStorageWrapper(string path)
         {
-            throw new NotSupportedException("Reading CHM storage needs the Windows ITSS component: " + path);
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            try
+            {
+                var psi = new ProcessStartInfo("extract_chmLib", string.Format("\"{0}\" \"{1}\"", path, folder))
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    CreateNoWindow = true
+                };
+                using (var process = Process.Start(psi))
+                {
+                    process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                }
+                if (!Directory.Exists(folder))
+                {
+                    throw new IOException("Not a CHM storage: " + path);
+                }
+                foreach (var file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
+                {
+                    foCollection.Add(new FileObject(file.Substring(folder.Length).Replace(Path.DirectorySeparatorChar, '/'), File.ReadAllBytes(file)));
+                }
+            }
+            finally
+            {
+                if (Directory.Exists(folder))
+                {
+                    Directory.Delete(folder, true);
+                }
+            }
         }
 
         public List<FileObject> foCollection { get; } = new List<FileObject>();
@@ -24,20 +57,32 @@ namespace RelatedObjects.Storage.IBaseStorageWrapper.FileObjects
     /// </summary>
     public class FileObject
     {
-        public bool CanRead { get; set; }
+        private readonly byte[] data;
+        private int position;
 
-        public string FileName { get; set; }
+        public FileObject(string fileName, byte[] data)
+        {
+            FileName = fileName;
+            this.data = data;
+        }
 
-        public long Length { get; set; }
+        public bool CanRead => true;
+
+        public string FileName { get; }
+
+        public long Length => data.Length;
 
         public string ReadFromFile()
         {
-            return string.Empty;
+            return Encoding.UTF8.GetString(data);
         }
 
         public int Read(byte[] buffer, int offset, int count)
         {
-            return 0;
+            var read = Math.Min(count, data.Length - position);
+            Array.Copy(data, position, buffer, offset, read);
+            position += read;
+            return read;
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
+using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -10,6 +11,7 @@ using SoltaRia.GALRILOR.Applications;
 using SoltaRia.GALRILOR.Applications.Controllers;
 using SoltaRia.GALRILOR.Applications.FileTypes;
 using SoltaRia.GALRILOR.Applications.Scan.FileTypes.Audio;
+using SoltaRia.GALRILOR.Applications.Scan.FileTypes.DJVU;
 using SoltaRia.GALRILOR.Applications.Services;
 using Xunit;
 
@@ -107,7 +109,7 @@ namespace SoltaRia.GALRILOR.Tests
             var info = Encoding.UTF8.GetBytes(
                 "<Info><BookInfo><Title>Dune</Title><Author>Frank Herbert</Author><Publisher>Chilton</Publisher>" +
                 "<Subject>Science fiction</Subject><FreeText>A desert planet.</FreeText></BookInfo>" +
-                "<DocInfo><Language>en</Language><META Name=\"ISBN\" content=\"0-306-40615-2\"/></DocInfo></Info>");
+                "<DocInfo><Language>en</Language><META Name=\"ISBN\" content=\"ISBN 0-306-40615-2\"/></DocInfo></Info>");
             var packed = Zlib(info);
             var header = new byte[88];
             Encoding.Unicode.GetBytes("LRF\0").CopyTo(header, 0);
@@ -196,6 +198,11 @@ namespace SoltaRia.GALRILOR.Tests
             Assert.Equal("Chilton", book.Publisher);
             Assert.Equal(new[] { "9780306406157" }, book.ListISBN13);
             Assert.Equal(thumb, book.Thumb);
+
+            var isbnOnly = new MOBIBook(null, book.FullPath, 0);
+            isbnOnly.ExtractISBNFileContentMethod();
+            Assert.Equal(new[] { "9780306406157" }, isbnOnly.ListISBN13);
+            Assert.Null(isbnOnly.Title);
         }
 
         /// <summary>
@@ -239,8 +246,10 @@ namespace SoltaRia.GALRILOR.Tests
             return Enumerable.Reverse(BitConverter.GetBytes(value)).ToArray();
         }
 
-        [Fact]
-        public void PdfGivesTheInfoTitleAuthorPagesAndSubjectIsbn()
+        /// <summary>
+        /// The PDF and DjVu readers read the thumb height from the settings once.
+        /// </summary>
+        private static void Settings()
         {
             if (ApplicationController.Container?.GetExportedValueOrDefault<IUserSettingsService>() == null)
             {
@@ -248,6 +257,12 @@ namespace SoltaRia.GALRILOR.Tests
                 container.ComposeExportedValue<IUserSettingsService>(new UserSettingsService(null));
                 ApplicationController.Container = container;
             }
+        }
+
+        [Fact]
+        public void PdfGivesTheInfoTitleAuthorPagesAndSubjectIsbn()
+        {
+            Settings();
             var path = Path.Combine(this.folder, "book.pdf");
             using (var document = new PdfDocument())
             {
@@ -265,6 +280,47 @@ namespace SoltaRia.GALRILOR.Tests
             Assert.Equal("Frank Herbert", book.Authors.Single().Name);
             Assert.Equal("1", book.NumberOfPages);
             Assert.Equal("9780306406157", book.SelectedISBN13);
+
+            // The page text, through the text tool and its page limit (the default settings).
+            var text = new PDFBook(null, Write("text.pdf", "%PDF-1.4\n1 0 obj<</Type/Catalog/Pages 2 0 R>>endobj\n"
+                + "2 0 obj<</Type/Pages/Kids[3 0 R]/Count 1>>endobj\n"
+                + "3 0 obj<</Type/Page/Parent 2 0 R/MediaBox[0 0 300 300]/Resources<</Font<</F1 4 0 R>>>>/Contents 5 0 R>>endobj\n"
+                + "4 0 obj<</Type/Font/Subtype/Type1/BaseFont/Helvetica>>endobj\n"
+                + "5 0 obj<</Length 49>>stream\nBT /F1 12 Tf 20 200 Td (ISBN 0-306-40615-2) Tj ET\nendstream endobj\n"
+                + "trailer<</Root 1 0 R>>\n%%EOF\n"), 0);
+            text.ExtractISBNFileContentMethod();
+            Assert.Equal(new[] { "9780306406157" }, text.ListISBN13);
+        }
+
+        [Fact]
+        public void ChmDeepScanGivesThePageIsbnAndTheCover()
+        {
+            var book = new CHMBook(null, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "book.chm"), 0);
+
+            book.ExtractISBNFileContentMethod();
+            book.ExtractCoverMethod(0);
+
+            Assert.Equal(new[] { "9780306406157" }, book.ListISBN13);
+            using (var cover = new Bitmap(book.LargeImage))
+            {
+                Assert.Equal(new Size(8, 12), cover.Size);
+            }
+        }
+
+        [Fact]
+        public void DjvuGivesCoverAndThumbFromTheFirstPage()
+        {
+            Settings();
+            var book = new DJVUBook(null, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "book.djvu"), 0);
+
+            book.ExtractThumbMethod();
+            book.ExtractCoverMethod(0);
+
+            using (var thumb = new Bitmap(new MemoryStream(book.Thumb)))
+            using (var cover = new Bitmap(book.LargeImage))
+            {
+                Assert.All(new[] { thumb.GetPixel(thumb.Width / 2, thumb.Height / 2), cover.GetPixel(20, 30) }, c => Assert.True(c.B > c.R, c.ToString()));
+            }
         }
 
         [Theory]

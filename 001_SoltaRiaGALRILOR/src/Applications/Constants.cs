@@ -4,20 +4,19 @@ using System.IO;
 namespace SoltaRia.GALRILOR.Applications
 {
     /// <summary>
-    /// Paths of the external tools the PDF and DjVu readers run. On Windows they are shipped beside
-    /// the program; on Linux the PDF tools are Debian's poppler-utils, whose pdfinfo prints the same
-    /// "Label:   value" lines. pdftotext fits only without a page limit (full-text search), and ddjvu
-    /// writes PNM, which the page renderer cannot open, so the DjVu tool stays the shipped one.
+    /// Paths of the external tools the PDF and DjVu readers run, shipped in Tools beside the program on
+    /// Windows. On Linux pdfinfo is Debian's (poppler-utils), which prints the same "Label:   value"
+    /// lines; pdftotext and ddjvu are the stand-ins of stubs/Tools, which hand on to Debian's tools.
     /// </summary>
     public static class Constants
     {
         private static readonly bool IsLinux = Environment.OSVersion.Platform == PlatformID.Unix;
 
-        public static readonly string APDF_PATH = IsLinux ? "/usr/bin/pdftotext" : Tool("pdftotext.exe");
+        public static readonly string APDF_PATH = Tool(IsLinux ? "pdftotext" : "pdftotext.exe");
 
         public static readonly string APDFINFO_PATH = IsLinux ? "/usr/bin/pdfinfo" : Tool("pdfinfo.exe");
 
-        public static readonly string ADJVU_PATH = Tool("ddjvu.exe");
+        public static readonly string ADJVU_PATH = Tool(IsLinux ? "ddjvu" : "ddjvu.exe");
 
         public const string CONVERT_32_LOGO_URI = "/SoltaRia.GALRILOR;component/Resources/Images/convert32.png";
 

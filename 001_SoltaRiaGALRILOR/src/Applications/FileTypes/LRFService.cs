@@ -37,7 +37,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                 string isbn = match.Groups[1].Value;
                 // Strips the "ISBN" prefix and hyphens so "ISBN 0-12-345678-9" reaches the
                 // checksum test as "0123456789".
-                isbn = isbn.Trim().Replace("ISBN", string.Empty).Replace("-", string.Empty);
+                isbn = isbn.Replace("ISBN", string.Empty).Replace("-", string.Empty).Trim();
                 if (!string.IsNullOrEmpty(isbn))
                 {
                     // ISBN-10 values are stored in their 13-digit form so both forms of one book
@@ -79,7 +79,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
             if (match2.Success && (match2.Groups.Count > 0))
             {
                 string  isbn = match2.Groups[1].Value;
-                isbn = isbn.Trim().Replace("ISBN", string.Empty).Replace("-", string.Empty);
+                isbn = isbn.Replace("ISBN", string.Empty).Replace("-", string.Empty).Trim();
                 if (!string.IsNullOrEmpty(isbn))
                 {
                     if (ISBN.CheckISBN10(isbn))

@@ -212,8 +212,11 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                     string description = item.Description;
                     scanbook.Description = description;
 
-                    scanbook.AddISBN13FromString(item.ISBN);
+                }
 
+                if (extractMetaData || extractISBNFileContent)
+                {
+                    scanbook.AddISBN13FromString(item.ISBN);
                 }
 
                 if (extractThumb)

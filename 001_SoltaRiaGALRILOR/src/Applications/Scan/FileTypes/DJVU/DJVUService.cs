@@ -26,8 +26,9 @@ public class DJVUService
         {
             try
             {
-                // Page 1 here becomes -page=2 for the tool, since RenderPage adds one.
-                string image = RenderPage(scanbook.FullPath, 1);
+                // Page 0 here becomes -page=1 for the tool, since RenderPage adds one: the thumb is
+                // the first page, as the cover is.
+                string image = RenderPage(scanbook.FullPath, 0);
                 if (string.IsNullOrEmpty(image) || !File.Exists(image)) return;
                 using (var srcImage = System.Drawing.Image.FromFile(image))
                 {
