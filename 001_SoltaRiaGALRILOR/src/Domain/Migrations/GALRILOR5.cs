@@ -65,6 +65,25 @@ namespace SoltaRia.GALRILOR.Domain.Migrations
             DropColumn("dbo.Book", "Dewey");
             DropColumn("dbo.Book", "LcCall");
             DropColumn("dbo.Book", "LCCN");
+            // The Book columns dropped by Up come back; Up kept no copy of Foreground, Background
+            // and Version, so those come back empty.
+            AddColumn("dbo.Book", "Version", c => c.String());
+            AddColumn("dbo.Book", "Background", c => c.String());
+            AddColumn("dbo.Book", "Foreground", c => c.String());
+            AddColumn("dbo.Book", "Size", c => c.Long());
+            AddColumn("dbo.Book", "MD5", c => c.String(maxLength: 32));
+            AddColumn("dbo.Book", "Location", c => c.String());
+            AddColumn("dbo.Book", "DriveIdLocation", c => c.Guid());
+            Sql(@"ALTER TABLE [Book] ADD CONSTRAINT [BookLocationDrive] FOREIGN KEY ([DriveIdLocation]) REFERENCES [Drive] ([DriveId]);");
+
+            // Must run before BookFile is dropped. A book holds one file here, so each book takes
+            // its first file by BookFileId.
+            Sql(@"UPDATE [Book] SET
+                        [Location] = (SELECT TOP (1) [Path] FROM [BookFile] WHERE [BookFile].[BookId] = [Book].[BookId] ORDER BY [BookFileId])
+                        ,[Size] = (SELECT TOP (1) [Size] FROM [BookFile] WHERE [BookFile].[BookId] = [Book].[BookId] ORDER BY [BookFileId])
+                        ,[DriveIdLocation] = (SELECT TOP (1) [DriveId] FROM [BookFile] WHERE [BookFile].[BookId] = [Book].[BookId] ORDER BY [BookFileId])
+                        ,[MD5] = (SELECT TOP (1) [MD5] FROM [BookFile] WHERE [BookFile].[BookId] = [Book].[BookId] ORDER BY [BookFileId]);");
+
             // Keys and indexes are removed before the table they belong to.
             DropForeignKey("dbo.BookFile", "BookId", "dbo.Book");
             DropForeignKey("dbo.BookFile", "DriveId", "dbo.Drive");

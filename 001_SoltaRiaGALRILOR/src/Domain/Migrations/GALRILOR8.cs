@@ -42,6 +42,9 @@ namespace SoltaRia.GALRILOR.Domain.Migrations
             AddColumn("dbo.Book", "Description", c => c.String());
             AddColumn("dbo.Book", "TOC", c => c.String());
             AddColumn("dbo.Book", "Thumb", c => c.Binary());
+            // The copy back must run before BookFull is dropped, or that data is lost.
+            var sql = "UPDATE [Book] SET [Thumb] = (SELECT [Thumb] FROM [BookFull] WHERE [BookFull].[BookId] = [Book].[BookId]) ,[Description] = (SELECT [Description] FROM [BookFull] WHERE [BookFull].[BookId] = [Book].[BookId]) ,[TOC] = (SELECT [TOC] FROM [BookFull] WHERE [BookFull].[BookId] = [Book].[BookId]);";
+            this.Sql(sql);
             AddColumn("dbo.Author", "Role", c => c.String(maxLength: 100));
             // Any Edition text that is not a small whole number makes this conversion fail.
             AlterColumn("dbo.Book", "Edition", c => c.Short());

@@ -43,6 +43,10 @@ namespace SoltaRia.GALRILOR.Domain.Migrations
         public override void Down()
         {
             AddColumn("dbo.Book", "PublishDate", c => c.DateTime(nullable: false));
+            // Rebuilt before Year, Month and Day are dropped; as in Book.PublishDate a missing
+            // month or day counts as the first. A book without a year, or with one outside the
+            // datetime range, keeps the default date.
+            Sql("UPDATE [Book]    SET [PublishDate] = DATEADD ( dd , CASE WHEN [Day] > 0 THEN [Day] - 1 ELSE 0 END , DATEADD ( mm , CASE WHEN [Month] > 0 THEN [Month] - 1 ELSE 0 END , DATEADD ( yyyy , [Year] - 1900 , '1900-01-01' ) ) ) WHERE [Year] BETWEEN 1753 AND 9999;");
             AlterColumn("dbo.Author", "DeathDate", c => c.DateTime());
             AlterColumn("dbo.Author", "BirthDate", c => c.DateTime());
             DropColumn("dbo.Book", "Day");
