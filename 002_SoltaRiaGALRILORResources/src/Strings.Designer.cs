@@ -4865,6 +4865,12 @@ namespace SoltaRia.GALRILOR.Resources {
             }
         }
         
+        public static string TagMandatory {
+            get {
+                return ResourceManager.GetString("TagMandatory", resourceCulture);
+            }
+        }
+        
         public static string Tags {
             get {
                 return ResourceManager.GetString("Tags", resourceCulture);

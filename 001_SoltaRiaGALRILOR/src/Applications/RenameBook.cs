@@ -218,15 +218,16 @@ namespace SoltaRia.GALRILOR.Applications
                     {
                         TargetFileName = RenameWithIncludeFolders(userSetting,
                             TargetFileName);
-                        // Only the directory part is kept. For example "D:\Lib\SciFi\Dune.epub"
+                        // Only the directory part under the rename folder is kept, relative, so
+                        // that the ISO path stays in front of it. For example "D:\Lib\SciFi\Dune.epub"
                         // with rename folder "E:\Out" gives "E:\Out\SciFi\Dune.epub", reduced to
-                        // "E:\Out\SciFi".
+                        // "SciFi".
                         TargetFileName = string.IsNullOrEmpty(
                             TargetFileName)
                                              ? string.Empty
                                              : Path.
                                                    GetDirectoryName(
-                                                   TargetFileName);
+                                                   TargetFileName.Substring(userSetting.RenameFolder.Length).TrimStart(Path.DirectorySeparatorChar));
                     }
                     string fn = string.Empty;
                     if (userSetting.IsCreateFolderRenameParam)
@@ -454,6 +455,7 @@ namespace SoltaRia.GALRILOR.Applications
             {
                 if (Log.Logger != null)
                     Log.Logger.Error(string.Format(esmiSECghiXXOHjvrI.eNQ3Jf6G6vENo1KFlF.eacsfnmlb(17016), ex.Message));
+                return false;
             }
             return true;
         }

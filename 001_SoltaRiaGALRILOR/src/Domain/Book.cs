@@ -458,7 +458,7 @@ namespace SoltaRia.GALRILOR.Domain
         {
             if (drive == null || string.IsNullOrEmpty(path) || string.IsNullOrEmpty(drive.Letter))
                 return string.Empty;
-            return System.IO.Path.Combine(drive.Letter, path);
+            return System.IO.Path.Combine(drive.Letter.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, path);
         }
 
         private static string RelativePath(Drive drive, string path)

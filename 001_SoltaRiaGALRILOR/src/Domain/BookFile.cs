@@ -173,7 +173,7 @@ namespace SoltaRia.GALRILOR.Domain
                 // and every derived name, extension and existence check then works on an empty
                 // string.
                 if (!(Drive == null) && !String.IsNullOrEmpty(this.Path) && !String.IsNullOrEmpty(Drive.Letter))
-                    return System.IO.Path.Combine(Drive.Letter, this.Path);
+                    return System.IO.Path.Combine(Drive.Letter.TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, this.Path);
                 return String.Empty;
             }
             // The empty setter only lets two-way bindings attach; assigned values are discarded.

@@ -45,7 +45,7 @@ namespace SoltaRia.GALRILOR.Domain
         }
 
         [Display(Name = "Name"),
-         Required(ErrorMessageResourceName = "AuthorMandatory", ErrorMessageResourceType = typeof(Resource)),
+         Required(ErrorMessageResourceName = "TagMandatory", ErrorMessageResourceType = typeof(Resource)),
          StringLength(255, ErrorMessageResourceName = "FieldMaxLenght", ErrorMessageResourceType = typeof(Resource))
         ]
         public string Name
