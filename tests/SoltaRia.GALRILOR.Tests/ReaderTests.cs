@@ -166,6 +166,8 @@ namespace SoltaRia.GALRILOR.Tests
             var book = new Mp3Book(null, path, 0);
 
             Mp3Service.ExtractMetaData(false, false, false, true, book, 100);
+            // The cover step reads the tags again: the authors and genres are not listed twice.
+            Mp3Service.ExtractMetaData(false, false, true, false, book, 100);
 
             Assert.Equal("Dune", book.Title);
             Assert.Equal("Simon Vance", book.Authors.Single().Name);
@@ -274,6 +276,8 @@ namespace SoltaRia.GALRILOR.Tests
             }
             var book = new PDFBook(null, path, 0);
 
+            book.ExtractMetaDataMethod();
+            // A second retrieve reads the info again: the author is not listed twice.
             book.ExtractMetaDataMethod();
 
             Assert.Equal("Dune", book.Title);

@@ -46,6 +46,8 @@ namespace SoltaRia.GALRILOR.Applications.Scan.FileTypes.Audio
                 //// can have one or more performers; can also be left off if the author's not given
 
                 var performers = file.Tag.Performers ;
+                // The tag's performers and genres replace those of an earlier call on the book.
+                scanbook.Authors.Clear();
                 if (performers != null)
                 {
                     foreach (var performer in performers)
@@ -69,6 +71,7 @@ namespace SoltaRia.GALRILOR.Applications.Scan.FileTypes.Audio
                 }
 
                 //// can have one or more genres
+                scanbook.Genres.Clear();
                 foreach (var genre in file.Tag.Genres)
                    scanbook.Genres.Add(genre);
                 scanbook.Description  = file.Tag.Comment;
@@ -91,7 +94,10 @@ namespace SoltaRia.GALRILOR.Applications.Scan.FileTypes.Audio
                                         mstream.Position = 0;
                                         var tempLargeFile = Path.GetTempFileName();
                                         // GDI+ saves to the temp file in the image's own format.
-                                        System.Drawing.Image.FromStream(mstream).Save(tempLargeFile);
+                                        using (var image = System.Drawing.Image.FromStream(mstream))
+                                        {
+                                            image.Save(tempLargeFile);
+                                        }
                                         if (File.Exists(tempLargeFile))
                                         {
                                             scanbook.LargeImage = tempLargeFile;
