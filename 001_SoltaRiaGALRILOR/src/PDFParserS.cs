@@ -161,7 +161,7 @@ namespace SoltaRia.GALRILOR
 
         /// <summary>
         /// A two-letter token must sit at indexes 12 and 13, with a space, CR or LF at 11 and at
-        /// 14. A one-char token ends the search with false.
+        /// 14. A one-char token is skipped, so it never matches.
         /// </summary>
         private bool CheckToken(string[] tokens, char[] recent)
         {
@@ -184,7 +184,7 @@ namespace SoltaRia.GALRILOR
                 }
                 else
                 {
-                    return false;
+                    continue;
                 }
             }
             return false;

@@ -51,23 +51,24 @@ namespace SoltaRia.GALRILOR
         [HandleProcessCorruptedStateExceptions]
         public static void ExtractThumb(SoltaRia.GALRILOR.Applications.FileTypes.PDFBook scanbook)
         {
+            IntPtr context = IntPtr.Zero, stream = IntPtr.Zero, document = IntPtr.Zero, page = IntPtr.Zero;
             try
             {
 
                 // 256 << 20 is 268435456 bytes, a 256 MB cache for the native context.
-                IntPtr context = NativeMethods.NewContext(IntPtr.Zero, IntPtr.Zero, 256 << 20);
-                IntPtr stream = NativeMethods.OpenFile(context, scanbook.FullPath);
+                context = NativeMethods.NewContext(IntPtr.Zero, IntPtr.Zero, 256 << 20);
+                stream = NativeMethods.OpenFile(context, scanbook.FullPath);
                 // The extension is passed as the document kind, so it has to name a type the
                 // native library can open.
-                IntPtr document = NativeMethods.OpenDocumentStream(context, scanbook.Extension, stream);
-                IntPtr page = NativeMethods.LoadPage(document, 0);
+                document = NativeMethods.OpenDocumentStream(context, scanbook.Extension, stream);
+                page = NativeMethods.LoadPage(document, 0);
                 SoltaRia.GALRILOR.Applications.Scan.FileTypes.PDF.Rectangle pageBound = NativeMethods.BoundPage(document, page);
                 // RenderPage returns null on failure; the resize then works on a null bitmap and
                 // the failure lands in the catch below.
                 using (Bitmap bitmap = RenderPage(context, document, page, pageBound))
                 {
-                    System.Drawing.Image thumb =
-                        ImageHelper.ResizeImage(bitmap, new System.Windows.Size(Height, Height));
+                    using (System.Drawing.Image thumb =
+                        ImageHelper.ResizeImage(bitmap, new System.Windows.Size(Height, Height)))
                     if (thumb != null)
                     {
                         using (MemoryStream memoryStream = new MemoryStream())
@@ -77,29 +78,32 @@ namespace SoltaRia.GALRILOR
                         }
                     }
                 }
-                // Frees in the reverse order of opening: page, document, stream, context. An
-                // exception before this point skips every free.
-                NativeMethods.FreePage(document, page);
-                NativeMethods.CloseDocument(document);
-                NativeMethods.CloseStream(stream);
-                NativeMethods.FreeContext(context);
-
             }
             catch (Exception ex)
             {
                 Log.Logger.Error(string.Format("Failed to extract Thumb {0} {1}", scanbook.FullPath, ex));
+            }
+            finally
+            {
+                // Frees in the reverse order of opening: page, document, stream, context, whatever
+                // was opened before a failure.
+                if (page != IntPtr.Zero) NativeMethods.FreePage(document, page);
+                if (document != IntPtr.Zero) NativeMethods.CloseDocument(document);
+                if (stream != IntPtr.Zero) NativeMethods.CloseStream(stream);
+                if (context != IntPtr.Zero) NativeMethods.FreeContext(context);
             }
         }
 
         [HandleProcessCorruptedStateExceptions]
         private unsafe static Bitmap RenderPage(IntPtr context, IntPtr document, IntPtr page, SoltaRia.GALRILOR.Applications.Scan.FileTypes.PDF.Rectangle pageBound)
         {
+            IntPtr pixmap = IntPtr.Zero;
+            IntPtr device = IntPtr.Zero;
+            Bitmap bitmap = null;
             try
             {
 
                 Matrix ctm = new Matrix();
-                IntPtr pixmap = IntPtr.Zero;
-                IntPtr device = IntPtr.Zero;
                 // An identity matrix renders one pixel per page unit. For example, a bound of
                 // 0..612 by 0..792 gives a 612 x 792 bitmap.
                 int width = (int)(pageBound.Right - pageBound.Left);
@@ -118,7 +122,7 @@ namespace SoltaRia.GALRILOR
                 device = IntPtr.Zero;
 
                 //Only device independent bitmaps (DIBs) ---> BGR
-                Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+                bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
                 BitmapData data = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, width, height),
                     ImageLockMode.ReadWrite, bitmap.PixelFormat);
 
@@ -133,11 +137,10 @@ namespace SoltaRia.GALRILOR
                     byte* colorLine = colors;
                     for (int x = 0; x < width; ++x)
                     {
-                        // Copies 3 of the 4 source bytes and swaps the first and third into the
-                        // 24-bit layout.
-                        scanLine[2] = colorLine[0]; //B
+                        // Copies 3 of the 4 source bytes: both hold B, G, R in that order.
+                        scanLine[0] = colorLine[0]; //B
                         scanLine[1] = colorLine[1]; //G
-                        scanLine[0] = colorLine[2]; //R
+                        scanLine[2] = colorLine[2]; //R
                         scanLine += 3;
                         colorLine += 4;
                     }
@@ -147,6 +150,7 @@ namespace SoltaRia.GALRILOR
                 }
                 // The pixmap can be dropped once every sample has been copied into the bitmap.
                 NativeMethods.DropPixmap(context, pixmap);
+                pixmap = IntPtr.Zero;
                 bitmap.UnlockBits(data);
                 return bitmap;
             }
@@ -158,7 +162,11 @@ namespace SoltaRia.GALRILOR
             {
                 Console.WriteLine(ex);
             }
-            // Either catch leads here, so callers get null and must check for it.
+            // Either catch leads here, so callers get null and must check for it; what was made
+            // before the failure is freed.
+            if (device != IntPtr.Zero) NativeMethods.FreeDevice(device);
+            if (pixmap != IntPtr.Zero) NativeMethods.DropPixmap(context, pixmap);
+            bitmap?.Dispose();
             return null;
         }
 
@@ -177,19 +185,20 @@ namespace SoltaRia.GALRILOR
         [HandleProcessCorruptedStateExceptions]
         public static Bitmap RenderPage(string file, int pagenumber, int dpi)
         {
+            IntPtr ctx = IntPtr.Zero, stm = IntPtr.Zero, doc = IntPtr.Zero, page = IntPtr.Zero;
             try
             {
                 //Context initialisation. Set cache size to 256Mb
-                IntPtr ctx = NativeMethods.NewContext(IntPtr.Zero, IntPtr.Zero, 256 << 20);
+                ctx = NativeMethods.NewContext(IntPtr.Zero, IntPtr.Zero, 256 << 20);
 
                 //Open the file stream.
-                IntPtr stm = NativeMethods.OpenFile(ctx, file);
+                stm = NativeMethods.OpenFile(ctx, file);
 
                 //Open the document.
-                IntPtr doc = NativeMethods.OpenDocumentStream(ctx, Path.GetExtension(file), stm);
+                doc = NativeMethods.OpenDocumentStream(ctx, Path.GetExtension(file), stm);
 
                 //Load the page.
-                IntPtr page = NativeMethods.LoadPage(doc, pagenumber);
+                page = NativeMethods.LoadPage(doc, pagenumber);
 
                 //Get the size of the page.
                 SoltaRia.GALRILOR.Applications.Scan.FileTypes.PDF.Rectangle pageBounds = NativeMethods.BoundPage(doc, page);
@@ -197,17 +206,19 @@ namespace SoltaRia.GALRILOR
                 //Render the page.
                 Bitmap result = RenderPage(ctx, doc, page, pageBounds);
 
-                //Cleanup.
-                NativeMethods.FreePage(doc, page);
-                NativeMethods.CloseDocument(doc);
-                NativeMethods.CloseStream(stm);
-                NativeMethods.FreeContext(ctx);
-
                 return result;
             }
             catch (Exception ex)
             {
                 Log.Logger.Error(string.Format("Failed to render page {0} {1}", file, ex));
+            }
+            finally
+            {
+                //Cleanup, also after a failure.
+                if (page != IntPtr.Zero) NativeMethods.FreePage(doc, page);
+                if (doc != IntPtr.Zero) NativeMethods.CloseDocument(doc);
+                if (stm != IntPtr.Zero) NativeMethods.CloseStream(stm);
+                if (ctx != IntPtr.Zero) NativeMethods.FreeContext(ctx);
             }
             return null;
         }
@@ -238,7 +249,7 @@ namespace SoltaRia.GALRILOR
             psi.CreateNoWindow = true;
             try
             {
-                var proc = Process.Start(psi);
+                using (var proc = Process.Start(psi))
                 if (proc != null)
                 {
                     // Busy-waits until the tool exits so the temp file is complete before it is
@@ -251,7 +262,7 @@ namespace SoltaRia.GALRILOR
             }
             catch (Exception exception)
             {
-                var s = exception.Message;
+                Log.Logger.Error(string.Format("Failed to run the text tool on {0} {1}", filename, exception));
             }
 
             #region Parser
@@ -325,11 +336,11 @@ namespace SoltaRia.GALRILOR
                         }
                         #endregion
                         #region Author
-                        // Each call appends one author; running this twice on the same book adds
-                        // it twice.
+                        // The info's author replaces the one of an earlier call on the book.
                         var author = ParseInfo(output, @"Author:         (.*)");
                         if (!string.IsNullOrEmpty(author))
                         {
+                            pdfbook.Authors.Clear();
                             pdfbook.Authors.Add(new BaseAuthorInfo(author.Trim()));
                         }
                         #endregion

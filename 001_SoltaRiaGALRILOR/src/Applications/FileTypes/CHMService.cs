@@ -56,8 +56,10 @@ public class CHMService
                     using (var mstream = new MemoryStream(ImageBytes))
                     {
                         mstream.Position = 0;
-                        var img = System.Drawing.Image.FromStream(mstream);
-                        img.Save(tempLargeFile);
+                        using (var img = System.Drawing.Image.FromStream(mstream))
+                        {
+                            img.Save(tempLargeFile);
+                        }
                         if (File.Exists(tempLargeFile))
                         {
                             scanbook.LargeImage = tempLargeFile;
@@ -156,7 +158,9 @@ public class CHMService
             }
             catch (Exception ex)
             {
-                var s = ex.Message;
+                // A failed read gives no image rather than a zero-filled buffer.
+                Log.Logger.Error(ex);
+                thumb = null;
             }
             return thumb;
         }

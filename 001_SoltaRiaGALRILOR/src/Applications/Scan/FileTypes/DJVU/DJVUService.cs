@@ -73,7 +73,7 @@ public class DJVUService
             psi.CreateNoWindow = true;
             try
             {
-                var djvuprocess = Process.Start(psi);
+                using (var djvuprocess = Process.Start(psi))
                 if (djvuprocess != null)
                 {
                     // Polls until the tool exits; there is no timeout, so a hung tool blocks this
