@@ -179,6 +179,13 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                 // to the user, and the books converted so far are still returned.
                 ApplicationController.ShowError(ex);
             }
+            finally
+            {
+                if (conn != null)
+                {
+                    await conn.CloseAsync();
+                }
+            }
             return booksConverted;
         }
 
@@ -193,9 +200,10 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
         {
             List<ImportBook> importCalibreBooks = null;
             {
+                SQLiteAsyncConnection conn = null;
                 try
                 {
-                    var conn = new SQLiteAsyncConnection(DataBasePath, true);
+                    conn = new SQLiteAsyncConnection(DataBasePath, true);
 
 
                     importCalibreBooks = await conn.QueryAsync<ImportBook>(
@@ -272,6 +280,13 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                 {
                     Log.Logger?.Error(ex);
                     ApplicationController.ShowError(ex);
+                }
+                finally
+                {
+                    if (conn != null)
+                    {
+                        await conn.CloseAsync();
+                    }
                 }
             }
 

@@ -67,9 +67,9 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
               using (var reader = new CsvReader(fileStream))
               {
                   // Convert.ToChar takes a one-character string; an empty or longer delimiter
-                  // setting throws here instead of being cut.
+                  // setting throws here instead of being cut. An empty qualifier quotes nothing.
                   reader.ValueSeparator = System.Convert.ToChar(GetDelimiter());
-                  reader.ValueDelimiter = System.Convert.ToChar(GetTextQualifier());
+                  reader.ValueDelimiter = string.IsNullOrEmpty(GetTextQualifier()) ? '\0' : System.Convert.ToChar(GetTextQualifier());
                   DataRecord record = null;
                   int recordIndex = 0;
                   while ((record = reader.ReadDataRecord()) != null)

@@ -358,14 +358,10 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                                                     if (!authorReader.IsDBNull(authorReader.GetOrdinal("LastName")) ||
                                                         !authorReader.IsDBNull(authorReader.GetOrdinal("FirstName")))
                                                     {
-                                                        // FirstName is filled from the LastName column and
-                                                        // LastName from the FirstName column; keep this
-                                                        // mapping in mind before changing either side, since
-                                                        // existing imported authors depend on it.
                                                         var author = new Author
                                                         {
-                                                            FirstName = authorReader.IsDBNull(authorReader.GetOrdinal("LastName")) ? string.Empty : authorReader.GetString(authorReader.GetOrdinal("LastName")),
-                                                            LastName = authorReader.IsDBNull(authorReader.GetOrdinal("FirstName")) ? string.Empty : authorReader.GetString(authorReader.GetOrdinal("FirstName")),
+                                                            FirstName = authorReader.IsDBNull(authorReader.GetOrdinal("FirstName")) ? string.Empty : authorReader.GetString(authorReader.GetOrdinal("FirstName")),
+                                                            LastName = authorReader.IsDBNull(authorReader.GetOrdinal("LastName")) ? string.Empty : authorReader.GetString(authorReader.GetOrdinal("LastName")),
                                                             Image = image,
                                                             About = about
                                                         };

@@ -86,10 +86,10 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
             OnProgressChanged(new ProgressArgs(count,string.Format(Strings.Importingprog, count, totalBooks), "'" + importBook.title + "'"));
 
             // Each book triggers its own search by Google id; only the first result is used, and
-            // only when its id matches ignoring case.
+            // only when its id (the result's Identifier) matches ignoring case.
             plugin.Search(importBook.GoogleId);
             var webbook = plugin.WebBooks.FirstOrDefault();
-            if (webbook != null && string.Equals(importBook.GoogleId, webbook.GoogleID, StringComparison.OrdinalIgnoreCase))
+            if (webbook != null && string.Equals(importBook.GoogleId, webbook.Identifier, StringComparison.OrdinalIgnoreCase))
             {
                 // The converter reads GoogleID, so the result's Identifier is copied in before
                 // converting.
