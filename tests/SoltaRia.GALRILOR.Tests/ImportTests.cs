@@ -61,6 +61,18 @@ namespace SoltaRia.GALRILOR.Tests
         }
 
         [Fact]
+        public void CsvWithAnEmptyTextQualifierKeepsItsQuotes()
+        {
+            ((UserSettingsService)ApplicationController.Container.GetExportedValue<IUserSettingsService>()).TextQualifier = "";
+            var file = Path.Combine(folder, "books.csv");
+            File.WriteAllText(file, "title\r\n\"Dune\"\r\n");
+
+            var rows = new ImportCsvProvider(file).ImportBooksAsync(new CancellationTokenSource(), service, new Collection<CsvColumn> { new CsvColumn("title", "title") }).Result;
+
+            Assert.Equal("\"Dune\"", rows.Single().title);
+        }
+
+        [Fact]
         public void CalibreLibraryBecomesBooksWithFilesCoverAndLinks()
         {
             var file = Path.Combine(folder, "metadata.db");
@@ -106,14 +118,17 @@ namespace SoltaRia.GALRILOR.Tests
         public void LibraryFileBecomesBooksWithEveryAuthorPublisherSeriesAndGenre()
         {
             var file = CreateLibrary(".sdf");
+            Execute(file, "INSERT INTO Author (AuthorId, FirstName, LastName) VALUES (3, 'Kevin', 'Anderson')",
+                "INSERT INTO AuthorBook SELECT 3, BookId FROM Book WHERE Title = 'Known'");
             var provider = new ImportGalrilorProvider(file);
 
             var rows = provider.ImportBooksAsync(new CancellationTokenSource(), service).Result;
-            var book = provider.ConvertAsync(new CancellationTokenSource(), service, rows.Take(1).ToList()).Result.Single();
+            var books = provider.ConvertAsync(new CancellationTokenSource(), service, rows).Result;
 
             Assert.Equal(new[] { false, true }, rows.Select(r => r.IsISBN13Exists));
-            AssertDune(book);
-            Assert.Equal("Classic", book.Tags.Single().Name);
+            AssertDune(books[0]);
+            Assert.Equal("Classic", books[0].Tags.Single().Name);
+            Assert.Equal("Anderson, Kevin", books[1].Authors.Single().Name);
         }
 
         [Fact]
@@ -142,6 +157,18 @@ namespace SoltaRia.GALRILOR.Tests
         }
 
         [Fact]
+        public void GoogleRowIsConvertedWhenTheSiteGivesItsIdAsIdentifier()
+        {
+            ApplicationController.Container = TestContainer.Create(typeof(IdentifierSitePlugin));
+            var rows = new List<ImportBook> { new ImportBook { title = "T", GoogleId = "lcDune000001" } };
+
+            var books = new ImportGoogleProvider(null, null).ConvertAsync(new CancellationTokenSource(), service, rows).Result;
+
+            Assert.Equal("lcDune000001", books.Single().GoogleID);
+            Assert.True(rows.Single().IsImported);
+        }
+
+        [Fact]
         public void OlderLibraryIsFilteredLoadedRidOfDuplicatesAndSaved()
         {
             SynchronizationContext.SetSynchronizationContext(null);
@@ -160,11 +187,15 @@ namespace SoltaRia.GALRILOR.Tests
             viewModel.Load.Execute(null);
             Assert.True(view.AllSelected);
             Assert.Equal(new[] { false, true }, viewModel.ImportBooks.Select(b => b.IsISBN13Exists));
+            viewModel.ImportBooks.ForEach(viewModel.SelectedImportBooks.Add);
+            var shown = viewModel.ImportBooks;
             viewModel.RemoveDuplicates.Execute(null);
-            viewModel.SelectedImportBooks.Add(viewModel.ImportBooks.Single());
+            Assert.NotSame(shown, viewModel.ImportBooks);
+            Assert.Equal(viewModel.ImportBooks, viewModel.SelectedImportBooks);
             viewModel.Save.Execute(null);
 
             AssertDune(service.Books.Single(b => b.Title == "Dune"));
+            Assert.Single(service.Books, b => b.Title == "Known");
             Assert.Empty(viewModel.ImportBooks);
 
             var other = Path.Combine(folder, "other.txt");
@@ -233,6 +264,29 @@ namespace SoltaRia.GALRILOR.Tests
                         command.ExecuteNonQuery();
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// A google.com site whose results give the Google id as Identifier only.
+        /// </summary>
+        [Export(typeof(ISitePlugin))]
+        public class IdentifierSitePlugin : ISitePlugin
+        {
+            private readonly List<WebBook> webBooks = new List<WebBook>();
+            public string Name => Site;
+            public string Site => "google.com";
+            public string SiteName => Site;
+            public string Country => string.Empty;
+            public byte[] Icon => null;
+            public bool IsChecked { get; set; }
+            public IEnumerable<WebBook> WebBooks => webBooks;
+            public void FillWebBook(WebBook webBook) { }
+
+            public void Search(string text)
+            {
+                webBooks.Clear();
+                webBooks.Add(new WebBook { Title = "Found", Identifier = text });
             }
         }
 

@@ -554,15 +554,18 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
         }
 
         /// <summary>
-        /// Removes books whose ISBN-13 already exists. The matches are copied first so the list is
-        /// not changed while it is being enumerated.
+        /// Removes books whose ISBN-13 already exists, from the list and the selection. The matches
+        /// are copied first so the list is not changed while it is being enumerated; the list raises
+        /// no change, so the view is given a new one to show.
         /// </summary>
         public void RemoveDuplicatesMethod()
         {
             foreach (Book b in ImportBooks.Where(b => b.IsISBN13Exists).ToList())
             {
               ImportBooks.Remove(b);
+              SelectedImportBooks.Remove(b);
             }
+            ImportBooks = ImportBooks.ToList();
 
         }
 

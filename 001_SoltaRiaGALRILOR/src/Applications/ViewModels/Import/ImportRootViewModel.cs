@@ -330,7 +330,8 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
 			int i = 0;
 			var totalCount = saveBooks.Count;
 
-			for (int j = 0; j < saveBooks.Count; j++)
+			// Break stops before the next book, so no further batch is saved.
+			for (int j = 0; j < saveBooks.Count && !cts.IsCancellationRequested; j++)
 			{
 				var book = saveBooks[j];
 				savingBooks.Add(book);
@@ -361,8 +362,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
 			await Task.Factory.StartNew(() => entityService.BooksRepository.AddRange(savingBooks));
 
 			// Cancel while saving rolls back unsaved changes, so only books from batches already
-			// saved remain. isSaved then keeps the result of the last batch save, or false if no
-			// batch was saved.
+			// saved remain, and the run is reported as cancelled.
 			if (cts.IsCancellationRequested)
 				ApplicationController.Container.GetExportedValue<IEntityController>().RollBackDatabase();
 			else
@@ -370,7 +370,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
 
 			SubText = string.Empty;
 			// Total is the count of books the provider marked IsImported, set in ConvertAsync.
-			Text = isSaved ? string.Format(Strings.ImportComplete, Total) : Strings.CancelOperation;
+			Text = isSaved && !cts.IsCancellationRequested ? string.Format(Strings.ImportComplete, Total) : Strings.CancelOperation;
 
 			IsBusy = false;
 			IsIndeterminate = false;
