@@ -528,7 +528,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                                                                 var relativePath = fullReader.GetString(fullReader.GetOrdinal("Path"));
                                                                 if (!fullReader.IsDBNull(fullReader.GetOrdinal("DriveLocationLetter")))
                                                                 {
-                                                                    fullPath = Path.Combine(fullReader.GetString(fullReader.GetOrdinal("DriveLocationLetter")), relativePath);
+                                                                    fullPath = Path.Combine(fullReader.GetString(fullReader.GetOrdinal("DriveLocationLetter")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, relativePath);
                                                                 }
                                                                 // check Path with full path
                                                                 if (File.Exists(fullPath))
