@@ -72,6 +72,27 @@ namespace SoltaRia.GALRILOR.Tests
             Assert.Equal("Part One" + Environment.NewLine + "Chapter 1" + Environment.NewLine, book.TOC);
         }
 
+        [Fact]
+        public void EpubReadsTheOlderDcMetadataBlock()
+        {
+            var path = Path.Combine(this.folder, "old.epub");
+            using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
+            {
+                AddEntry(zip, "content.opf",
+                    "<package xmlns=\"http://www.idpf.org/2007/opf\" version=\"2.0\"><metadata>" +
+                    "<dc-metadata xmlns:opf=\"http://www.idpf.org/2007/opf\" xmlns:dc=\"http://purl.org/dc/elements/1.1/\">" +
+                    "<dc:title>Dune</dc:title><dc:creator>Frank Herbert</dc:creator><dc:identifier>9780441013593</dc:identifier>" +
+                    "</dc-metadata></metadata></package>");
+            }
+            var book = new EPUBBook(null, path, 0);
+
+            EPUBService.ExtractMetaData(false, false, false, true, book, 100);
+
+            Assert.Equal("Dune", book.Title);
+            Assert.Equal("Frank Herbert", book.Authors.Single().Name);
+            Assert.Equal(new[] { "9780441013593" }, book.ListISBN13);
+        }
+
         private static void AddEntry(ZipArchive zip, string name, string content)
         {
             using (var writer = new StreamWriter(zip.CreateEntry(name).Open()))
@@ -101,6 +122,40 @@ namespace SoltaRia.GALRILOR.Tests
             Assert.Equal("Chilton", book.Publisher);
             Assert.Equal("1965", book.PublicationDate);
             Assert.Equal(new[] { "9780441013593" }, book.ListISBN13);
+        }
+
+        [Fact]
+        public void Fb2TakesTheCoverpageImageTheHyphenatedIsbnAndOnlyTheTitleInfoAuthorsAndGenres()
+        {
+            string Png(int width, int height)
+            {
+                using (var bitmap = new Bitmap(width, height))
+                using (var memory = new MemoryStream())
+                {
+                    bitmap.Save(memory, System.Drawing.Imaging.ImageFormat.Png);
+                    return Convert.ToBase64String(memory.ToArray());
+                }
+            }
+            var path = Write("cover.fb2",
+                "<FictionBook xmlns=\"http://www.gribuser.ru/xml/fictionbook/2.0\" xmlns:l=\"http://www.w3.org/1999/xlink\">" +
+                "<description><title-info><genre>sf_fantasy</genre><author><first-name>Frank</first-name><last-name>Herbert</last-name></author>" +
+                "<book-title>Dune</book-title><coverpage><image l:href=\"#cover.png\"/></coverpage></title-info>" +
+                "<src-title-info><genre>sf_fantasy</genre></src-title-info>" +
+                "<document-info><author><first-name>Jane</first-name><last-name>Scanner</last-name></author></document-info>" +
+                "<publish-info><isbn>978-0-441-01359-3</isbn></publish-info></description>" +
+                "<binary id=\"map.png\" content-type=\"image/png\">" + Png(1, 1) + "</binary>" +
+                "<binary content-type=\"image/png\" id=\"cover.png\">" + Png(2, 3) + "</binary></FictionBook>");
+            var book = new FB2Book(null, path, 0);
+
+            FB2Service.ExtractMetaData(true, false, true, true, book, 100);
+
+            Assert.Equal("Frank Herbert", book.Authors.Single().Name);
+            Assert.Equal(new[] { "Fantasy" }, book.Genres);
+            Assert.Equal(new[] { "9780441013593" }, book.ListISBN13);
+            using (var cover = new Bitmap(book.LargeImage))
+            {
+                Assert.Equal(new Size(2, 3), cover.Size);
+            }
         }
 
         [Fact]

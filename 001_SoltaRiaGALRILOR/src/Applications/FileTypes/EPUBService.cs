@@ -53,7 +53,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                 if (string.IsNullOrEmpty(xml))
                     return;
 
-                const string regex = "\\<dc-metadata.*\\>";
+                const string regex = "(?<before>\\<dc-metadata.*\\>)";
 
 
                 xml =
@@ -69,7 +69,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                     var xdoc = XDocument.Load(XmlReader.Create(reader, SafeReaderSettings()));
                     if (xdoc.Root != null)
                     {
-                        var metadata = from t in xdoc.Root.Elements(opf + "metadata") select t;
+                        var metadata = from t in xdoc.Root.Elements(opf + "metadata") select t.Element(opf + "dc-metadata") ?? t;
                         if (metadata != null)
                         {
                             if (extractISBNFileContent || extractMetaData)
@@ -104,11 +104,13 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                                             try
                                             {
                                                 stream.Position = 0;
-                                                Image image = Image.FromStream(stream);
+                                                using (Image image = Image.FromStream(stream))
+                                                {
                                                 string largeImageTmp = Path.GetTempFileName();
                                                 image.Save(largeImageTmp);
                                                 if (File.Exists(largeImageTmp))
                                                     scanbook.LargeImage = largeImageTmp;
+                                                }
                                             }
                                             catch (Exception ex)
                                             {
@@ -231,7 +233,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                         return UnZipFile(scanbook.FullPath, Path.GetFileName(cover));
                     }
 
-                    var htmlcover = Encoding.Default.GetString(UnZipFile(scanbook.FullPath, Path.GetFileName(cover)));
+                    var htmlcover = Encoding.Default.GetString(UnZipFile(scanbook.FullPath, Path.GetFileName(cover)) ?? new byte[0]);
 
                     Regex imagehtmlRegex = new Regex("image:svg:href[^=]*=[^>]+\"([^\"]+)\"[^>]+jpe?g\"", RegexOptions.Multiline | RegexOptions.IgnoreCase);
                     System.Text.RegularExpressions.Match imagehtmlmatch = imagehtmlRegex.Match(htmlcover);
@@ -279,7 +281,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                             {
                                 var navlabel = from t in tracks.Elements(ncx + "navLabel") select t;
                                 var text = from t in navlabel.Elements(ncx + "text") select t;
-                                toc.AppendLine(text.FirstOrDefault().Value);
+                                toc.AppendLine(text.FirstOrDefault()?.Value);
                                 GetSubToc(toc, tracks);
                             }
                         }
@@ -300,7 +302,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
             {
                 var navlabel = from t in track.Elements(ncx + "navLabel") select t;
                 var text = from t in navlabel.Elements(ncx + "text") select t;
-                toc.AppendLine(text.FirstOrDefault().Value);
+                toc.AppendLine(text.FirstOrDefault()?.Value);
                 GetSubToc(toc, track);
             }
         }
@@ -323,7 +325,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                 using (var zipReader = ZipStorer.Open(source, FileAccess.Read))
                 {
                     List<ZipStorer.ZipFileEntry> dir = zipReader.ReadCentralDir();
-                    ZipStorer.ZipFileEntry entry = dir.Where(o => Path.GetExtension(o.FilenameInZip) == ".opf")
+                    ZipStorer.ZipFileEntry entry = dir.Where(o => Path.GetExtension(o.FilenameInZip).ToLower() == ".opf")
                                                       .FirstOrDefault();
                     if (!String.IsNullOrEmpty(entry.FilenameInZip))
                     {
@@ -346,8 +348,9 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Logger.Error(ex);
             }
             return string.Empty;
         }
@@ -402,8 +405,9 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.Logger.Error(ex);
             }
             return null;
         }

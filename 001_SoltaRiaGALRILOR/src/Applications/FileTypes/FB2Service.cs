@@ -67,9 +67,8 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 						if (xmlNode != null)
 						{
 							Action action = null;
-							// Strips the prefixes only; hyphens and spaces stay, so a hyphenated
-							// number depends on what the ISBN checks accept.
-							var isbn = xmlNode.InnerText.Replace("ISBN:", string.Empty).Replace("ISBN-13:", string.Empty);
+							// Strips the prefixes, hyphens and spaces, which the ISBN checks don't accept.
+							var isbn = xmlNode.InnerText.Replace("ISBN:", string.Empty).Replace("ISBN-13:", string.Empty).Replace("-", string.Empty).Replace(" ", string.Empty);
 							if(!string.IsNullOrEmpty(isbn))
 							{
 								if (ISBN.CheckISBN13(isbn))
@@ -113,14 +112,14 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 				{
 					if (root != null)
 					{
-						// Takes the first binary in the document as the cover, whatever its role.
-						var xElementBi = root.SelectSingleNode("//fb:binary", xnm);
+						// Takes the coverpage's image as the cover.
+						var xElementBi = root.SelectSingleNode("//fb:coverpage/fb:image", xnm);
 
 						if (xElementBi != null && xElementBi.Attributes!=null)
 						{
-							// Uses the first attribute, whatever its name, as the id; an element
-							// with no attributes throws and is logged.
-							var id = xElementBi.Attributes[0].InnerText.Replace("#", string.Empty);
+							// The image's link, less its '#', is the binary's id; an image with no
+							// link throws and is logged.
+							var id = xElementBi.Attributes["href", l].InnerText.Replace("#", string.Empty);
 
 							var xPath3 = string.Format("//fb:binary[@id='{0}']", id);
 
@@ -143,7 +142,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 											// The cover and thumb both read the same stream, so
 											// each rewinds it first.
 											memoryStream.Position = 0;
-											var image = System.Drawing.Image.FromStream(memoryStream);
+											using (var image = System.Drawing.Image.FromStream(memoryStream))
 											if (image != null)
 											{
 												// The temp file is kept as the cover path and is not
@@ -215,7 +214,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 						scanbook.Description = element2.InnerText;
 					}
                 
-					var xmlNodeList = root.SelectNodes("//fb:author", xnm);
+					var xmlNodeList = root.SelectNodes("//fb:title-info/fb:author", xnm);
 					foreach (XmlNode info in xmlNodeList)
 					{
 						var first = info.SelectSingleNode("fb:first-name", xnm);
@@ -268,7 +267,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 						scanbook.Language = text;
 					}
 
-					var xmlNodeList2 = root.SelectNodes("//fb:genre", xnm);
+					var xmlNodeList2 = root.SelectNodes("//fb:title-info/fb:genre", xnm);
 					foreach (XmlNode xmlNode3 in xmlNodeList2)
 					{
 						var value = xmlNode3.InnerText;

@@ -316,7 +316,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                                             // The cover is saved at full size to a temp file,
                                             // whose path is kept on the book; LargeImage is set
                                             // only if the file was written.
-                                            System.Drawing.Image img = System.Drawing.Image.FromStream(imageStream);
+                                            using (System.Drawing.Image img = System.Drawing.Image.FromStream(imageStream))
                                             if (img != null)
                                             {
                                                 string filename = Path.GetTempFileName();

@@ -251,12 +251,14 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                             {
                                 // A damaged image is logged and LargeImage stays unset; the other
                                 // parts already read are kept.
-                                var bitmap = Image.FromStream(memory);
+                                using (var bitmap = Image.FromStream(memory))
+                                {
                                 string file = Path.GetTempFileName();
                                 bitmap.Save(file);
                                 if (File.Exists(file))
                                 {
                                     scanbook.LargeImage = file;
+                                }
                                 }
                             }
                             catch(Exception ex)
