@@ -56,6 +56,30 @@ namespace SoltaRia.GALRILOR.Tests
             }
         }
 
+        [Fact]
+        public void ScanBookTitleSplitsAfterTheFirstPartAndItsCoverStaysWhenTheCoverFolderFails()
+        {
+            ApplicationController.Container = TestContainer.Create();
+            var settings = ApplicationController.Container.GetExportedValue<IUserSettingsService>();
+            settings.IsSplitTitle = true;
+            settings.CoverFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var cover = Path.GetTempFileName();
+            try
+            {
+                var scan = new TXTBook(null, "/b/dune.txt", 1) { Title = "Dune : Book One", LargeImage = cover };
+                var book = new BookConverter<ScanBook>(new ScanBook[] { scan }).ConvertToBook().Single();
+
+                Assert.Equal("Dune", book.Title);
+                Assert.Equal("Book One", book.SubTitle);
+                Assert.True(File.Exists(cover));
+                Assert.Equal(cover, book.FrontCoverLocation);
+            }
+            finally
+            {
+                File.Delete(cover);
+            }
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.ComponentModel.Composition;
@@ -7,8 +8,10 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Waf.Applications;
+using System.Waf.Applications.Services;
 using System.Windows.Input;
 using System.Xml.Serialization;
+using SoltaRia.GALRILOR.Applications;
 using SoltaRia.GALRILOR.Applications.Controllers;
 using SoltaRia.GALRILOR.Applications.Export;
 using SoltaRia.GALRILOR.Applications.Helpers;
@@ -32,7 +35,7 @@ namespace SoltaRia.GALRILOR.Tests
         public ExportAndEditTests()
         {
             ApplicationController.Container = new CompositionContainer(new AggregateCatalog(TestContainer.Create().Catalog,
-                new TypeCatalog(typeof(StartPage), typeof(ProgressPage), typeof(XmlPage), typeof(TextPage), typeof(CsvPage), typeof(ProgressView))));
+                new TypeCatalog(typeof(StartPage), typeof(ProgressPage), typeof(XmlPage), typeof(TextPage), typeof(CsvPage), typeof(ProgressView), typeof(Messages))));
             service = ApplicationController.Container.GetExportedValue<IEntityService>();
             dune = AddBook("Dune", "Frank Herbert", "Ace, Inc.", 1965, "Classic");
             messiah = AddBook("Dune Messiah", "Frank Herbert", "Putnam", 0, "Sequel");
@@ -106,6 +109,12 @@ namespace SoltaRia.GALRILOR.Tests
 
             Assert.Equal(new[] { "1. Dune (1965) en", "2. Dune Messiah () en", "3. Emma (1815) en" }, File.ReadAllLines(file));
             Assert.Equal(3, vm.Progress);
+
+            vm.Back.Execute();
+            vm.Next.Execute();
+            Assert.True(SpinWait.SpinUntil(() => !vm.IsBusy, 10000));
+            Assert.Equal(new[] { "1. Dune (1965) en", "2. Dune Messiah () en", "3. Emma (1815) en" }, File.ReadAllLines(file));
+            Assert.Equal(3, vm.Progress);
         }
 
         [Fact]
@@ -123,6 +132,17 @@ namespace SoltaRia.GALRILOR.Tests
             Assert.Equal("Classic", books[0].Tags.Single());
             Assert.Equal("Ace, Inc.", books[0].Publisher);
             Assert.Equal(dune.BookId.ToString(), books[0].Book_Id);
+        }
+
+        [Fact]
+        public void XmlExportThatCannotSerializeABookShowsTheError()
+        {
+            // A subtitle cut at its limit inside an emoji keeps half of it, which XML can't hold.
+            dune.SubTitle = (new string('a', 199) + "\U0001F4D6").ValidateString(200);
+
+            Export(false, vm => vm.ExportXml, vm => vm.XmlFolder = file);
+
+            Assert.Single(((Messages)ApplicationController.Container.GetExportedValue<IMessageService>()).Errors);
         }
 
         [Theory]
@@ -199,6 +219,14 @@ namespace SoltaRia.GALRILOR.Tests
             public void FocusFirstControl()
             {
             }
+        }
+
+        [Export(typeof(IMessageService))]
+        public class Messages : IMessageService
+        {
+            public ConcurrentBag<string> Errors { get; } = new ConcurrentBag<string>();
+
+            public void ShowError(string message) => Errors.Add(message);
         }
 
         /// <summary>

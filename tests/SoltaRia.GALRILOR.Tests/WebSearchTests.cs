@@ -181,5 +181,16 @@ namespace SoltaRia.GALRILOR.Tests
 
         [Export(typeof(IWebSearchRootWindow)), Export(typeof(IWebUpdateRootWindow)), PartCreationPolicy(CreationPolicy.NonShared)]
         public class Dialog : View, IWebSearchRootWindow, IWebUpdateRootWindow { }
+
+        [Fact]
+        public void EndingTheEditOfAFoundBookGivesItsDescriptionAndContentsBackAsHtml()
+        {
+            var found = new WebBookViewModel(new WebBook { Description = "<p>A desert planet</p>", TOC = "<p>Book one</p>" });
+
+            new EditWebBookViewModel(new BookPage(), found).EndEdit();
+
+            Assert.Equal("<p>A desert planet</p>", found.WebBook.Description);
+            Assert.Equal("<p>Book one</p>", found.WebBook.TOC);
+        }
     }
 }

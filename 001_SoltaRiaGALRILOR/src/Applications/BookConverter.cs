@@ -347,7 +347,7 @@ namespace SoltaRia.GALRILOR.Applications
                                 // Sub" gives values[0] "Title", which stays the title. Removing 5
                                 // + 1 characters leaves " Sub", which trims to "Sub". Any further
                                 // separators stay inside the subtitle.
-                                string subtitle = s.Remove(0, book.Title.Length + 1).Trim();
+                                string subtitle = s.Remove(0, values[0].Length + 1).Trim();
                                 subtitle = subtitle.ValidateString(200);
                                 book.SubTitle = subtitle;
                             }
@@ -1064,7 +1064,10 @@ namespace SoltaRia.GALRILOR.Applications
                         }
                         catch (Exception ex)
                         {
-                            string msg = ex.Message;
+                            if (Log.Logger != null)
+                            {
+                                Log.Logger.Error(ex);
+                            }
                         }
                         finally
                         {
@@ -1119,9 +1122,10 @@ namespace SoltaRia.GALRILOR.Applications
                     catch (Exception ex)
                     {
                         Log.Logger.Error(ex);
-                        // If the copy fails, the source file is still deleted when it exists. A
-                        // failure during that delete is logged and does not stop the conversion.
-                        if (File.Exists(oldpath))
+                        // If the copy fails, the source file is kept, since LargeImage still points
+                        // at it. If only the delete failed, it is tried once more; a failure
+                        // during that delete is logged and does not stop the conversion.
+                        if (sbook.LargeImage == newpath && File.Exists(oldpath))
                         {
                             try
                             {

@@ -253,8 +253,8 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
             // WebBook are the same object from here on.
             BackupBook = WebBook;
 
-            BackupBook.Description = WebBook.Description;
-            // TOC is turned back from RTF into HTML for the stored book.
+            // Description and TOC are turned back from RTF into HTML for the stored book.
+            BackupBook.Description = RtfConverter.ConvertRtFtoHTML(WebBook.Description);
             BackupBook.TOC = RtfConverter.ConvertRtFtoHTML(WebBook.TOC);
         }
 

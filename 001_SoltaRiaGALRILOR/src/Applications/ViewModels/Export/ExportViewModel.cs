@@ -223,6 +223,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Export
                 TextFile = ApplicationController.Container.GetExportedValue<IQuestionService>().SelectTXTFile();
             if (ActiveView is IExportCvsView)
                 CsvFile = ApplicationController.Container.GetExportedValue<IQuestionService>().SelectCSVFile();
+            UpdateButtons();
         }
 
         private bool isAllBooks = true;
@@ -304,10 +305,12 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Export
                 // reusing it would make the next export stop at once.
                 cts = new CancellationTokenSource();
                 IsBusy = true;
+                UpdateButtons();
                 Text = Resources.Exportingddd;
                 // ExportedBooks builds a new list on each read, so the count here and the books
                 // the export loops over come from separate reads.
                 Maximum = ExportedBooks.Count;
+                Progress = 0;
 
                 if (WizardStack[CurrentStep - 1] is IExportXmlView)
                 {
@@ -323,11 +326,13 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Export
                 }
 
                 // Runs whether the export finished, was cancelled or failed inside the task, since
-                // each export method catches its own exceptions. The message then reports Maximum,
-                // not the number actually written.
+                // each export method catches its own exceptions. The message then reports Progress,
+                // the number of books the run got through.
                 SubText = string.Empty;
-                Text = string.Format(Resources.ExportComplete, Maximum);
+                Text = string.Format(Resources.ExportComplete, Progress);
                 IsBusy = false;
+                UpdateButtons();
+                dialogResult = true;
             }
         }
 
@@ -411,6 +416,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Export
                         {
                             Log.Logger.Error(ex);
                         }
+                        throw;
                     }
                     finally
                     {
@@ -877,7 +883,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Export
 
         /// <summary>
         /// Shows the window modally over the given shell view. dialogResult is returned as it
-        /// stands when the window closes.
+        /// stands when the window closes: true once an export has run.
         /// </summary>
         public bool ShowDialog(IShellView viewCore)
         {
