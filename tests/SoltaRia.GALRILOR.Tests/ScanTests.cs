@@ -21,8 +21,8 @@ using Xunit;
 namespace SoltaRia.GALRILOR.Tests
 {
     /// <summary>
-    /// The scan wizard and the ISBN lookup. ScanRootViewModel holds WPF types, which Mono can't load, so
-    /// its per-file scan and its save are run here through the classes it calls.
+    /// The scan wizard and the ISBN lookup. ScanRootViewModel is built over the WPF data stand-in for its
+    /// selection; its per-file scan and its save are run here through the classes it calls.
     /// </summary>
     public class ScanTests : IDisposable
     {
@@ -80,6 +80,21 @@ namespace SoltaRia.GALRILOR.Tests
             Assert.Equal("9780306406157", dune.ISBN13);
             Assert.Equal("Frank Herbert", dune.Authors.Single().Name);
             Assert.Equal(new[] { fb2, txt }, dune.BookFiles.Select(f => f.BookLocation));
+        }
+
+        [Fact]
+        public void SaveSelectedIsOffOnceTheRowsAreDeselected()
+        {
+            ApplicationController.Container = TestContainer.Create(typeof(FakeScanWindow));
+            ApplicationController.Container.ComposeExportedValue<IQuestionService>(null);
+            var scan = ApplicationController.Container.GetExportedValue<ScanRootViewModel>();
+            var book = new ScanBookViewModel(null);
+            scan.ScanBooks.Add(book);
+            scan.SelectionChangedCommand.Execute(new[] { book });
+
+            scan.SelectionChangedCommand.Execute(new ScanBookViewModel[0]);
+
+            Assert.False(scan.SaveSelected.CanExecute(null));
         }
 
         [Theory]
@@ -149,7 +164,15 @@ namespace SoltaRia.GALRILOR.Tests
             }
         }
 
-        private class FakeRetrieveISBNView : IRetrieveISBNView
+        [Export(typeof(IScanRootWindow)), Export(typeof(ISelectFolderView)), Export(typeof(ISelectExtensionsView)), Export(typeof(IScanSettingsView))]
+        [Export(typeof(IScanProgressView)), Export(typeof(IScanResultView)), PartCreationPolicy(CreationPolicy.NonShared)]
+        public class FakeScanWindow : FakeRetrieveISBNView, IScanRootWindow, ISelectFolderView, ISelectExtensionsView, IScanSettingsView, IScanProgressView, IScanResultView
+        {
+            public event System.ComponentModel.CancelEventHandler Closing;
+            public void SelectAll() { }
+        }
+
+        public class FakeRetrieveISBNView : IRetrieveISBNView
         {
             public object DataContext { get; set; }
             public void FocusFirstControl() { }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using System.Threading;
+using System.Waf.Applications.Services;
 using SoltaRia.Common;
 using SoltaRia.GALRILOR.Applications.Controllers;
 using SoltaRia.GALRILOR.Applications.Services;
@@ -85,6 +86,34 @@ namespace SoltaRia.GALRILOR.Tests
         }
 
         [Fact]
+        public void AfterSearchingAnAuthorFromABookBackFromTheNextBookReturnsToTheResults()
+        {
+            var search = WebSearch(out _);
+            Run(search.Search.Execute, () => !search.IsBusy);
+            Run(() => search.ViewBook.Execute(search.WebBooks[0]), () => !search.IsBusy);
+
+            Run(() => search.SearchAuthor.Execute(new BaseAuthor("austen")), () => !search.IsBusy);
+            Run(() => search.ViewBook.Execute(search.WebBooks[1]), () => !search.IsBusy);
+            search.Back.Execute(null);
+
+            Assert.IsType<ResultsPage>(search.ActiveView);
+        }
+
+        [Fact]
+        public void ABookWhoseDetailsFailToLoadLeavesTheResultsOpenForAnotherTry()
+        {
+            var search = WebSearch(out var other);
+            other.IsChecked = true;
+            Run(search.Search.Execute, () => !search.IsBusy);
+
+            Run(() => search.ViewBook.Execute(search.WebBooks.Single(b => b.Title == "Other")), () => !search.IsBusy);
+
+            Assert.Null(context.Error);
+            Assert.Equal("Other can't be reached", ApplicationController.Container.GetExportedValue<Messages>().Shown);
+            Assert.IsType<ResultsPage>(search.ActiveView);
+        }
+
+        [Fact]
         public void BulkUpdateFillsTheBooksTheSiteFindsAndDropsThemFromTheList()
         {
             ApplicationController.Container = TestContainer.Create(typeof(UpdatePage), typeof(ProgressPage), typeof(Dialog));
@@ -103,12 +132,29 @@ namespace SoltaRia.GALRILOR.Tests
             Assert.Equal(new[] { unlisted }, update.Books);
         }
 
+        [Fact]
+        public void BulkUpdateEndsOnItsStartPageWhenTheSiteFails()
+        {
+            ApplicationController.Container = TestContainer.Create(typeof(UpdatePage), typeof(ProgressPage), typeof(Dialog), typeof(Messages));
+            ApplicationController.Container.GetExportedValue<PluginController>().SitePlugins.Add(new OtherSite());
+            var update = ApplicationController.Container.GetExportedValue<WebUpdateRootViewModel>();
+            update.SelectedIndexPlugin = 1;
+            update.ShowDialog(null, new[] { new Book { Title = "Other" } });
+
+            Run(() => update.UpdateAll.Execute(null), () => !update.IsBusy);
+
+            Assert.Null(context.Error);
+            Assert.Equal("Other can't be reached", ApplicationController.Container.GetExportedValue<Messages>().Shown);
+            Assert.IsType<UpdatePage>(update.ActiveView);
+        }
+
         /// <summary>
-        /// The web search over the stand-in plugin (checked) and a second site (not checked), looking for "austen".
+        /// The web search over the stand-in plugin (checked) and a second site (not checked, its details unreachable),
+        /// looking for "austen".
         /// </summary>
         private static WebSearchRootViewModel WebSearch(out OtherSite other)
         {
-            ApplicationController.Container = TestContainer.Create(typeof(ResultsPage), typeof(ProgressPage), typeof(BookPage), typeof(Dialog));
+            ApplicationController.Container = TestContainer.Create(typeof(ResultsPage), typeof(ProgressPage), typeof(BookPage), typeof(Dialog), typeof(Messages));
             var plugins = ApplicationController.Container.GetExportedValue<PluginController>().SitePlugins;
             plugins.Single().IsChecked = true;
             plugins.Add(other = new OtherSite());
@@ -155,7 +201,7 @@ namespace SoltaRia.GALRILOR.Tests
             public bool IsChecked { get; set; }
             public IEnumerable<WebBook> WebBooks => new[] { new WebBook { Title = "Other" } };
             public void Search(string text) => Searches++;
-            public void FillWebBook(WebBook webBook) { }
+            public void FillWebBook(WebBook webBook) => throw new System.Net.WebException("Other can't be reached");
         }
 
         public class View
@@ -175,6 +221,13 @@ namespace SoltaRia.GALRILOR.Tests
 
         [Export(typeof(ISearchWebBookView)), PartCreationPolicy(CreationPolicy.NonShared)]
         public class BookPage : View, ISearchWebBookView { }
+
+        [Export(typeof(IMessageService)), Export(typeof(Messages))]
+        public class Messages : IMessageService
+        {
+            public string Shown { get; private set; }
+            public void ShowError(string message) => Shown = message;
+        }
 
         [Export(typeof(IWebUpdateView)), PartCreationPolicy(CreationPolicy.NonShared)]
         public class UpdatePage : View, IWebUpdateView { }

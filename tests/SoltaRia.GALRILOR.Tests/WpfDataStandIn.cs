@@ -1,5 +1,5 @@
-// Test stand-in for the WPF data types (PresentationFramework) that the web search view model holds as fields: WPF
-// does not run under Mono, so this assembly answers for PresentationFramework and these let that view model be built.
+// Test stand-in for the WPF data types (PresentationFramework) that the web search and scan view models hold as fields:
+// WPF does not run under Mono, so this assembly answers for PresentationFramework and these let those view models be built.
 // Only what the tests reach is here.
 using System;
 using System.Collections.ObjectModel;
@@ -39,6 +39,8 @@ namespace System.Windows.Data
     public class CollectionViewSource
     {
         public object Source { get; set; }
+
+        public bool IsLiveGroupingRequested { get; set; }
 
         public event FilterEventHandler Filter
         {

@@ -210,11 +210,6 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
                            ScanListViewModel.ParseBook(settingsService, scanBook);
                            var converter = new BookConverter<ScanBook>();
                            converter.UpdateBookFromScanBook(scanBook as ScanBook);
-
-                          
-                           // Progress is only counted on success, so failed books leave the bar
-                           // short of Maximum.
-                           viewmodel.Progress += 1;
                        }
                        catch (System.Exception exception)
                        {
@@ -223,6 +218,8 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
                                Log.Logger.Error(string.Format("Error scan  files - {0}",
                                                               exception.Message));
                        }
+                       // Counted for failed books too, so the next book shows its own position.
+                       viewmodel.Progress += 1;
                    }
                    // Runs even after cancel, so books already updated are saved.
                    var controller = container.GetExportedValue<IEntityController>();

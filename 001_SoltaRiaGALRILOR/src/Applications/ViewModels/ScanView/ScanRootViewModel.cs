@@ -190,11 +190,11 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.ScanView
         private void SelectionChanged(IList list)
         {
             var itmes = list?.Cast<ScanBookViewModel>().ToList();
-            if (itmes == null || itmes.Count == 0)
+            if (itmes == null)
                 return;
             // Skips the reset when the same set of items is reported again, so SelectedScanBooks
-            // raises no needless change events. An empty or null list leaves the previous
-            // selection in place.
+            // raises no needless change events. An empty list clears the selection, as after
+            // removing the selected rows or deselecting them all.
             if (itmes.Count == SelectedScanBooks.Count && itmes.Intersect(SelectedScanBooks).Count() == itmes.Count)
                 return;
             SelectedScanBooks.Clear();

@@ -515,8 +515,9 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebSearch
       // The search runs off the UI thread, so WebBooks is filled from a worker thread.
       await Task.Factory.StartNew(SearchAsync);
 
-      // Whatever page was open, a finished search always returns to the result list.
+      // Whatever page was open, a finished search always returns to the result list, step 0.
       ActiveView = WizardStack[0];
+      CurrentStep = 0;
 
       IsBusy = false;
     }
@@ -578,7 +579,18 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebSearch
       // succeeds, so a failed load is retried next time.
       if (!obj.IsFilled)
       {
-        await Task.Factory.StartNew(() => FillWebBookView(obj));
+        try
+        {
+          await Task.Factory.StartNew(() => FillWebBookView(obj));
+        }
+        catch (Exception ex)
+        {
+          // A failed load (e.g. no network) is shown and the result list stays open for a retry.
+          ApplicationController.ShowError(ex);
+          ActiveView = WizardStack[0];
+          IsBusy = false;
+          return;
+        }
       }
 
       SelectedWebBook = obj;
@@ -628,6 +640,8 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebSearch
       SetBusy();
 
       await Task.Factory.StartNew(() => ConvertAndSaveWebBookView(SelectedWebBook));
+
+      IsBusy = false;
     }
 
     private async void SaveBookMethod(WebBookViewModel webBookViewModel)
@@ -640,7 +654,18 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebSearch
 
       SetBusy();
 
-      await Task.Factory.StartNew(() => ConvertAndSaveWebBookView(webBookViewModel));
+      try
+      {
+        await Task.Factory.StartNew(() => ConvertAndSaveWebBookView(webBookViewModel));
+      }
+      catch (Exception ex)
+      {
+        // Loading the details can fail as in ViewWebBookMethod; the result stays in the list.
+        ApplicationController.ShowError(ex);
+        ActiveView = WizardStack[0];
+      }
+
+      IsBusy = false;
     }
 
     private void ConvertAndSaveWebBookView(WebBookViewModel webBookViewModel)
@@ -660,10 +685,12 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebSearch
       var converter = new WebBookConverter();
       var book = converter.Convert(webBookViewModel.WebBook);
       
-      // If conversion gives no book or an invalid one, the method returns with IsBusy still true
-      // and the progress view still shown.
+      // If conversion gives no book or an invalid one, nothing is saved and the result list,
+      // still holding the result, is shown again.
       if (book == null || !book.IsValid)
       {
+        CurrentStep = 0;
+        ActiveView = WizardStack[0];
         return;
       }
 
@@ -678,9 +705,9 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebSearch
 
       book.RefreshBookView();
 
-      // After a save through SaveBook straight from the list, CurrentStep is still 0, so this
-      // leaves it at -1.
-      CurrentStep--;
+      // Back to the result list, step 0, whether the save came from a book page or straight from
+      // the list.
+      CurrentStep = 0;
       ActiveView = WizardStack[0];
     }
 
@@ -705,7 +732,18 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebSearch
     {
       SetBusy();
 
-      await Task.Factory.StartNew(() => ConvertAndUpdateBook(webBookViewModel));
+      try
+      {
+        await Task.Factory.StartNew(() => ConvertAndUpdateBook(webBookViewModel));
+      }
+      catch (Exception ex)
+      {
+        // Loading the details can fail as in ViewWebBookMethod; the dialog stays open for a retry.
+        ApplicationController.ShowError(ex);
+        ActiveView = WizardStack[0];
+        IsBusy = false;
+        return;
+      }
 
       dialogResult = true;
       ViewCore.Close();

@@ -74,9 +74,9 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebUpdate
         private void SelectionChanged(IList list)
         {
             var l = list?.Cast<Book>().ToList();
-            // A null or empty selection leaves SelectedBooks unchanged, so the last non-empty
-            // selection is kept.
-            if (l == null || l.Count == 0)
+            // A null selection leaves SelectedBooks unchanged; an empty one, as after the updated
+            // books leave the list, clears it.
+            if (l == null)
             {
                 return;
             }
@@ -231,7 +231,17 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebUpdate
             SetBusy();
             // SearchMethod runs on a worker thread and may remove items from Books, so it gets a
             // snapshot list; iterating Books itself there would fail once an item is removed.
-            await System.Threading.Tasks.Task.Factory.StartNew(() =>SearchMethod(Books.ToList()));
+            try
+            {
+                await System.Threading.Tasks.Task.Factory.StartNew(() =>SearchMethod(Books.ToList()));
+            }
+            catch (Exception ex)
+            {
+                // A failing site (e.g. no network) is shown, the books updated before it are saved, and
+                // the dialog returns to its start page.
+                ApplicationController.ShowError(ex);
+                ApplicationController.Container.GetExportedValue<IEntityController>().Save();
+            }
             // Runs after the await, back on the calling context, so the view refresh happens on
             // the thread that started the update rather than on the worker.
             foreach (var book in Books)
@@ -251,8 +261,18 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebUpdate
         private async void UpdateSelectedMethod()
         {
             SetBusy();
-            await System.Threading.Tasks.Task.Factory.StartNew(() => SearchMethod(SelectedBooks.ToList()));
-            foreach (var book in SelectedBooks)
+            // Copied first, as books removed from the list during the run leave the selection.
+            var books = SelectedBooks.ToList();
+            try
+            {
+                await System.Threading.Tasks.Task.Factory.StartNew(() => SearchMethod(books));
+            }
+            catch (Exception ex)
+            {
+                ApplicationController.ShowError(ex);
+                ApplicationController.Container.GetExportedValue<IEntityController>().Save();
+            }
+            foreach (var book in books)
             {
                 book.RefreshBookView();
             }
