@@ -168,7 +168,7 @@ namespace SoltaRia.GALRILOR.Tests
         [Export(typeof(IScanProgressView)), Export(typeof(IScanResultView)), PartCreationPolicy(CreationPolicy.NonShared)]
         public class FakeScanWindow : FakeRetrieveISBNView, IScanRootWindow, ISelectFolderView, ISelectExtensionsView, IScanSettingsView, IScanProgressView, IScanResultView
         {
-            public event System.ComponentModel.CancelEventHandler Closing;
+            public event System.ComponentModel.CancelEventHandler Closing { add { } remove { } }
             public void SelectAll() { }
         }
 
