@@ -109,7 +109,7 @@ namespace SoltaRia.GALRILOR.Tests
             Run(() => search.ViewBook.Execute(search.WebBooks.Single(b => b.Title == "Other")), () => !search.IsBusy);
 
             Assert.Null(context.Error);
-            Assert.Equal("Other can't be reached", ApplicationController.Container.GetExportedValue<Messages>().Shown);
+            Assert.Equal("Other can't be reached", ((ExportAndEditTests.Messages)ApplicationController.Container.GetExportedValue<IMessageService>()).Errors.Single());
             Assert.IsType<ResultsPage>(search.ActiveView);
         }
 
@@ -135,7 +135,7 @@ namespace SoltaRia.GALRILOR.Tests
         [Fact]
         public void BulkUpdateEndsOnItsStartPageWhenTheSiteFails()
         {
-            ApplicationController.Container = TestContainer.Create(typeof(UpdatePage), typeof(ProgressPage), typeof(Dialog), typeof(Messages));
+            ApplicationController.Container = TestContainer.Create(typeof(UpdatePage), typeof(ProgressPage), typeof(Dialog), typeof(ExportAndEditTests.Messages));
             ApplicationController.Container.GetExportedValue<PluginController>().SitePlugins.Add(new OtherSite());
             var update = ApplicationController.Container.GetExportedValue<WebUpdateRootViewModel>();
             update.SelectedIndexPlugin = 1;
@@ -144,7 +144,7 @@ namespace SoltaRia.GALRILOR.Tests
             Run(() => update.UpdateAll.Execute(null), () => !update.IsBusy);
 
             Assert.Null(context.Error);
-            Assert.Equal("Other can't be reached", ApplicationController.Container.GetExportedValue<Messages>().Shown);
+            Assert.Equal("Other can't be reached", ((ExportAndEditTests.Messages)ApplicationController.Container.GetExportedValue<IMessageService>()).Errors.Single());
             Assert.IsType<UpdatePage>(update.ActiveView);
         }
 
@@ -154,7 +154,7 @@ namespace SoltaRia.GALRILOR.Tests
         /// </summary>
         private static WebSearchRootViewModel WebSearch(out OtherSite other)
         {
-            ApplicationController.Container = TestContainer.Create(typeof(ResultsPage), typeof(ProgressPage), typeof(BookPage), typeof(Dialog), typeof(Messages));
+            ApplicationController.Container = TestContainer.Create(typeof(ResultsPage), typeof(ProgressPage), typeof(BookPage), typeof(Dialog), typeof(ExportAndEditTests.Messages));
             var plugins = ApplicationController.Container.GetExportedValue<PluginController>().SitePlugins;
             plugins.Single().IsChecked = true;
             plugins.Add(other = new OtherSite());
@@ -221,13 +221,6 @@ namespace SoltaRia.GALRILOR.Tests
 
         [Export(typeof(ISearchWebBookView)), PartCreationPolicy(CreationPolicy.NonShared)]
         public class BookPage : View, ISearchWebBookView { }
-
-        [Export(typeof(IMessageService)), Export(typeof(Messages))]
-        public class Messages : IMessageService
-        {
-            public string Shown { get; private set; }
-            public void ShowError(string message) => Shown = message;
-        }
 
         [Export(typeof(IWebUpdateView)), PartCreationPolicy(CreationPolicy.NonShared)]
         public class UpdatePage : View, IWebUpdateView { }
