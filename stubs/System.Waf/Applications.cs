@@ -25,11 +25,6 @@ namespace System.Waf.Applications
         public object View => ViewCore;
 
         protected TView ViewCore { get; }
-
-        // The callers also reach the view under these names.
-        public object PresenterView => ViewCore;
-
-        protected TView PresenterViewCore => ViewCore;
     }
 
     public class DelegateCommand : ICommand

@@ -31,8 +31,8 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
 		private bool isInit;
 
 		[ImportingConstructor]
-		public Book3DViewModel(IBook3DView presenterView)
-			: base(presenterView)
+		public Book3DViewModel(IBook3DView view)
+			: base(view)
 		{
 			isnotFullScreen = true;
 			// Only FullScreen gets a command here. ResetCamera and CreateSnapShot stay null until
@@ -111,10 +111,10 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
 						var view = ApplicationController.Container.GetExportedValue<IFullScreen3DView>();
 						// The dialog binds to this view model, so Presenter is pointed at this
 						// view while it is open and cleared once ShowDialog returns.
-						Presenter = PresenterView as IBook3DView;
+						Presenter = ViewCore;
 						
 						view.DataContext = this;
-						view.ShowDialog(ApplicationController.Container.GetExportedValue<ShellViewModel>().PresenterView);
+						view.ShowDialog(ApplicationController.Container.GetExportedValue<ShellViewModel>().View);
 						Presenter = null;
 						IsNotFullScreen = true;
 						if (bookPresenterView.BookPresenterView == BookPresenterView.Book3D)

@@ -73,8 +73,8 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
         }
 
 
-        public GALRILORImportViewModel(IAEMImportView presenterView, bool isBookCat)
-            : base(presenterView)
+        public GALRILORImportViewModel(IAEMImportView view, bool isBookCat)
+            : base(view)
         {
             selectedImportBooks = new AObservableCollection<Book>();
             this.IsBookCat = isBookCat;
@@ -107,7 +107,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
         {
             if (!IsBookCat)
             {
-                ApplicationController.Container.GetExportedValue<IHelpService>().OpenHelp(PresenterViewCore);
+                ApplicationController.Container.GetExportedValue<IHelpService>().OpenHelp(ViewCore);
             }
         }
 
@@ -453,11 +453,11 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
                 RaisePropertyChanged("ImportBooks");
 
                 // All loaded books start out selected.
-                PresenterViewCore.SelectAll();
+                ViewCore.SelectAll();
             };
 
             viewmodel.IsIndeterminate = true;
-            viewmodel.ShowDialog(PresenterViewCore);
+            viewmodel.ShowDialog(ViewCore);
 
           
         }
@@ -545,7 +545,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
                 ImportBooks = import.ImportBooks;
             };
 
-            viewmodel.ShowDialog(PresenterViewCore);
+            viewmodel.ShowDialog(ViewCore);
         }
 
         public bool CanSave()
@@ -589,7 +589,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
 
         public void Focus()
         {
-            PresenterViewCore.FocusFirstControl();
+            ViewCore.FocusFirstControl();
         }
 
 
@@ -599,7 +599,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
         /// </summary>
         public bool ShowDialog(object owner)
         {
-            PresenterViewCore.ShowDialog(owner);
+            ViewCore.ShowDialog(owner);
             dialogResult = true;
             if (import != null)
             {
@@ -623,7 +623,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
 
         private void OKHandler()
         {
-            PresenterViewCore.Close();
+            ViewCore.Close();
         }
     }
 }
