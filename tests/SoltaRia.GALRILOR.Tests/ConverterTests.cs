@@ -97,7 +97,7 @@ namespace SoltaRia.GALRILOR.Tests
 
             Assert.Equal(missingOnly ? "Old title" : "Dune", book.Title);
             Assert.Equal(412, book.Pages);
-            Assert.Equal("A desert planet", RtfConverter.ConvertRtFtoText(book.Description));
+            Assert.Equal("A desert planet", RtfConverter.ConvertRTFtoText(book.Description));
             Assert.Equal("Paperback", book.Format);
         }
     }

@@ -257,16 +257,16 @@ namespace SoltaRia.GALRILOR.Applications
 	                // the fill.
 	                if (_description == null)
 	                {
-		                _description = RtfConverter.ConvertHtmLtoRtf(webBook.Description);
+		                _description = RtfConverter.ConvertHTMLtoRTF(webBook.Description);
 	                }
-	                else if (string.IsNullOrWhiteSpace(SoltaRia.Common.Helper.Clean(RtfConverter.ConvertRtFtoText(_description))))
+	                else if (string.IsNullOrWhiteSpace(SoltaRia.Common.Helper.Clean(RtfConverter.ConvertRTFtoText(_description))))
 					{
-						_description = RtfConverter.ConvertHtmLtoRtf(webBook.Description);
+						_description = RtfConverter.ConvertHTMLtoRTF(webBook.Description);
 					}
 	            }
                 else
                 {
-                    _description = RtfConverter.ConvertHtmLtoRtf(webBook.Description);
+                    _description = RtfConverter.ConvertHTMLtoRTF(webBook.Description);
                 }
             }
 
@@ -279,16 +279,16 @@ namespace SoltaRia.GALRILOR.Applications
                 {
                     if (book.TOC == null)
                     {
-	                    _toc = RtfConverter.ConvertHtmLtoRtf(webBook.TOC);
+	                    _toc = RtfConverter.ConvertHTMLtoRTF(webBook.TOC);
                     }
-                    else if (String.IsNullOrWhiteSpace(SoltaRia.Common.Helper.Clean(RtfConverter.ConvertRtFtoText(book.TOC))))
+                    else if (String.IsNullOrWhiteSpace(SoltaRia.Common.Helper.Clean(RtfConverter.ConvertRTFtoText(book.TOC))))
 					{
-						_toc = RtfConverter.ConvertHtmLtoRtf(webBook.TOC);
+						_toc = RtfConverter.ConvertHTMLtoRTF(webBook.TOC);
 					}
                 }
                 else
                 {
-                    _toc = RtfConverter.ConvertHtmLtoRtf(webBook.TOC);
+                    _toc = RtfConverter.ConvertHTMLtoRTF(webBook.TOC);
                 }
             }
 

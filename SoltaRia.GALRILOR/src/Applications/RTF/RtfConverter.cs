@@ -19,7 +19,7 @@ namespace SoltaRia.GALRILOR.Applications.RTF
         // Groups whose text is no part of the document.
         private static readonly string[] Destinations = { "fonttbl", "colortbl", "stylesheet", "info", "pict", "object", "header", "footer", "listtable", "listoverridetable" };
 
-        public static string ConvertHtmLtoRtf(string html)
+        public static string ConvertHTMLtoRTF(string html)
         {
             if (string.IsNullOrEmpty(html) || IsRtf(html))
             {
@@ -58,7 +58,7 @@ namespace SoltaRia.GALRILOR.Applications.RTF
             return rtf.Append('}').ToString();
         }
 
-        public static string ConvertRtFtoText(string rtf)
+        public static string ConvertRTFtoText(string rtf)
         {
             if (!IsRtf(rtf))
             {
@@ -123,23 +123,13 @@ namespace SoltaRia.GALRILOR.Applications.RTF
             return text.ToString().TrimEnd();
         }
 
-        public static string ConvertRtFtoHTML(string rtf)
+        public static string ConvertRTFtoHTML(string rtf)
         {
             if (!IsRtf(rtf))
             {
                 return rtf;
             }
-            return string.Concat(ConvertRtFtoText(rtf).Split('\n').Select(line => "<p>" + WebUtility.HtmlEncode(line.TrimEnd('\r')) + "</p>"));
-        }
-
-        public static string ConvertHTMLtoRTF(string html)
-        {
-            return ConvertHtmLtoRtf(html);
-        }
-
-        public static string ConvertRTFtoText(string rtf)
-        {
-            return ConvertRtFtoText(rtf);
+            return string.Concat(ConvertRTFtoText(rtf).Split('\n').Select(line => "<p>" + WebUtility.HtmlEncode(line.TrimEnd('\r')) + "</p>"));
         }
 
         private static bool IsRtf(string text)

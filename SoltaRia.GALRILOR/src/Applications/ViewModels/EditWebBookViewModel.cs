@@ -237,8 +237,8 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
                 Tags.CollectionChanged += Tags_CollectionChanged;
 
                 // Description and TOC are held as RTF while editing; they arrive as HTML.
-                WebBook.Description = RtfConverter.ConvertHtmLtoRtf(WebBook.Description);
-                WebBook.TOC = RtfConverter.ConvertHtmLtoRtf(WebBook.TOC);
+                WebBook.Description = RtfConverter.ConvertHTMLtoRTF(WebBook.Description);
+                WebBook.TOC = RtfConverter.ConvertHTMLtoRTF(WebBook.TOC);
             }
         }
 
@@ -254,8 +254,8 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
             BackupBook = WebBook;
 
             // Description and TOC are turned back from RTF into HTML for the stored book.
-            BackupBook.Description = RtfConverter.ConvertRtFtoHTML(WebBook.Description);
-            BackupBook.TOC = RtfConverter.ConvertRtFtoHTML(WebBook.TOC);
+            BackupBook.Description = RtfConverter.ConvertRTFtoHTML(WebBook.Description);
+            BackupBook.TOC = RtfConverter.ConvertRTFtoHTML(WebBook.TOC);
         }
 
         public void CancelEdit()

@@ -706,8 +706,8 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Export
                     case "Language": outputString = book.Language ?? string.Empty; break;
                     case "Link": outputString = book.Link ?? string.Empty; break;
                     case "Price": outputString = book.Price ?? string.Empty; break;
-                    case "Description": outputString = RtfConverter.ConvertRtFtoText(book.Description) ?? string.Empty; break;
-                    case "Toc": outputString = RtfConverter.ConvertRtFtoText(book.TOC) ?? string.Empty; break;
+                    case "Description": outputString = RtfConverter.ConvertRTFtoText(book.Description) ?? string.Empty; break;
+                    case "Toc": outputString = RtfConverter.ConvertRTFtoText(book.TOC) ?? string.Empty; break;
                     // ToString on a nullable DateTime gives an empty string when there is no
                     // value, and otherwise uses the current culture's format.
                     case "DateAdd": outputString = book.DateAdd.ToString() ?? string.Empty; break;
