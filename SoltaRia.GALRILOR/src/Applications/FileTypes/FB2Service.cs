@@ -23,8 +23,8 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 		/// Element names are looked up under this namespace, so files declaring another namespace
 		/// match nothing.
 		/// </summary>
-		private const string fb = @"http://www.gribuser.ru/xml/fictionbook/2.0";
-		private const string l = @"http://www.w3.org/1999/xlink";
+		private const string FictionBookNamespace = @"http://www.gribuser.ru/xml/fictionbook/2.0";
+		private const string XLinkNamespace = @"http://www.w3.org/1999/xlink";
 		
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void ExtractMetaData(IUserSettingsService settingsService, FB2Book scanbook) 
@@ -54,8 +54,8 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 				doc.Normalize();
 
 				var xnm = new System.Xml.XmlNamespaceManager(doc.NameTable);
-				xnm.AddNamespace("fb", fb);
-				xnm.AddNamespace("l", l);
+				xnm.AddNamespace("fb", FictionBookNamespace);
+				xnm.AddNamespace("l", XLinkNamespace);
 				
 				var root = doc.DocumentElement;
 
@@ -63,29 +63,24 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 				{
 					if (root != null)
 					{
-						var xmlNode = root.SelectSingleNode("//fb:publish-info/fb:isbn", xnm);
-						if (xmlNode != null)
+						var isbnNode = root.SelectSingleNode("//fb:publish-info/fb:isbn", xnm);
+						if (isbnNode != null)
 						{
-							Action action = null;
 							// Strips the prefixes, hyphens and spaces, which the ISBN checks don't accept.
-							var isbn = xmlNode.InnerText.Replace("ISBN:", string.Empty).Replace("ISBN-13:", string.Empty).Replace("-", string.Empty).Replace(" ", string.Empty);
+							var isbn = isbnNode.InnerText.Replace("ISBN:", string.Empty).Replace("ISBN-13:", string.Empty).Replace("-", string.Empty).Replace(" ", string.Empty);
 							if(!string.IsNullOrEmpty(isbn))
 							{
 								if (ISBN.CheckISBN13(isbn))
 								{
-									if (action == null)
-									{
-										action = () =>
-														{
-															if (!scanbook.ListISBN13.Contains(isbn))
-															{
-																scanbook.ListISBN13.Add(isbn);
-															}
-														};
-									}
 									// List changes go through the dispatcher, presumably because
 									// the list is bound to the UI.
-									DispatchService.Dispatch(action);
+									DispatchService.Dispatch(() =>
+																{
+																	if (!scanbook.ListISBN13.Contains(isbn))
+																	{
+																		scanbook.ListISBN13.Add(isbn);
+																	}
+																});
 								}
 								
 								// A number passing both checks is added twice over, once as is and
@@ -113,25 +108,23 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 					if (root != null)
 					{
 						// Takes the coverpage's image as the cover.
-						var xElementBi = root.SelectSingleNode("//fb:coverpage/fb:image", xnm);
+						var coverImage = root.SelectSingleNode("//fb:coverpage/fb:image", xnm);
 
-						if (xElementBi != null && xElementBi.Attributes!=null)
+						if (coverImage != null && coverImage.Attributes!=null)
 						{
 							// The image's link, less its '#', is the binary's id; an image with no
 							// link throws and is logged.
-							var id = xElementBi.Attributes["href", l].InnerText.Replace("#", string.Empty);
+							var id = coverImage.Attributes["href", XLinkNamespace].InnerText.Replace("#", string.Empty);
 
-							var xPath3 = string.Format("//fb:binary[@id='{0}']", id);
-
-							var elementBi = root.SelectSingleNode(xPath3, xnm);
-							if (elementBi != null)
+							var binary = root.SelectSingleNode(string.Format("//fb:binary[@id='{0}']", id), xnm);
+							if (binary != null)
 							{
-								var replace = elementBi.InnerText.Replace(Environment.NewLine,
+								var base64 = binary.InnerText.Replace(Environment.NewLine,
 								                                          string.Empty);
 
 								// Other whitespace left in the text can make this throw, which
 								// aborts everything after it, including metadata.
-								var bytes = Convert.FromBase64String(replace);
+								var bytes = Convert.FromBase64String(base64);
 
 								using (var memoryStream = new MemoryStream(bytes))
 								{
@@ -199,55 +192,55 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 				{
 					if (root != null)
 					{
-						var element1 = root.SelectSingleNode("//fb:book-title", xnm);
-						if (element1 != null)
+						var titleNode = root.SelectSingleNode("//fb:book-title", xnm);
+						if (titleNode != null)
 						{
-							scanbook.Title = element1.InnerText;
+							scanbook.Title = titleNode.InnerText;
 						}
 					}
 				
 					// Unlike the title, this and later steps don't check the root for null; a null
 					// root throws and is logged.
-					var element2 = root.SelectSingleNode("//fb:annotation", xnm);
-					if (element2 != null)
+					var annotationNode = root.SelectSingleNode("//fb:annotation", xnm);
+					if (annotationNode != null)
 					{
-						scanbook.Description = element2.InnerText;
+						scanbook.Description = annotationNode.InnerText;
 					}
                 
-					var xmlNodeList = root.SelectNodes("//fb:title-info/fb:author", xnm);
-					foreach (XmlNode info in xmlNodeList)
+					var authorNodes = root.SelectNodes("//fb:title-info/fb:author", xnm);
+					foreach (XmlNode authorNode in authorNodes)
 					{
-						var first = info.SelectSingleNode("fb:first-name", xnm);
-						var middle = info.SelectSingleNode("fb:middle-name", xnm);
-						var last = info.SelectSingleNode("fb:last-name", xnm);
+						var first = authorNode.SelectSingleNode("fb:first-name", xnm);
+						var middle = authorNode.SelectSingleNode("fb:middle-name", xnm);
+						var last = authorNode.SelectSingleNode("fb:last-name", xnm);
                         
-						var authorinfo = string.Empty;
+						var authorName = string.Empty;
 
 						if(first!=null && last!=null)
 						{
 							// A middle name is read but never used; an author with only a first
 							// name is skipped.
-							authorinfo = string.Format("{0} {1}", first.InnerText, last.InnerText);
+							authorName = string.Format("{0} {1}", first.InnerText, last.InnerText);
 						}
 						else if(last!=null)
 						{
-							authorinfo = string.Format("{0}", last.InnerText);
+							authorName = string.Format("{0}", last.InnerText);
 						}
 
 						
-						authorinfo = authorinfo.Trim();
+						authorName = authorName.Trim();
 
-						if (!string.IsNullOrEmpty(authorinfo))
+						if (!string.IsNullOrEmpty(authorName))
 						{
-							scanbook.Authors.Add(new BaseAuthorInfo(authorinfo));
+							scanbook.Authors.Add(new BaseAuthorInfo(authorName));
 						}
 					}
 
-					var element3 = root.SelectSingleNode("//fb:lang", xnm);
+					var langNode = root.SelectSingleNode("//fb:lang", xnm);
 					// Language is set only when no ISBN-13 is known yet.
-					if (element3 != null && string.IsNullOrEmpty(scanbook.ISBN13))
+					if (langNode != null && string.IsNullOrEmpty(scanbook.ISBN13))
 					{
-						var text = element3.InnerText;
+						var text = langNode.InnerText;
 						// Only these four codes are mapped; any other code is stored as written.
 						switch (text.ToLower())
 						{
@@ -267,10 +260,10 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 						scanbook.Language = text;
 					}
 
-					var xmlNodeList2 = root.SelectNodes("//fb:title-info/fb:genre", xnm);
-					foreach (XmlNode xmlNode3 in xmlNodeList2)
+					var genreNodes = root.SelectNodes("//fb:title-info/fb:genre", xnm);
+					foreach (XmlNode genreNode in genreNodes)
 					{
-						var value = xmlNode3.InnerText;
+						var value = genreNode.InnerText;
 						if (!string.IsNullOrEmpty(value))
 						{
 							// The genre is inserted into the pattern unescaped, and the line must
@@ -300,8 +293,8 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 						}
 					}
 
-					var xmlNodeList3 = root.SelectNodes("//fb:sequence", xnm);
-					foreach (XmlNode node in xmlNodeList3)
+					var sequenceNodes = root.SelectNodes("//fb:sequence", xnm);
+					foreach (XmlNode node in sequenceNodes)
 					{
 						var attributes = node.Attributes;
 						if (attributes["name"] != null)
@@ -311,15 +304,15 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 						}
 					}
 
-					var element4 = root.SelectSingleNode("//fb:publish-info/fb:publisher", xnm);
-					if (element4 != null)
+					var publisherNode = root.SelectSingleNode("//fb:publish-info/fb:publisher", xnm);
+					if (publisherNode != null)
 					{
-						scanbook.Publisher = element4.InnerText;
+						scanbook.Publisher = publisherNode.InnerText;
 					}
-					var element5 = root.SelectSingleNode("//fb:publish-info/fb:year", xnm);
-					if (element5 != null)
+					var yearNode = root.SelectSingleNode("//fb:publish-info/fb:year", xnm);
+					if (yearNode != null)
 					{
-						scanbook.PublicationDate = element5.InnerText;
+						scanbook.PublicationDate = yearNode.InnerText;
 					}
 				}
 			}
