@@ -91,18 +91,18 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
 		{
 			try
 			{
-				var shellView = ApplicationController.Container.GetExportedValue<ShellViewModel>().BookPresenter;
-				if (shellView != null)
+				var bookPresenter = ApplicationController.Container.GetExportedValue<ShellViewModel>().BookPresenter;
+				if (bookPresenter != null)
 				{
-					ViewModels.BookPresenter.BookViewModel bookPresenterView = shellView.GetViewModel<ViewModels.BookPresenter.BookViewModel>();
-					if (bookPresenterView != null)
+					ViewModels.BookPresenter.BookViewModel bookViewModel = bookPresenter.GetViewModel<ViewModels.BookPresenter.BookViewModel>();
+					if (bookViewModel != null)
 					{
 						// The inline 3D presenter is detached while the same view is shown in the
 						// dialog. Reassigning Book3D afterwards makes the book presenter show it
 						// again.
-						if (bookPresenterView.BookPresenterView == BookPresenterView.Book3D)
+						if (bookViewModel.BookPresenterView == BookPresenterView.Book3D)
 						{
-							bookPresenterView.Presenter = null;
+							bookViewModel.Presenter = null;
 						}
 						// IsNotFullScreen stays false for as long as the modal dialog is open and
 						// is set back to true only after it closes. If an exception is thrown, it
@@ -117,9 +117,9 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
 						view.ShowDialog(ApplicationController.Container.GetExportedValue<ShellViewModel>().View);
 						Presenter = null;
 						IsNotFullScreen = true;
-						if (bookPresenterView.BookPresenterView == BookPresenterView.Book3D)
+						if (bookViewModel.BookPresenterView == BookPresenterView.Book3D)
 						{
-							bookPresenterView.BookPresenterView = BookPresenterView.Book3D;
+							bookViewModel.BookPresenterView = BookPresenterView.Book3D;
 						}
 						
 					}
@@ -281,7 +281,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
 				var lenghtCM = SelectedBook.Lenght != null ? SelectedBook.Lenght.Value : 0;
 
 				var transform = new Transform3DGroup();
-				var scale3 = new ScaleTransform3D();
+				var modelScale = new ScaleTransform3D();
 
 				double y = 0;
 				double y2 = 1;
@@ -318,41 +318,41 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
 				// 0.03, z2 = 0.03/9.1 ≈ 0.0033 and x2 = 0.30/1.5689 ≈ 0.191.
 				z2 = z/(9.1);
 				x2 = x/(1.5689);
-				scale3.ScaleZ = z2;
-				scale3.ScaleY = y2;
-				scale3.ScaleX = x2;
+				modelScale.ScaleZ = z2;
+				modelScale.ScaleY = y2;
+				modelScale.ScaleX = x2;
 
 				#endregion
 
 			
-				var scale4 = new ScaleTransform3D();
+				var frontCoverScale = new ScaleTransform3D();
 
-				scale4.ScaleZ = z2;
-				scale4.ScaleY = y2;
+				frontCoverScale.ScaleZ = z2;
+				frontCoverScale.ScaleY = y2;
 				// The front cover is only 0.58 of the model's X scale, while the bound ScaleX
 				// below uses 0.6. The two factors are not tied to each other.
-				scale4.ScaleX = x2*0.58;
-				var transform2 = new Transform3DGroup();
-				var scale5 = new ScaleTransform3D();
-				var matrix33 = new Matrix3D(1.00246, 1.19502E-07, 0, 0, -9.7966E-08, 0.821798, 0, 0, 0, 0, 1, 0, -0.746504,
+				frontCoverScale.ScaleX = x2*0.58;
+				var spineTransform = new Transform3DGroup();
+				var spineScale = new ScaleTransform3D();
+				var spineMatrix = new Matrix3D(1.00246, 1.19502E-07, 0, 0, -9.7966E-08, 0.821798, 0, 0, 0, 0, 1, 0, -0.746504,
 																 -0.068, 0.0123667, 1);
-				var matrix9 = new Matrix3D(1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0.117842, 2.50453, -2.06309, 1);
-				var matrixTransform3D =  new MatrixTransform3D(matrix9);
-				var matrixTransform3D2 =  new MatrixTransform3D(matrix33);
-				scale5.ScaleZ = z2;
-				scale5.ScaleY = y2;
-				scale5.ScaleX = x2;
+				var spineTranslation = new Matrix3D(1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0.117842, 2.50453, -2.06309, 1);
+				var spineTranslationTransform =  new MatrixTransform3D(spineTranslation);
+				var spineMatrixTransform =  new MatrixTransform3D(spineMatrix);
+				spineScale.ScaleZ = z2;
+				spineScale.ScaleY = y2;
+				spineScale.ScaleX = x2;
 				// Transform3DGroup applies its children in order, so the spine is translated, then
-				// put through matrix33, and scaled last. Reordering them moves the spine.
-				transform2.Children.Add(matrixTransform3D);
-				transform2.Children.Add(matrixTransform3D2);
-				transform2.Children.Add(scale5);
+				// put through spineMatrix, and scaled last. Reordering them moves the spine.
+				spineTransform.Children.Add(spineTranslationTransform);
+				spineTransform.Children.Add(spineMatrixTransform);
+				spineTransform.Children.Add(spineScale);
 
-				BookSpine.Transform = transform2;
+				BookSpine.Transform = spineTransform;
 
-				FrontCover.Transform = scale4;
+				FrontCover.Transform = frontCoverScale;
 
-				transform.Children.Add(scale3);
+				transform.Children.Add(modelScale);
 
 				Model.Transform = transform;
 
@@ -385,36 +385,36 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
 				}
 
 				var transform = new Transform3DGroup();
-				var scale3 = new ScaleTransform3D();
-				scale3.ScaleZ = 1;
-				scale3.ScaleY = 1;
-				scale3.ScaleX = page2;
-				transform.Children.Add(scale3);
+				var modelScale = new ScaleTransform3D();
+				modelScale.ScaleZ = 1;
+				modelScale.ScaleY = 1;
+				modelScale.ScaleX = page2;
+				transform.Children.Add(modelScale);
 
 				Model.Transform = transform;
 
-				var scale4 = new ScaleTransform3D();
+				var frontCoverScale = new ScaleTransform3D();
 
-				scale4.ScaleZ = 1;
-				scale4.ScaleY = 1;
-				scale4.ScaleX = page2 * 0.6;
-				FrontCover.Transform = scale4;
+				frontCoverScale.ScaleZ = 1;
+				frontCoverScale.ScaleY = 1;
+				frontCoverScale.ScaleX = page2 * 0.6;
+				FrontCover.Transform = frontCoverScale;
 
-				var transform2 = new Transform3DGroup();
-				var scale5 = new ScaleTransform3D();
-				var matrix33 = new Matrix3D(1.00246, 1.19502E-07, 0, 0, -9.7966E-08, 0.821798, 0, 0, 0, 0, 1, 0, -0.746504,
+				var spineTransform = new Transform3DGroup();
+				var spineScale = new ScaleTransform3D();
+				var spineMatrix = new Matrix3D(1.00246, 1.19502E-07, 0, 0, -9.7966E-08, 0.821798, 0, 0, 0, 0, 1, 0, -0.746504,
 																 -0.068, 0.0123667, 1);
-				var matrix9 = new Matrix3D(1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0.117842, 2.50453, -2.06309, 1);
-				var matrixTransform3D = new MatrixTransform3D(matrix9);
-				var matrixTransform3D2 = new MatrixTransform3D(matrix33);
-				scale5.ScaleZ = 1;
-				scale5.ScaleY = 1;
-				scale5.ScaleX = page2;
-				transform2.Children.Add(matrixTransform3D);
-				transform2.Children.Add(matrixTransform3D2);
-				transform2.Children.Add(scale5);
+				var spineTranslation = new Matrix3D(1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0.117842, 2.50453, -2.06309, 1);
+				var spineTranslationTransform = new MatrixTransform3D(spineTranslation);
+				var spineMatrixTransform = new MatrixTransform3D(spineMatrix);
+				spineScale.ScaleZ = 1;
+				spineScale.ScaleY = 1;
+				spineScale.ScaleX = page2;
+				spineTransform.Children.Add(spineTranslationTransform);
+				spineTransform.Children.Add(spineMatrixTransform);
+				spineTransform.Children.Add(spineScale);
 
-				BookSpine.Transform = transform2;
+				BookSpine.Transform = spineTransform;
 				ScaleY = 1;
 				ScaleZ = 1;
 				ScaleX = page2 * 0.6;
