@@ -204,9 +204,7 @@ namespace SoltaRia.GALRILOR
                 SoltaRia.GALRILOR.Applications.Scan.FileTypes.PDF.Rectangle pageBounds = NativeMethods.BoundPage(doc, page);
 
                 //Render the page.
-                Bitmap result = RenderPage(ctx, doc, page, pageBounds);
-
-                return result;
+                return RenderPage(ctx, doc, page, pageBounds);
             }
             catch (Exception ex)
             {
@@ -325,8 +323,8 @@ namespace SoltaRia.GALRILOR
                         #endregion
                         #region ISBN
                         // The Subject field is searched for an ISBN as if it were a file name.
-                        var filename = ParseInfo(output, @"Subject:        (.*)");
-                        var isbn = ISBN.GetISBNfromFileName(filename);
+                        var subject = ParseInfo(output, @"Subject:        (.*)");
+                        var isbn = ISBN.GetISBNfromFileName(subject);
                         if (!string.IsNullOrEmpty(isbn) && !pdfbook.ListISBN13.Contains(isbn))
                         {
                             // Added through the dispatcher, likely because the list is bound to

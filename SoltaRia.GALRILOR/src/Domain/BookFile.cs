@@ -303,8 +303,7 @@ namespace SoltaRia.GALRILOR.Domain
             {
                 if (String.IsNullOrEmpty(this.BookLocation))
                     return "#";
-                string qq = this.BookLocation.Replace(":", "|");
-                return @"file:///" + qq;
+                return @"file:///" + this.BookLocation.Replace(":", "|");
             }
         }
 

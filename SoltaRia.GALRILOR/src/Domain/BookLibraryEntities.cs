@@ -53,8 +53,7 @@ namespace SoltaRia.GALRILOR.Domain
             {
                 Configuration configuration=new Configuration();
                 configuration.TargetDatabase = new System.Data.Entity.Infrastructure.DbConnectionInfo(connection, "System.Data.SqlServerCe.4.0");
-                var dbMigratorLargeObjects = new DbMigrator(configuration);
-                dbMigratorLargeObjects.Update();
+                new DbMigrator(configuration).Update();
 
                 //для обновления до 1.1 - удаляем уникальность по авторам
                 var indexName =

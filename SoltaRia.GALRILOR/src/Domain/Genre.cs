@@ -153,7 +153,7 @@ namespace SoltaRia.GALRILOR.Domain
             {
                 // The counter stops the walk after about 100 levels, so a cycle in the parent
                 // links cannot recurse forever.
-                k = 0;
+                pathDepth = 0;
                 List<string> lst = new List<string>();
                 lst.Add(this.Name);
                 GetGenrePath(this, lst);
@@ -161,15 +161,15 @@ namespace SoltaRia.GALRILOR.Domain
                 return String.Join(" > ", lst);
             }
         }
-        private int k;
+        private int pathDepth;
 
         private void GetGenrePath(Genre genre, IList<string> list)
         {
-            if (k > 100) return;
+            if (pathDepth > 100) return;
             if (genre.ParentGenre != null)
             {
                 list.Insert(0, genre.ParentGenre.Name);
-                k++;
+                pathDepth++;
                 GetGenrePath(genre.ParentGenre, list);
             }
         }
@@ -179,21 +179,21 @@ namespace SoltaRia.GALRILOR.Domain
         {
             // The counter stops after about 1000 visited nodes, guarding against cycles; the list
             // starts with this genre.
-            i = 0;
+            visitedCount = 0;
             var list = new List<Genre>();
             GetSubNodes(this, list);
             return list;
         }
 
-        private int i;
+        private int visitedCount;
 
         private void GetSubNodes(Genre genre, List<Genre> listSubGenres)
         {
-            if (i > 1000) return;
+            if (visitedCount > 1000) return;
             listSubGenres.Add(genre);
             foreach (var subGenre in genre.SubGenre)
             {
-                i++;
+                visitedCount++;
                 GetSubNodes(subGenre, listSubGenres);
             }
 

@@ -18,8 +18,7 @@ namespace SoltaRia.GALRILOR.Domain
         {
             if (value == null || string.IsNullOrEmpty(value.ToString()))
                 return true;
-            bool b = Common.ISBN.CheckISBN10(value.ToString());
-            return b;
+            return Common.ISBN.CheckISBN10(value.ToString());
 
         }
 

@@ -93,7 +93,7 @@ namespace AlfaReader.ReaderService
                 var user = context.User?.Identity as HttpListenerBasicIdentity;
                 if (credential != null && (user == null || user.Name != credential.UserName || user.Password != credential.Password))
                 {
-                    response.StatusCode = 401;
+                    response.StatusCode = (int)HttpStatusCode.Unauthorized;
                     response.AddHeader("WWW-Authenticate", "Basic realm=\"" + title + "\"");
                 }
                 else if (path.Length == 0)
@@ -109,7 +109,7 @@ namespace AlfaReader.ReaderService
                         : null;
                     if (file == null || !File.Exists(file.BookLocation))
                     {
-                        response.StatusCode = 404;
+                        response.StatusCode = (int)HttpStatusCode.NotFound;
                         return;
                     }
                     response.ContentType = ContentType(file);
