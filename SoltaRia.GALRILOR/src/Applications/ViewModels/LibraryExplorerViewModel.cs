@@ -218,11 +218,11 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
         {
             // Removing the handler before adding it keeps a single subscription when Init runs
             // more than once, so a save resets the panes only once.
-            ApplicationController.Container.GetExportedValue<IEntityController>().SavingChanges -= NavigationPaneViewModel_SavingChanges;
-            ApplicationController.Container.GetExportedValue<IEntityController>().SavingChanges += NavigationPaneViewModel_SavingChanges;
+            ApplicationController.Container.GetExportedValue<IEntityController>().SavingChanges -= EntityController_SavingChanges;
+            ApplicationController.Container.GetExportedValue<IEntityController>().SavingChanges += EntityController_SavingChanges;
         }
 
-        private void NavigationPaneViewModel_SavingChanges(object sender, EventArgs e)
+        private void EntityController_SavingChanges(object sender, EventArgs e)
         {
             ResetPane();
         }

@@ -885,9 +885,9 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Export
         /// Shows the window modally over the given shell view. dialogResult is returned as it
         /// stands when the window closes: true once an export has run.
         /// </summary>
-        public bool ShowDialog(IShellView viewCore)
+        public bool ShowDialog(IShellView owner)
         {
-            ViewCore.ShowDialog(viewCore);
+            ViewCore.ShowDialog(owner);
             return dialogResult;
         }
     }

@@ -41,7 +41,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
             try
             {
                 // Book folders stored in the database are relative to this directory.
-                var calibreDbPath = Path.GetDirectoryName(DataBasePath);
+                var libraryFolder = Path.GetDirectoryName(DataBasePath);
                 conn = new SQLiteAsyncConnection(DataBasePath, true);
 
                 foreach (var book in books)
@@ -142,7 +142,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                                     var bookFileType = dataRecord.format;
                                     // Each file sits in the book folder as name.format, for
                                     // example "Title - Author.epub" when the format is epub.
-                                    var bookFile = BookManager.CreateBookFile(Path.Combine(calibreDbPath, path, $"{name}.{bookFileType}"), size);
+                                    var bookFile = BookManager.CreateBookFile(Path.Combine(libraryFolder, path, $"{name}.{bookFileType}"), size);
                                     newBookManager.AddBookFile(bookFile);
                                 }
                             }
@@ -156,7 +156,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                             {
                                 // The cover is expected as cover.jpg in the book folder and is
                                 // used only when has_cover is set.
-                                var imageFullPath = Path.Combine(calibreDbPath, path, "cover.jpg");
+                                var imageFullPath = Path.Combine(libraryFolder, path, "cover.jpg");
                                 newBookManager.SetFrontCoverLocation(imageFullPath);
                                 newBookManager.SetThumbFromFront();
                             }

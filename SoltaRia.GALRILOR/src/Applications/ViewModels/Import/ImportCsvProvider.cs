@@ -87,20 +87,20 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                       // Values map to template columns by position; values beyond the template's
                       // column count are dropped, and a column whose value is empty leaves that
                       // field unset.
-                      foreach (var elements in record.Values)
+                      foreach (var value in record.Values)
                       {
                           if (selectedTemplate.Count > i)
                           {
-                              string pp = selectedTemplate[i].BindingPath;
+                              string bindingPath = selectedTemplate[i].BindingPath;
 
                               // The qualifier character is stripped from the binding path, not
                               // from the value, so a template name written as "title" in quotes
                               // still matches its case.
                               if (!string.IsNullOrEmpty(GetTextQualifier()))
                               {
-                                  pp = pp?.Trim(System.Convert.ToChar(GetTextQualifier()));
+                                  bindingPath = bindingPath?.Trim(System.Convert.ToChar(GetTextQualifier()));
                               }
-                              this.SetBookParam(elements, pp,book);
+                              this.SetBookParam(value, bindingPath,book);
                               i += 1;
                           }
                       }
@@ -128,118 +128,118 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
       /// <summary>
       /// Sets the book property named by the template column.
       /// </summary>
-      /// <param name="param">The value.</param>
-      /// <param name="properties">The property name.</param>
+      /// <param name="value">The value.</param>
+      /// <param name="bindingPath">The property name.</param>
       /// <param name="book">The book.</param>
-      private void SetBookParam(string param, string properties, ImportBook book)
+      private void SetBookParam(string value, string bindingPath, ImportBook book)
       {
-          if (string.IsNullOrEmpty(param))
+          if (string.IsNullOrEmpty(value))
           {
               return;
           }
           // Matching is exact and case-sensitive; an unknown or null path sets nothing.
-          switch (properties)
+          switch (bindingPath)
           {
               case "title":
-                  book.title = param;
+                  book.title = value;
                   break;
               case "ISBN13":
-                  book.ISBN13 = ISBN.GetISBN13fromText(param, true);
+                  book.ISBN13 = ISBN.GetISBN13fromText(value, true);
                   break;
               case "ISBN10":
                   // An ISBN-10 column goes through the ISBN-13 parser first, so both forms of
                   // input give a stored ISBN-10 via conversion.
-                  var isbn13 = ISBN.GetISBN13fromText(param, true);
+                  var isbn13 = ISBN.GetISBN13fromText(value, true);
                   book.ISBN10 = ISBN.ConvertISBN13ToISBN10(isbn13);
                   break;
               case "ASIN":
-                  book.ASIN = param;
+                  book.ASIN = value;
                   break;
               case "GoogleId":
-                  book.GoogleId = param;
+                  book.GoogleId = value;
                   break;
               case "LCCN":
-                  book.LCCN = param;
+                  book.LCCN = value;
                   break;
               case "Format":
-                  book.Format = param;
+                  book.Format = value;
                   break;
               case "Weight":
-                  book.Weight = param;
+                  book.Weight = value;
                   break;
               case "author_sort":
-                  book.author_sort = param;
+                  book.author_sort = value;
                   break;
               case "pubdate":
-                  book.pubdate = param;
+                  book.pubdate = value;
                   break;
               case "Publisher":
-                  book.Publisher = param;
+                  book.Publisher = value;
                   break;
               case "Series":
-                  book.Series = param;
+                  book.Series = value;
                   break;
               case "series_index":
                   int integer;
                   // A non-numeric series index is dropped silently, leaving the previous value.
-                  if (int.TryParse(param, out integer))
+                  if (int.TryParse(value, out integer))
                   {
                       book.series_index = integer;
                   }
                   break;
               case "Genres":
-                  book.Genres = param;
+                  book.Genres = value;
                   break;
               case "Tags":
-                  book.Tags = param;
+                  book.Tags = value;
                   break;
               case "path":
-                  book.path = param;
+                  book.path = value;
                   break;
               case "FrontCover":
-                  book.FrontCover = param;
+                  book.FrontCover = value;
                   break;
               case "BackCover":
-                  book.BackCover = param;
+                  book.BackCover = value;
                   break;
               case "Pages":
-                  book.Pages = param;
+                  book.Pages = value;
                   break;
               case "Custom1":
-                  book.Custom1 = param;
+                  book.Custom1 = value;
                   break;
               case "Custom2":
-                  book.Custom2 = param;
+                  book.Custom2 = value;
                   break;
               case "Custom3":
-                  book.Custom3 = param;
+                  book.Custom3 = value;
                   break;
               case "Custom4":
-                  book.Custom4 = param;
+                  book.Custom4 = value;
                   break;
               case "Custom5":
-                  book.Custom5 = param;
+                  book.Custom5 = value;
                   break;
               case "Language":
-                  book.Language = param;
+                  book.Language = value;
                   break;
               case "Link":
-                  book.Link = param;
+                  book.Link = value;
                   break;
               case "Price":
-                  book.Price = param;
+                  book.Price = value;
                   break;
               case "Description":
-                  book.Description = param;
+                  book.Description = value;
                   break;
               case "Toc":
-                  book.Toc = param;
+                  book.Toc = value;
                   break;
               case "Dewey":
-                  book.Dewey = param;
+                  book.Dewey = value;
                   break;
               case "LcCall":
-                  book.LcCall = param;
+                  book.LcCall = value;
                   break;
           }
       }
@@ -247,7 +247,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
     /// <summary>
     /// Converts the asynchronous.
     /// </summary>
-    /// <param name="cts">The CTS.</param>
+    /// <value name="cts">The CTS.</value>
     /// <param name="entityService">The entity service.</param>
     /// <param name="books">The books.</param>
     /// <returns></returns>
@@ -280,13 +280,13 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
         count++;
         this.OnProgressChanged(new ProgressArgs(count,string.Format(Strings.Importingprog, count, totalBooks), "'" + importBook.title + "'"));
 
-        var book = new BookManager(importBook.title);
-        book.SetISBN10(importBook.ISBN10);
-        book.SetISBN13(importBook.ISBN13);
-        book.SetASIN(importBook.ASIN);
-        book.SetGoogleID(importBook.GoogleId);
-        book.SetLCCN(importBook.LCCN);
-        book.SetFormat(importBook.Format);
+        var bookManager = new BookManager(importBook.title);
+        bookManager.SetISBN10(importBook.ISBN10);
+        bookManager.SetISBN13(importBook.ISBN13);
+        bookManager.SetASIN(importBook.ASIN);
+        bookManager.SetGoogleID(importBook.GoogleId);
+        bookManager.SetLCCN(importBook.LCCN);
+        bookManager.SetFormat(importBook.Format);
         // Authors are split on commas only; "Smith, John" becomes two authors "Smith" and " John"
         // with no trimming here.
         if (!string.IsNullOrEmpty(importBook.author_sort))
@@ -298,24 +298,24 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
             importBook.BaseAuthors.Add(new BaseAuthor { Name = t });
           }
 
-          book.AddAuthors(importBook.BaseAuthors);
+          bookManager.AddAuthors(importBook.BaseAuthors);
         }
 
-        book.SetPublishDate(importBook.pubdate);
-        book.SetPublisherByName(importBook.Publisher);
-        book.SetSeriesByName(importBook.Series);
-        book.SetSeriesNumber(importBook.series_index);
+        bookManager.SetPublishDate(importBook.pubdate);
+        bookManager.SetPublisherByName(importBook.Publisher);
+        bookManager.SetSeriesByName(importBook.Series);
+        bookManager.SetSeriesNumber(importBook.series_index);
         if (!string.IsNullOrEmpty(importBook.Genres))
         {
           // Genres are separated by a double bar, tags by semicolons and file paths by single
           // bars; empty pieces are skipped in each case.
           var str = importBook.Genres.Split(new string[] { "||" }, StringSplitOptions.RemoveEmptyEntries);
-          book.AddGenres(str);
+          bookManager.AddGenres(str);
         }
         if (!string.IsNullOrEmpty(importBook.Tags))
         {
           string[] tags = importBook.Tags.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-          book.AddTags(tags);
+          bookManager.AddTags(tags);
         }
         if (!string.IsNullOrEmpty(importBook.path))
         {
@@ -326,29 +326,29 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                   // null result is skipped so the other files still attach.
                   var bookFile = BookManager.CreateBookFile(file, string.Empty, 0L);
                   if (bookFile != null)
-                      book.AddBookFile(bookFile);
+                      bookManager.AddBookFile(bookFile);
               }
         }
 
-        book.SetFrontCoverLocation(importBook.FrontCover);
-        book.SetBackCoverLocation(importBook.BackCover);
-        book.SetPages(importBook.Pages);
-        book.SetCustom1(importBook.Custom1);
-        book.SetCustom2(importBook.Custom2);
-        book.SetCustom3(importBook.Custom3);
-        book.SetCustom4(importBook.Custom4);
-        book.SetCustom5(importBook.Custom5);
-        book.SetLanguage(importBook.Language);
-        book.SetWeight(importBook.Weight);
-        book.SetBookFull(null, importBook.Description, importBook.Toc);
-        book.SetPrice(importBook.Price);
-        book.SetLink(importBook.Link);
-        book.SetLcCall(importBook.LcCall);
-        book.SetDewey(importBook.Dewey);
+        bookManager.SetFrontCoverLocation(importBook.FrontCover);
+        bookManager.SetBackCoverLocation(importBook.BackCover);
+        bookManager.SetPages(importBook.Pages);
+        bookManager.SetCustom1(importBook.Custom1);
+        bookManager.SetCustom2(importBook.Custom2);
+        bookManager.SetCustom3(importBook.Custom3);
+        bookManager.SetCustom4(importBook.Custom4);
+        bookManager.SetCustom5(importBook.Custom5);
+        bookManager.SetLanguage(importBook.Language);
+        bookManager.SetWeight(importBook.Weight);
+        bookManager.SetBookFull(null, importBook.Description, importBook.Toc);
+        bookManager.SetPrice(importBook.Price);
+        bookManager.SetLink(importBook.Link);
+        bookManager.SetLcCall(importBook.LcCall);
+        bookManager.SetDewey(importBook.Dewey);
         // Marking the row lets the caller tell converted rows apart when cancellation cuts the run
         // short.
         importBook.IsImported = true;
-        importBooks.Add(book.Book);
+        importBooks.Add(bookManager.Book);
       }
       return importBooks;
     }

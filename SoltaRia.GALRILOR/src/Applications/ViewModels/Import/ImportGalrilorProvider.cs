@@ -495,7 +495,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                                         {
                                             try
                                             {
-                                                var fullBookCommand = $"SELECT   BookFile.*,  \r\n" +
+                                                var bookFileQuery = $"SELECT   BookFile.*,  \r\n" +
                                                                       $"                                                                DriveLocation.DriveId AS DriveLocationDriveId,\r\n" +
                                                                       $"                                                                DriveLocation.Serial AS DriveLocationSerial, \r\n" +
                                                                       $"                                                                DriveLocation.Name AS DriveLocationName, \r\n" +
@@ -503,32 +503,32 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                                                                       $"                                                                DriveLocation.Type AS DriveLocationType\r\n" +
                                                                       $"                                                                FROM [BookFile] LEFT JOIN Drive AS DriveLocation ON BookFile.DriveId = DriveLocation.DriveId\r\n" +
                                                                       "                                                                WHERE (BookFile.BookId=@bookId)";
-                                                using (var bookFileCommand = new SqlCeCommand(fullBookCommand, connection))
+                                                using (var bookFileCommand = new SqlCeCommand(bookFileQuery, connection))
                                                 {
                                                     bookFileCommand.Parameters.AddWithValue("@bookId", importBook.GalrilorBookId);
-                                                    using (var fullReader = bookFileCommand.ExecuteReader())
+                                                    using (var bookFileReader = bookFileCommand.ExecuteReader())
                                                     {
-                                                        while (fullReader.Read())
+                                                        while (bookFileReader.Read())
                                                         {
                                                             long size = 0;
-                                                            if (!fullReader.IsDBNull(fullReader.GetOrdinal("Size")))
+                                                            if (!bookFileReader.IsDBNull(bookFileReader.GetOrdinal("Size")))
                                                             {
-                                                                size = fullReader.GetInt64(fullReader.GetOrdinal("Size"));
+                                                                size = bookFileReader.GetInt64(bookFileReader.GetOrdinal("Size"));
                                                             }
 
                                                             string md5 = null;
-                                                            if (!fullReader.IsDBNull(fullReader.GetOrdinal("MD5")))
+                                                            if (!bookFileReader.IsDBNull(bookFileReader.GetOrdinal("MD5")))
                                                             {
-                                                                md5 = fullReader.GetString(fullReader.GetOrdinal("MD5"));
+                                                                md5 = bookFileReader.GetString(bookFileReader.GetOrdinal("MD5"));
                                                             }
 
-                                                            if (!fullReader.IsDBNull(fullReader.GetOrdinal("Path")))
+                                                            if (!bookFileReader.IsDBNull(bookFileReader.GetOrdinal("Path")))
                                                             {
                                                                 var fullPath = string.Empty;
-                                                                var relativePath = fullReader.GetString(fullReader.GetOrdinal("Path"));
-                                                                if (!fullReader.IsDBNull(fullReader.GetOrdinal("DriveLocationLetter")))
+                                                                var relativePath = bookFileReader.GetString(bookFileReader.GetOrdinal("Path"));
+                                                                if (!bookFileReader.IsDBNull(bookFileReader.GetOrdinal("DriveLocationLetter")))
                                                                 {
-                                                                    fullPath = Path.Combine(fullReader.GetString(fullReader.GetOrdinal("DriveLocationLetter")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, relativePath);
+                                                                    fullPath = Path.Combine(bookFileReader.GetString(bookFileReader.GetOrdinal("DriveLocationLetter")).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, relativePath);
                                                                 }
                                                                 // check Path with full path
                                                                 if (File.Exists(fullPath))
@@ -547,9 +547,9 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                                                                 // drive without a serial resolves to the same lookup
                                                                 // key.
                                                                 var serial = string.Empty;
-                                                                if (!fullReader.IsDBNull(fullReader.GetOrdinal("DriveLocationSerial")))
+                                                                if (!bookFileReader.IsDBNull(bookFileReader.GetOrdinal("DriveLocationSerial")))
                                                                 {
-                                                                    serial = fullReader.GetString(fullReader.GetOrdinal("DriveLocationSerial"));
+                                                                    serial = bookFileReader.GetString(bookFileReader.GetOrdinal("DriveLocationSerial"));
                                                                 }
 
                                                                 // An unreachable file is still recorded against its
@@ -569,17 +569,17 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                                                                     var dbLetter = string.Empty;
                                                                     var dbDriveType = string.Empty;
                                                                     var dbDriveName = string.Empty;
-                                                                    if (!fullReader.IsDBNull(fullReader.GetOrdinal("DriveLocationLetter")))
+                                                                    if (!bookFileReader.IsDBNull(bookFileReader.GetOrdinal("DriveLocationLetter")))
                                                                     {
-                                                                        dbLetter = fullReader.GetString(fullReader.GetOrdinal("DriveLocationLetter"));
+                                                                        dbLetter = bookFileReader.GetString(bookFileReader.GetOrdinal("DriveLocationLetter"));
                                                                     }
-                                                                    if (!fullReader.IsDBNull(fullReader.GetOrdinal("DriveLocationName")))
+                                                                    if (!bookFileReader.IsDBNull(bookFileReader.GetOrdinal("DriveLocationName")))
                                                                     {
-                                                                        dbDriveName = fullReader.GetString(fullReader.GetOrdinal("DriveLocationName"));
+                                                                        dbDriveName = bookFileReader.GetString(bookFileReader.GetOrdinal("DriveLocationName"));
                                                                     }
-                                                                    if (!fullReader.IsDBNull(fullReader.GetOrdinal("DriveLocationType")))
+                                                                    if (!bookFileReader.IsDBNull(bookFileReader.GetOrdinal("DriveLocationType")))
                                                                     {
-                                                                        dbDriveType = fullReader.GetString(fullReader.GetOrdinal("DriveLocationType"));
+                                                                        dbDriveType = bookFileReader.GetString(bookFileReader.GetOrdinal("DriveLocationType"));
                                                                     }
                                                                     // A new drive entry is created from the old file's
                                                                     // letter, name and type when no drive with this

@@ -168,7 +168,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
                       {
                           // Contributors are split on commas and trimmed, so "A, B" yields "A" and
                           // "B".
-                          var result = authors.Split(new[] { System.Convert.ToChar(",") }, StringSplitOptions.RemoveEmptyEntries);
+                          var result = authors.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                           foreach (var elements in result)
                           {
                               book.BaseAuthors.Add(new BaseAuthor(elements.Trim()));

@@ -126,13 +126,13 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
 			ImportCalibre.RaiseCanExecuteChanged();
 		}
 		public bool IsResultView => ActiveView is IImportResultView;
-		public bool ShowDialog(IShellView viewCore)
+		public bool ShowDialog(IShellView owner)
 		{
-			ViewCore.ShowDialog(viewCore);
+			ViewCore.ShowDialog(owner);
 			return dialogResult;
 		}
 
-		private bool CanRemoveDuplicates()
+		private bool CanRemoveSelected()
 		{
 			return SelectedBooks.Any();
 		}
@@ -421,7 +421,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
 			ImportCalibre = new DelegateCommand(ImportCalibreMethod);
 			ImportGoogle = new DelegateCommand(ImportGoogleMethod);
 			ImportCsv = new DelegateCommand(ImportCsvMethod);
-			ImportGalrilor = new DelegateCommand(ImportImportGalrilor);
+			ImportGalrilor = new DelegateCommand(ImportGalrilorMethod);
 			Browse = new DelegateCommand(BrowseMethod);
 			Next = new DelegateCommand(NextMethod, CanNext);
 			Break = new DelegateCommand(BreakMethod, CanBreak);
@@ -431,7 +431,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
 			SaveAll = new DelegateCommand(SaveAllMethod, CanSaveAll);
 			SaveSelected = new DelegateCommand(SaveSelectedMethodAsync, CanSaveSelected);
 			SelectionChangedCommand = new DelegateCommand<IList>(SelectionChanged);
-			RemoveSelected = new DelegateCommand(RemoveSelectedMethod, CanRemoveDuplicates);
+			RemoveSelected = new DelegateCommand(RemoveSelectedMethod, CanRemoveSelected);
 			Help = new DelegateCommand(HelpMethod);
 			SelectionLeftChangedCommand = new DelegateCommand<IEnumerable>(SelectionLeftChanged);
 			SelectionRightChangedCommand = new DelegateCommand<IEnumerable>(SelectionRightChanged);
@@ -654,7 +654,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.Import
 			NextMethod();
 		}
 
-		private void ImportImportGalrilor()
+		private void ImportGalrilorMethod()
 		{
 			WizardStack.Insert(1, ApplicationController.Container.GetExportedValue<ISelectFileView>());
 			ImportEnum = ImportEnum.Galrilor;

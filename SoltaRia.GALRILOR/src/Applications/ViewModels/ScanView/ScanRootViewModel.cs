@@ -400,9 +400,9 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.ScanView
         public DelegateCommand Next { get; set; }
         public DelegateCommand Break { get; set; }
 
-        public bool ShowDialog(IShellView viewCore)
+        public bool ShowDialog(IShellView owner)
         {
-            ViewCore.ShowDialog(viewCore);
+            ViewCore.ShowDialog(owner);
             return dialogResult;
         }
 
@@ -601,7 +601,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.ScanView
                     });
                     try
                     {
-                        var book = new ScanBookViewModel(View as IView);
+                        var book = new ScanBookViewModel(ViewCore);
                         book.InitScanViewModel(file.FullName, file.Length);
                         book.Scan();
                         book.SetDefaultParametres();

@@ -69,7 +69,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebSearch
 
       CheckAllPlugins = new DelegateCommand(CheckAllPluginsMethod, CanCheckAllPlugins);
 
-      UnCheckAllPlugins = new DelegateCommand(UnCheckAllPluginsMethod, UnCanCheckAllPlugins);
+      UnCheckAllPlugins = new DelegateCommand(UnCheckAllPluginsMethod, CanUnCheckAllPlugins);
 
       SelectionChangedCommand = new DelegateCommand<System.Collections.IList>(SelectionChanged);
 
@@ -267,7 +267,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebSearch
       }
     }
 
-    private bool UnCanCheckAllPlugins()
+    private bool CanUnCheckAllPlugins()
     {
       return SitePlugins.Any();
     }

@@ -73,23 +73,23 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels.WebUpdate
 
         private void SelectionChanged(IList list)
         {
-            var l = list?.Cast<Book>().ToList();
+            var books = list?.Cast<Book>().ToList();
             // A null selection leaves SelectedBooks unchanged; an empty one, as after the updated
             // books leave the list, clears it.
-            if (l == null)
+            if (books == null)
             {
                 return;
             }
 
             // Same count and a full intersection means the selection is unchanged; this skips a
             // clear and refill that would raise change notifications.
-            if (l.Count == SelectedBooks.Count && l.Intersect(SelectedBooks).Count() == l.Count)
+            if (books.Count == SelectedBooks.Count && books.Intersect(SelectedBooks).Count() == books.Count)
             {
                 return;
             }
 
             SelectedBooks.Clear();
-            SelectedBooks.AddRange(l);
+            SelectedBooks.AddRange(books);
         }
 
         public ICommand ShowOptions { get; set; }
