@@ -996,12 +996,12 @@ namespace SoltaRia.GALRILOR.Applications
                 // BookConverted fires only for a book that BookController.ValidateBook accepts.
                 // IsNewBook decides which validation is applied. A missing controller or a
                 // rejected book raises no event.
-                var exp = ApplicationController.Container.GetExportedValue<BookController>();
-                if (exp != null)
+                var bookController = ApplicationController.Container.GetExportedValue<BookController>();
+                if (bookController != null)
                 {
                     if (book != null)
                     {
-                        if (exp.ValidateBook(book, IsNewBook))
+                        if (bookController.ValidateBook(book, IsNewBook))
                         {
                             OnBookConverted(scanbook, book);
                         }
@@ -1031,7 +1031,7 @@ namespace SoltaRia.GALRILOR.Applications
                         {
                             ext = "e1RlCAZENhFg7ngPa8.XlA3G9rZJsfAh";
                         }
-                        string nf = Path.Combine(settingsService.Value.CoverFolder, string.Format("e1RlCAZENhFg7ngPa8.YqLVIAShjchB36T8eF", book.SaveFileName, ext));
+                        string coverPath = Path.Combine(settingsService.Value.CoverFolder, string.Format("e1RlCAZENhFg7ngPa8.YqLVIAShjchB36T8eF", book.SaveFileName, ext));
                         // GetHbitmap creates a GDI handle that the garbage collector does not
                         // free. The finally block releases it even when building the BitmapSource
                         // or saving it throws.
@@ -1045,11 +1045,11 @@ namespace SoltaRia.GALRILOR.Applications
                             {
                             BitmapSource bitmap = Imaging.CreateBitmapSourceFromHBitmap(ptr, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
-                            if (ImageHelper.SaveImageToDisk(bitmap, nf, string.Format("e1RlCAZENhFg7ngPa8.zEHZnBBzwgyU", ext)))
+                            if (ImageHelper.SaveImageToDisk(bitmap, coverPath, string.Format("e1RlCAZENhFg7ngPa8.zEHZnBBzwgyU", ext)))
                             {
                                 // LargeImage is changed only after SaveImageToDisk reports
                                 // success. On failure the path from SaveFrontCoverFile is kept.
-                                sbook.LargeImage = nf;
+                                sbook.LargeImage = coverPath;
                                 if (settingsService.Value.ExtractThumb)
                                 {
                                     if (sbook.Thumb == null)
@@ -1155,7 +1155,7 @@ namespace SoltaRia.GALRILOR.Applications
                 // missing-only is off. Dimensions that are zero or negative count as missing.
                 if (settingsService.IsDimensionTransfer && settingsService.IsUpdateMissingData)
                 {
-                    if ((double?)book.Lenght <= 0 || book.Lenght == null)
+                    if (book.Lenght <= 0 || book.Lenght == null)
                     {
                         book.Lenght = val;
                     }
@@ -1169,7 +1169,7 @@ namespace SoltaRia.GALRILOR.Applications
             {
                 if (settingsService.IsDimensionTransfer && settingsService.IsUpdateMissingData)
                 {
-                    if ((double?)book.Height <= 0 || book.Height == null)
+                    if (book.Height <= 0 || book.Height == null)
                     {
                         book.Height = val;
                     }
@@ -1183,7 +1183,7 @@ namespace SoltaRia.GALRILOR.Applications
             {
                 if (settingsService.IsDimensionTransfer && settingsService.IsUpdateMissingData)
                 {
-                    if ((double?)book.Width <= 0 || book.Width == null)
+                    if (book.Width <= 0 || book.Width == null)
                     {
                         book.Width = val;
                     }
@@ -1238,13 +1238,11 @@ namespace SoltaRia.GALRILOR.Applications
                         }
                         else
                         {
-                            Action add = null;
                             Genre newgen = new Genre() { Name = genre };
 
                             if (string.IsNullOrEmpty(newgen.Validate()))
                             {
-                                add = () => { entityService.Value.Genres.Add(newgen); };
-                                DispatchService.Dispatch(add);
+                                DispatchService.Dispatch(() => { entityService.Value.Genres.Add(newgen); });
 
                                 if (!book.Genres.Contains(newgen))
                                 {
@@ -1331,15 +1329,15 @@ namespace SoltaRia.GALRILOR.Applications
                     IEnumerable<Tag> tags = entityService.Value.Tags.Where(p => string.Compare(p.Name, tagname, StringComparison.OrdinalIgnoreCase) == 0);
                     if (!tags.Any())
                     {
-                        Tag ta = new Tag() { Name = tagname };
-                        IDataErrorInfo info = ta;
+                        Tag tag = new Tag() { Name = tagname };
+                        IDataErrorInfo info = tag;
                         string msg = info.Validate();
                         if (string.IsNullOrEmpty(msg))
                         {
-                            entityService.Value.Tags.Add(ta);
+                            entityService.Value.Tags.Add(tag);
                             // Tags are appended, not replaced. The missing-only setting above is
                             // what keeps existing tags from being merged with new ones.
-                            book.Tags.Add(ta);
+                            book.Tags.Add(tag);
                         }
                         else
                         {
@@ -1438,8 +1436,8 @@ namespace SoltaRia.GALRILOR.Applications
                     }
                     // Lookups compare names ignoring case. The first match is reused, so names
                     // differing only in case map to one entity.
-                    var author = entityService.Value.Authors.Where(p => string.Compare(p.Name, authorname, StringComparison.OrdinalIgnoreCase) == 0);
-                    if (!author.Any())
+                    var authors = entityService.Value.Authors.Where(p => string.Compare(p.Name, authorname, StringComparison.OrdinalIgnoreCase) == 0);
+                    if (!authors.Any())
                     {
                         Author auth = new Author { Name = authorname };
                         // The author image is stored only on a newly created author. An author
@@ -1463,7 +1461,7 @@ namespace SoltaRia.GALRILOR.Applications
                     }
                     else
                     {
-                        BookController.AddAuthor(author.FirstOrDefault(), book, false);
+                        BookController.AddAuthor(authors.FirstOrDefault(), book, false);
                     }
                 }
             }
@@ -1479,23 +1477,23 @@ namespace SoltaRia.GALRILOR.Applications
             author = author.Trim();
             if (!string.IsNullOrEmpty(author))
             {
-                string[] nd = null;
+                string[] parts = null;
                 if (author.IndexOf("e1RlCAZENhFg7ngPa8.JM39x0nnoOtf") != -1)
                 {
                     // Empty entries are removed, so repeated separators do not produce empty
                     // pieces.
-                    nd = author.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+                    parts = author.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
                 }
                 else if (author.IndexOf("e1RlCAZENhFg7ngPa8.TkoWsdQ1v7ob") != -1)
                 {
-                    nd = author.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    parts = author.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 }
 
-                if (nd != null)
+                if (parts != null)
                 {
-                    if (nd.Length >= 2)
+                    if (parts.Length >= 2)
                     {
-                        author = string.Format("e1RlCAZENhFg7ngPa8.B8XoWC0LNmVE", nd[nd.Length - 1].Trim(), nd[0].Trim());
+                        author = string.Format("e1RlCAZENhFg7ngPa8.B8XoWC0LNmVE", parts[parts.Length - 1].Trim(), parts[0].Trim());
                         // Trims the separator left at either end when one of the pieces is empty
                         // after trimming.
                         author = author.Trim(Convert.ToChar("e1RlCAZENhFg7ngPa8.QRGy7hlZ9cP7MuXf"));
