@@ -34,7 +34,7 @@ namespace SoltaRia.GALRILOR.Applications
         /// <summary>
         /// Raised when the ISBN chosen for the book changes.
         /// </summary>
-        public event Action ExcuteCommand;
+        public event Action SelectedISBN13Changed;
 
         protected IUserSettingsService SettingService
         {
@@ -69,7 +69,7 @@ namespace SoltaRia.GALRILOR.Applications
             set
             {
                 this.selectedISBN13 = value;
-                this.ExcuteCommand?.Invoke();
+                this.SelectedISBN13Changed?.Invoke();
             }
         }
 

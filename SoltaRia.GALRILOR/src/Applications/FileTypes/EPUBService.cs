@@ -40,8 +40,8 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
         public static void ExtractMetaData(bool extractISBNFileContent, bool isExtractThumb, bool extractCover,
                                           bool extractMetaData, ScanBook scanbook, int thumbHeight)
         {
-            var fb2 = UnZipOpf(scanbook.FullPath);
-            ExtractMetaDataOPF(fb2, extractISBNFileContent, isExtractThumb, extractCover, extractMetaData, true,
+            var opf = UnZipOpf(scanbook.FullPath);
+            ExtractMetaDataOPF(opf, extractISBNFileContent, isExtractThumb, extractCover, extractMetaData, true,
                                scanbook, thumbHeight);
         }
 
@@ -184,8 +184,8 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                                     var publishDate = date.FirstOrDefault().Value;
                                     scanbook.PublicationDate = publishDate;
                                 }
-                                var fb2URL = from t in metadata.Elements(dc + "identifier") select t;
-                                scanbook.DetailUrl = fb2URL.FirstOrDefault() != null ? fb2URL.FirstOrDefault().Value : string.Empty;
+                                var identifiers = from t in metadata.Elements(dc + "identifier") select t;
+                                scanbook.DetailUrl = identifiers.FirstOrDefault() != null ? identifiers.FirstOrDefault().Value : string.Empty;
 
                             }
                         }
@@ -277,12 +277,12 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
                         if (navMap != null)
                         {
                             var navpoint = from t in navMap.Elements(ncx + "navPoint") select t;
-                            foreach (var tracks in navpoint)
+                            foreach (var point in navpoint)
                             {
-                                var navlabel = from t in tracks.Elements(ncx + "navLabel") select t;
+                                var navlabel = from t in point.Elements(ncx + "navLabel") select t;
                                 var text = from t in navlabel.Elements(ncx + "text") select t;
                                 toc.AppendLine(text.FirstOrDefault()?.Value);
-                                GetSubToc(toc, tracks);
+                                GetSubToc(toc, point);
                             }
                         }
                     }
@@ -295,15 +295,15 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
             scanbook.TOC = toc.ToString();
         }
 
-        private static void GetSubToc(StringBuilder toc, XElement tracks)
+        private static void GetSubToc(StringBuilder toc, XElement parent)
         {
-            var navpoint = from t in tracks.Elements(ncx + "navPoint") select t;
-            foreach (var track in navpoint)
+            var navpoint = from t in parent.Elements(ncx + "navPoint") select t;
+            foreach (var point in navpoint)
             {
-                var navlabel = from t in track.Elements(ncx + "navLabel") select t;
+                var navlabel = from t in point.Elements(ncx + "navLabel") select t;
                 var text = from t in navlabel.Elements(ncx + "text") select t;
                 toc.AppendLine(text.FirstOrDefault()?.Value);
-                GetSubToc(toc, track);
+                GetSubToc(toc, point);
             }
         }
 

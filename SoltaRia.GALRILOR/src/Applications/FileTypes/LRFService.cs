@@ -146,7 +146,7 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 
                     byte[] headerinfo = new byte[8];
                     /*                         L    R    F\0*/
-                    byte[] cMARKER = new byte[8] { (byte)0x4C, (byte)0x00, (byte)0x52, (byte)0x00, (byte)0x46, (byte)0x00, (byte)0x00, (byte)0x00 };
+                    byte[] cMARKER = new byte[8] { 0x4C, 0x00, 0x52, 0x00, 0x46, 0x00, 0x00, 0x00 };
                     fs.Read(headerinfo, 0, 8);
                     StringBuilder metaInfo = new StringBuilder();
                     metaInfo.AppendLine("Header1 : " + headerinfo[0].ToString("x2") + " " + headerinfo[1].ToString("x2") + " " + headerinfo[2].ToString("x2") + " " + headerinfo[3].ToString("x2") + " " + headerinfo[4].ToString("x2") + " " + headerinfo[5].ToString("x2") + " " + headerinfo[7].ToString("x2") + " " + headerinfo[0].ToString("x2"));
@@ -220,14 +220,14 @@ namespace SoltaRia.GALRILOR.Applications.FileTypes
 
                     //end of file header part
 
-                    long lengths = fs.Position;
+                    long headerLength = fs.Position;
 
                     // Rewinds to copy the header bytes, then seeks back to the same position so
                     // metadata reading continues directly after the header.
                     fs.Seek(0, System.IO.SeekOrigin.Begin);
-                    byte[] file_header_lrf = new byte[lengths];
-                    fs.Read(file_header_lrf, 0, (int)lengths);
-                    fs.Seek(lengths, System.IO.SeekOrigin.Begin);
+                    byte[] file_header_lrf = new byte[headerLength];
+                    fs.Read(file_header_lrf, 0, (int)headerLength);
+                    fs.Seek(headerLength, System.IO.SeekOrigin.Begin);
                     // The count minus 4 is used as the compressed metadata length. A count below 4
                     // gives a negative size and throws, which the outer catch swallows.
                     byte[] metadata = new byte[filler3_metaCount - 4];

@@ -144,7 +144,7 @@ namespace SoltaRia.GALRILOR.Applications.ViewModels
                     scanBook.SelectedISBN13 = book.ISBN13;
                     // Editing an item raises SaveBook, which writes only while IsSave is true, so
                     // edits made during loading or scanning are not saved.
-                    scanBook.ExcuteCommand += SaveBook;
+                    scanBook.SelectedISBN13Changed += SaveBook;
                     // Items are added to the existing list without raising a change, which is why
                     // CompleteWork raises ScanBooks once at the end.
                     ScanBooks.Add(scanBook);

@@ -52,12 +52,12 @@ namespace SoltaRia.GALRILOR.Applications.Scan.FileTypes.Audio
                 {
                     foreach (var performer in performers)
                     {
-                        var performer1 = performer.Trim();
+                        var name = performer.Trim();
                         // Performers that are empty or only whitespace are skipped, so no blank
                         // author is added.
-                        if (!string.IsNullOrEmpty(performer1))
+                        if (!string.IsNullOrEmpty(name))
                         {
-                            scanbook.Authors.Add(new AmazonHelper.BaseAuthorInfo(performer1));
+                            scanbook.Authors.Add(new AmazonHelper.BaseAuthorInfo(name));
                         }
                     }
                 }
@@ -80,10 +80,10 @@ namespace SoltaRia.GALRILOR.Applications.Scan.FileTypes.Audio
                     // Only the first embedded picture is used as the cover.
                     if (file.Tag.Pictures != null && file.Tag.Pictures.Length > 0 && file.Tag.Pictures[0].Data != null)
                     {
-                        var bin = file.Tag.Pictures[0].Data.Data; //songCoverBytes
-                        if (bin != null)
+                        var coverBytes = file.Tag.Pictures[0].Data.Data;
+                        if (coverBytes != null)
                         {
-                            using (var mstream = new System.IO.MemoryStream(bin))
+                            using (var mstream = new System.IO.MemoryStream(coverBytes))
                             {
                                 if (extractCover)
                                 {

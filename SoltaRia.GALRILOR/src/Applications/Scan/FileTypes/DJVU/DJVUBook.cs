@@ -31,11 +31,11 @@ namespace SoltaRia.GALRILOR.Applications.Scan.FileTypes.DJVU
         {
             // The page number is passed through unchanged; RenderPage adds one before calling the
             // tool.
-            var img = DJVUService.RenderPage(FullPath, pagenumber);
+            var imagePath = DJVUService.RenderPage(FullPath, pagenumber);
             // An empty string means the renderer was missing or produced no file.
-            if (!string.IsNullOrEmpty(img) && System.IO.File.Exists(img))
+            if (!string.IsNullOrEmpty(imagePath) && System.IO.File.Exists(imagePath))
             {
-                LargeImage = img;
+                LargeImage = imagePath;
             }
         }
         public override bool CanExtractCover(int pagenumber)

@@ -58,11 +58,11 @@ public class DJVUService
         public static string RenderPage(string filename, int page)
         {
             var psi = new ProcessStartInfo();
-            string DjvutxtPath = Constants.ADJVU_PATH;
-            if (!File.Exists(DjvutxtPath))
+            string ddjvuPath = Constants.ADJVU_PATH;
+            if (!File.Exists(ddjvuPath))
                 return string.Empty;
             string tempFileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bmp");
-            psi.FileName = DjvutxtPath;
+            psi.FileName = ddjvuPath;
             // The tool takes one-based pages, so the given page number is shifted by one.
             psi.Arguments = string.Format("-page={0} \"{1}\" \"{2}\"", page + 1, filename, tempFileName);
             psi.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
