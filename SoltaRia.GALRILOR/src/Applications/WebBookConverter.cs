@@ -515,11 +515,11 @@ namespace SoltaRia.GALRILOR.Applications
 		/// kept, and zero or negative counts as missing. For example, a stored height of 0 and a
 		/// web height of "21.5" gives a height of 21.5, while a stored height of 20 stays 20.
 		/// </summary>
-		private void SetDimension(WebBook scanbook, Book book)
+		private void SetDimension(WebBook webBook, Book book)
         {
             double length;
             // An unparsable web value is skipped and leaves the book's value unchanged.
-            if (!string.IsNullOrEmpty(scanbook.Length) && double.TryParse(scanbook.Length, out length))
+            if (!string.IsNullOrEmpty(webBook.Length) && double.TryParse(webBook.Length, out length))
             {
                 if (!(SettingsService.IsDimensionTransfer && SettingsService.IsUpdateMissingData && book.Lenght > 0))
                 {
@@ -528,7 +528,7 @@ namespace SoltaRia.GALRILOR.Applications
             }
 
             double height;
-            if (!string.IsNullOrEmpty(scanbook.Height) && double.TryParse(scanbook.Height, out height))
+            if (!string.IsNullOrEmpty(webBook.Height) && double.TryParse(webBook.Height, out height))
             {
                 if (!(SettingsService.IsDimensionTransfer && SettingsService.IsUpdateMissingData && book.Height > 0))
                 {
@@ -537,7 +537,7 @@ namespace SoltaRia.GALRILOR.Applications
             }
 
             double width;
-            if (!string.IsNullOrEmpty(scanbook.Width) && double.TryParse(scanbook.Width, out width))
+            if (!string.IsNullOrEmpty(webBook.Width) && double.TryParse(webBook.Width, out width))
             {
                 if (!(SettingsService.IsDimensionTransfer && SettingsService.IsUpdateMissingData && book.Width > 0))
                 {

@@ -5,7 +5,7 @@ namespace SoltaRia.GALRILOR.Applications.Views
     /// <summary>
     /// Unlike the other dialog contracts, this one does not extend IView.
     /// </summary>
-    public interface IGenreViewcs
+    public interface IGenreView
     {
         void FocusFirstControl();
         void ShowDialog(object owner);
